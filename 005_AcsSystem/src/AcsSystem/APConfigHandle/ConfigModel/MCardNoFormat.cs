@@ -1,0 +1,7 @@
+namespace AcsSystem.APConfigHandle.ConfigModel
+{
+    public class MCardNoFormat
+    {
+        public string CardNoFormat { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace AcsSystem.APConfigHandle.ConfigModel
+{
+    public class MLan
+    {
+        public string Lan { get; set; }
+    }
+}

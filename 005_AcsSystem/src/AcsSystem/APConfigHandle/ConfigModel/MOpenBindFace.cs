@@ -1,0 +1,8 @@
+namespace AcsSystem.APConfigHandle.ConfigModel
+{
+    public class MOpenBindFace
+    {
+        public int isBindFace { get; set; }
+
+    }
+}

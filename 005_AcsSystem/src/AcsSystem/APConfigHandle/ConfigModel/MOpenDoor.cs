@@ -1,0 +1,7 @@
+namespace AcsSystem.APConfigHandle.ConfigModel
+{
+    public class MOpenDoor
+    {
+        public int times { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace AcsSystem.APConfigHandle.ConfigModel
+{
+    public class MPasslenth
+    {
+        public int length { get; set; }
+
+    }
+}

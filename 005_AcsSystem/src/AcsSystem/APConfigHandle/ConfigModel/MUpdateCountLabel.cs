@@ -1,0 +1,7 @@
+namespace AcsSystem.APConfigHandle.ConfigModel
+{
+    public class MUpdateCountLabel
+    {
+        public string time { get; set; }
+    }
+}

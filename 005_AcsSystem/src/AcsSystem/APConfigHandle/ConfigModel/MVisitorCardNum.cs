@@ -1,0 +1,7 @@
+namespace AcsSystem.APConfigHandle.ConfigModel
+{
+    public class MVisitorCardNum
+    {
+        public int num { get; set; }
+    }
+}

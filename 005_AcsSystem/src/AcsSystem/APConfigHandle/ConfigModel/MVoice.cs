@@ -1,0 +1,7 @@
+namespace AcsSystem.APConfigHandle.ConfigModel
+{
+    public class MVoice
+    {
+        public int IsEmpName { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace AcsTcp
+{
+    public class controllerTCPChanne
+    {
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using DotNetty.Buffers;
+using DotNetty.Transport.Bootstrapping;
+using DotNetty.Transport.Channels;
+using DotNetty.Transport.Channels.Sockets;
+
+namespace DotNettyServer
+{
+    internal class TcpConnServer
+    {
+        private static IEventLoopGroup bossGroup;
+
+        private static IEventLoopGroup workerGroup;
+
+        private static bool isStart=false;
+        public async static void RunServerAsync(int strControllerPort=8005)
+        {
+            bossGroup = new MultithreadEventLoopGroup();
+            workerGroup = new MultithreadEventLoopGroup();
+            isStart = true;
+            try
+            {
+                var bootstrap = new ServerBootstrap();
+                bootstrap.Group(bossGroup, workerGroup)
+                    .Channel<TcpServerSocketChannel>()
+                    .Option(ChannelOption.SoBacklog, 100)
+                    .Option(ChannelOption.SoKeepalive, true)
+                    .ChildHandler(new ActionChannelInitializer<ISocketChannel>(channel =>
+                    {
+                        // 给通道加载处理程序
+                        IChannelPipeline pipeline = channel.Pipeline;
+                        pipeline.AddLast(new ControllerChanne());
+                    }))
+                    .ChildOption(ChannelOption.TcpNodelay, true)
+                    .ChildOption(ChannelOption.SoKeepalive, true);
+
+                IChannel bootstrapChannel = await bootstrap.BindAsync(strControllerPort);
+                AcsTcp.Server.TCPLog.SetLog("服务启动完成...");
+                while (isStart)
+                {
+                    Thread.Sleep(100);
+                }
+                await bootstrapChannel.CloseAsync();
+                AcsTcp.Server.TCPLog.SetLog("服务关闭...");
+            }
+            finally
+            {
+                await Task.WhenAll(
+                    bossGroup.ShutdownGracefullyAsync(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(1)),
+                    workerGroup.ShutdownGracefullyAsync(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(1)));
+            }
+        }
+
+        public static void Stop()
+        {
+            isStart = false;
+        }
+
+    }
+}

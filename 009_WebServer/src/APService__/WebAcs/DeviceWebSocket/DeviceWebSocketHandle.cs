@@ -1,0 +1,30 @@
+using AcsSystem;
+using APPCSANDPR.models;
+using AuthenticationProgram;
+using PalmVeinLib.CloudIter;
+using PalmVeinLib.Service;
+using PalmVeinLib.widget;
+using SuperSocket.SocketBase;
+using SuperSocket.SocketBase.Command;
+using SuperSocket.SocketBase.Config;
+using SuperSocket.SocketBase.Logging;
+using SuperSocket.SocketBase.Protocol;
+using SuperWebSocket;
+using SuperWebSocket.Command;
+using SysModel;
+using System.Collections.Concurrent;
+using System.Security.Policy;
+using System.Web.Script.Serialization;
+using WebServer.RALSATIAPalmVein;
+
+namespace DeviceWebSocket
+{
+    public class DeviceWebSocketHandle
+    {
+        public static WebServer.RALSATIAPalmVein.RALSATIAPalmVeinWebSocket deviceWebSocketServer = new RALSATIAPalmVeinWebSocket(9001);
+
+        public static void Init()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace AP_FaceDemo.Model
+{
+    public class MSecretKey
+    {
+        public string SecretKey { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace AP_FaceDemo.Model
+{
+    public class MURL
+    {
+        public string URL { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Web;
+
+namespace WebServer
+{
+    public static class AuthConfig
+    {
+        public static void RegisterOpenAuth()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Web;
+
+namespace WebServer
+{
+    public class BundleConfig
+    {
+        public BundleConfig()
+        {
+        }
+    }
+}

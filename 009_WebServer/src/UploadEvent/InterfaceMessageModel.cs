@@ -1,0 +1,9 @@
+namespace UploadEvent
+{
+    public class InterfaceMessageModel
+    {
+        public int Code { get; set; }
+        public string Message { get; set; }
+        public object Data { get; set; }
+    }
+}

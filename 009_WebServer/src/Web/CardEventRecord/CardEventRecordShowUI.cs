@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using WebServer.CardEventRecord.Model;
+namespace WebServer.CardEventRecord
+{
+    /// <summary>
+    /// 进行记录显示
+    /// </summary>
+    public class CardEventRecordShowUI
+    {
+        static List<MTEvent> list = new List<MTEvent>();
+        static CardEventRecordShowUI()
+        {
+            CardEventUIMessage.LoadMMapFilter();
+
+            ThreadPool.QueueUserWorkItem(task);
+        }
+
+        public static void Add(MTEvent m)
+        {
+            list.Add(m);
+        }
+
+        static void task(object o)
+        {
+            while (true)
+            {
+                try
+                {
+                    TaskHandle();
+                }
+                catch (Exception ex)
+                {
+                    BaseLog.SetLog(ex.ToString());
+                }
+            }
+        }
+
+        static void TaskHandle()
+        {
+            if (list.Count > 0)
+            {
+                MTEvent m = list[0];
+                if (m == null)
+                {
+                    list.RemoveAt(0);
+                    return;
+                }
+                AutoDownloadCardHandle.AutoDownloadCard(m);
+                RAcsEvent rae = CardEventMapHandle.AddMapHandle(m);
+                CardEventUIMessage.Send(m, rae);
+                list.RemoveAt(0);
+            }
+            else
+            {
+                Thread.Sleep(10);
+            }
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using ACS_WebServer;
+using ACS_WebServer.Utils;
+using AcsLanguage;
+using BLL;
+using Model;
+using System.Timers;
+using WebServer.BaseTask.CustomizedTask.Alarm;
+using WebServer.CardEventRecord.DAL;
+using WebServer.CardEventRecord.Model;
+using WebServer.ClientManage;
+using WebServer.DAL;
+using WebServer.DBDAL;
+using WebServer.ExternalData;
+using WebServer.Serial;
+using WebServer.UNMProtocol;
+
+namespace WebServer.BaseTask
+{
+    public class BaseAlarmTask
+    {
+        static BaseCustomizedAlarm baseCustomizedAlarm;
+        public static void AlarmHandle(RController Data, int AlarmType)
+        {
+            if (baseCustomizedAlarm == null)
+            {
+                switch (GlobalAPConfig.BaseController.DataModel.LinkageFireAlarmType)
+                {
+                    case 2:
+                        baseCustomizedAlarm = new CustomizedAlarm1();
+                        break;
+                    default:
+                        baseCustomizedAlarm = new BaseCustomizedAlarm();
+                        break;
+                }
+            }
+            baseCustomizedAlarm.AlarmHandle(Data, AlarmType);
+        }
+      
+    }
+
+}

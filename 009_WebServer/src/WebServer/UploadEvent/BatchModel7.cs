@@ -1,0 +1,66 @@
+using System;
+using System.Collections;
+using System.Data;
+
+namespace UploadEvent
+{
+    public class BatchModel7 : UploadData
+    {
+        public override void Upload(DataTable dt, XmlModel xmlModel)
+        {
+            try
+            {
+                ArrayList arrayList = new ArrayList();
+                Hashtable hashtable = new Hashtable();
+
+                if (xmlModel.Parameter != null)
+                {
+                    foreach (DataRow dr in dt.Rows)
+                    {
+                        hashtable = new Hashtable();
+                        foreach (Parameter par in xmlModel.Parameter)
+                        {
+                            if (par.IsBatch == "1")
+                            {
+                                if (par.Type != null)
+                                {
+                                    hashtable[par.Key] = GetFormatType(par.Value, par.Type, dr[par.Value].ToString());
+                                }
+                                else
+                                {
+                                    hashtable[par.Key] = dr[par.Value].ToString();
+                                }
+                            }
+                        }
+                        arrayList.Add(hashtable);
+                    }
+                }
+                string postData = JSON.Encode(arrayList);
+                string requestData = "";
+                if (!string.IsNullOrEmpty(xmlModel.Additional))
+                {
+                    requestData = xmlModel.Additional + "=" + postData;
+                }
+
+                var httpData = HttpHelper.HttpreQuest(xmlModel.Address, requestData, xmlModel.Type);
+                if (uploadMessage.IsTest)
+                {
+                    uploadMessage.Message = httpData;
+                }
+
+                if (httpData.Contains(xmlModel.RetSuccess))
+                {
+                    dAUploadBase.Update(dt);
+                }
+                else
+                {
+                    UploadLog.SetLog(httpData);
+                }
+            }
+            catch (Exception ex)
+            {
+                UploadLog.SetLog(ex.Message);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace WebServer.GlobalData2
+{
+    public class ConfigData
+    {
+       
+    }
+}

@@ -1,0 +1,8 @@
+namespace WebServer.FaceCallBack.Model
+{
+    public class TaskModel
+    {
+        public string type { get; set; }
+        public string json { get; set; }
+    }
+}
