@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Data.OleDb;
 using System.Configuration;
 using System.Data.SqlClient;
-using BWSign.BLL;
 
 namespace NorleVo
 {

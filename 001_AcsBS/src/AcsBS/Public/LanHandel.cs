@@ -4,7 +4,7 @@ namespace AcsBS
     using System;
     using System.Collections.Generic;
     using System.Web.Mvc;
-    using AcsSystem.GlobalAPConfig;
+    using static AcsSystem.GlobalAPConfig;
 
 
     public class LanHandel

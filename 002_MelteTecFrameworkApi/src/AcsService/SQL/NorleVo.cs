@@ -13,7 +13,6 @@ using System.Collections;
 using System.Text.RegularExpressions;
 using System.Web.Configuration;
 
-using Logger;
 
 
 namespace NorleVo

@@ -1,4 +1,3 @@
-using RalnonoLogger;
 using System;
 using System.Collections;
 using System.Collections.Generic;

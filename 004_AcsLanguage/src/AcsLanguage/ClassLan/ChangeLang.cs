@@ -136,7 +136,7 @@ namespace AcsLanguage
             }
             if (LAN == "en-US")
             {
-                string path = @"INI\en-US.ini";
+                string path = @"INI/en-US.ini";
                 path = ChangeLang.path + path;
 
                 dic.Clear();
@@ -240,6 +240,6 @@ namespace AcsLanguage
             return "";
         }
 
-        static readonly string zhFile = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @"INI\zh-CN.ini";
+        static readonly string zhFile = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @"INI/zh-CN.ini";
     }
 }

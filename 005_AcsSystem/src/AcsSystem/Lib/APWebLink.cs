@@ -7,7 +7,7 @@ namespace AcsSystem
 {
     public class APWebLink
     {
-        private string path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "INI\\WebLink.txt";
+        private string path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "INI/WebLink.txt";
 
         public static List<Hashtable> allWeb = new List<Hashtable>();
         #region 保存web链接

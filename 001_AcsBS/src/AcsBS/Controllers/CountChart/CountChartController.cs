@@ -2,7 +2,7 @@ namespace AcsBS
 {
     using AcsLanguage;
     using AcsSystem;
-    using AcsSystem.GlobalAPConfig;
+    using static AcsSystem.GlobalAPConfig;
     using System.Collections;
     using System.Web.Mvc;
     using AcsBS.BLL;

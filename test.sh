@@ -1,0 +1,19 @@
+#!/usr/bin/env bash
+# Builds everything (Acs.sln), starts the stand-ins the tests use, runs the xunit tests on Mono.
+# Prints the runner's summary as a last line "N passed, N failed"; exits non-zero on any failure.
+set -uo pipefail
+cd "$(dirname "$0")"
+dotnet build Acs.sln -c Release -v q -nologo || { echo "0 passed, 1 failed"; exit 1; }
+# the runner sits beside tests.dll and runs without an app domain, so the base directory is the site-like tests/bin/Release/
+cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/* tests/bin/Release/
+mkdir -p tests/bin/Release/Log
+out=$(mktemp)
+(cd tests/bin/Release && mono xunit.console.exe tests.dll -noshadow -noappdomain -parallel none) 2>&1 | tee "$out"
+rc=${PIPESTATUS[0]}
+line=$(grep -E "^=== TEST EXECUTION SUMMARY|Total: [0-9]+" "$out" | tail -1)
+total=$(echo "$line" | sed -nE 's/.*Total: ([0-9]+).*/\1/p'); failed=$(echo "$line" | sed -nE 's/.*Failed: ([0-9]+).*/\1/p')
+skipped=$(echo "$line" | sed -nE 's/.*Skipped: ([0-9]+).*/\1/p')
+total=${total:-0}; failed=${failed:-1}; skipped=${skipped:-0}
+[ "$total" -gt 0 ] || { failed=1; rc=1; }
+echo "$((total - failed - skipped)) passed, $failed failed"
+exit $rc
