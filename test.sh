@@ -5,10 +5,12 @@ set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build Acs.sln -c Release -v q -nologo || { echo "0 passed, 1 failed"; exit 1; }
 # the runner sits beside tests.dll and runs without an app domain, so the base directory is the site-like tests/bin/Release/
-cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/* tests/bin/Release/
-mkdir -p tests/bin/Release/Log
+# (ACS_OBJ, if set, is where Directory.Build.props put bin/; arguments go to the runner, e.g. -class Tests.BaseLibsTests)
+bin=${ACS_OBJ:+$ACS_OBJ/bin/tests/Release}; bin=${bin:-tests/bin/Release}
+cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/* "$bin/"
+mkdir -p "$bin/Log"
 out=$(mktemp)
-(cd tests/bin/Release && mono xunit.console.exe tests.dll -noshadow -noappdomain -parallel none) 2>&1 | tee "$out"
+(cd "$bin" && mono xunit.console.exe tests.dll -noshadow -noappdomain -parallel none "$@") 2>&1 | tee "$out"
 rc=${PIPESTATUS[0]}
 line=$(grep -E "^=== TEST EXECUTION SUMMARY|Total: [0-9]+" "$out" | tail -1)
 total=$(echo "$line" | sed -nE 's/.*Total: ([0-9]+).*/\1/p'); failed=$(echo "$line" | sed -nE 's/.*Failed: ([0-9]+).*/\1/p')
