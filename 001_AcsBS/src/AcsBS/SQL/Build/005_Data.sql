@@ -1,0 +1,35 @@
+-- Seed rows needed to start: schema version, admin login, base access group, attendance options, event-type names.
+
+-- Schema version (TCheckDB compares SQL/Update/*.sql names with it).
+INSERT INTO TVersion (VersionType, Version, Note) VALUES (1, 20241020, N'AcsBS')
+GO
+-- Super administrator (UserID 1 = all rights); password stored as plain text.
+INSERT INTO TUser (UserCode, UserName, [Password], WebPower, UserPin, DefaultMapID, [Enable]) VALUES (N'admin', N'admin', N'123456', N'1', N'', 0, 1)
+GO
+-- Rights of the administrator: all areas and departments (0 = all).
+INSERT INTO TUserDept (UserID, DeptID) VALUES (1, 0)
+GO
+-- Access group 1 is the system group the lists leave out.
+INSERT INTO TACCESS (AccessName, UpAccessID, ACCESSNot, AcsSrting) VALUES (N'全部权限', 0, N'', N'')
+GO
+-- Attendance options (KQHandle reads the first row).
+INSERT INTO TKQOption (KQSumID, WorkUnit, JBUnit, KGUnit, QJUnit, CCUnit, WorkFrmStand, JBFrmStand, Work_CDZT, JB_CDZT, DayofStand, WorkIncJB, DayofMinute, WKTDecHalf, JBTDecHalf, KGTDecHalf, QJDecHalf, CHCDecHalf)
+VALUES (1, 0, 0, 0, 0, 0, 1, 0, 0, 0, 0, 0, 480, 0, 0, 0, 0, 0)
+GO
+-- Event-type names shown by the event pages (Default* keep the restore values).
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (0, N'未知事件', N'未知事件', N'', N'', 0)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (1, N'合法卡开门', N'合法卡开门', N'', N'', 0)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (2, N'密码开门', N'密码开门', N'', N'', 0)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (3, N'卡加密码开门', N'卡加密码开门', N'', N'', 0)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (4, N'按钮开门', N'按钮开门', N'', N'', 0)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (5, N'远程开门', N'远程开门', N'', N'', 0)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (10, N'未测试', N'未测试', N'', N'', 0)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (11, N'静电测试', N'静电测试', N'', N'', 0)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (14, N'非法卡', N'非法卡', N'#FF0000', N'#FF0000', 1)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (55, N'初始权限不合法', N'初始权限不合法', N'#FF0000', N'#FF0000', 1)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (76, N'人脸识别开门', N'人脸识别开门', N'', N'', 0)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (77, N'静电测试通过', N'静电测试通过', N'', N'', 0)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (87, N'测试次数已到', N'测试次数已到', N'', N'', 0)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (105, N'卡属性不吻合', N'卡属性不吻合', N'#FF0000', N'#FF0000', 1)
+INSERT INTO TEventType (EventID, [Event], DefaultEvent, FrontColor, DefaultFrontColor, IsAlarm) VALUES (107, N'卡年龄属性不吻合', N'卡年龄属性不吻合', N'#FF0000', N'#FF0000', 1)
+GO
