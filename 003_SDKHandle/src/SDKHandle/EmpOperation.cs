@@ -6,6 +6,8 @@ using System.Text;
 using System.IO;
 using System.Threading.Tasks;
 using ACSHKFACE.SDKHandle.Model;
+using AcsSystem;
+using CHCNet;
 
 namespace ACSHKFACE.SDKHandle
 {
