@@ -73,6 +73,7 @@ namespace DotNettyServer
                 {
 
                     AcsTcp.Server.TCPLog.SetLog("解析数据的Serial异常");
+                    ChannelCtx = null;
                     return;
                 }
                 else
@@ -87,7 +88,7 @@ namespace DotNettyServer
                     {
                         OnReceive(this.serial, data, TotalLength, "", this);
                     }
-
+                    else TCPDataCallback.DataCallback(this, this.serial, data.Take(TotalLength).ToArray());
                 }
             }
             else
@@ -99,7 +100,7 @@ namespace DotNettyServer
                 {
                     OnReceive(this.serial, data, TotalLength, "", this);
                 }
-
+                else TCPDataCallback.DataCallback(this, this.serial, data.Take(TotalLength).ToArray());
             }
         }
 

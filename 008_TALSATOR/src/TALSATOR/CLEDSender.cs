@@ -577,7 +577,7 @@ namespace TALSATOR
         }
         public int Do_LED_Startup()
         {
-            return 1;
+            m_startup = true; return LED_Startup();
         }
         public int Do_LED_Cleanup()
         {

@@ -145,7 +145,7 @@ namespace TALSATOR
                 try
                 {
                     StringBuilder AllSendData = new StringBuilder();
-                    foreach (MSendData m in newTaskList)
+                    foreach (MSendData m in newTaskList ?? new List<MSendData>())
                     {
                         TaskList[m.id] = m;
                         AllSendData.Append(m.LaName + ":" + m.strValue + ",");

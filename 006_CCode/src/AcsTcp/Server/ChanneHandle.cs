@@ -25,6 +25,15 @@ namespace AcsTcp.DotNettyServer
         }
 
         /// <summary>
+        /// 取序列号对应的通道，没有返回null
+        /// </summary>
+        public static ControllerChanne Get(string serial)
+        {
+            ControllerChanne channe;
+            return serial != null && List.TryGetValue(serial, out channe) ? channe : null;
+        }
+
+        /// <summary>
         /// 断开控制器
         /// </summary>
         /// <param name="serial"></param>

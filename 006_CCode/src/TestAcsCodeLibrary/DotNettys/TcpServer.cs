@@ -45,6 +45,7 @@ namespace DotNettyServer
                 await bootstrapChannel.CloseAsync();
                 AcsTcp.Server.TCPLog.SetLog("服务关闭...");
             }
+            catch (Exception e) { AcsTcp.Server.TCPLog.SetLog("服务启动失败:" + e.Message); } // 端口被占用等：记日志，不让 async void 的异常结束进程
             finally
             {
                 await Task.WhenAll(

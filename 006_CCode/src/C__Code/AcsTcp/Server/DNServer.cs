@@ -30,6 +30,7 @@ namespace AcsTcp.DotNettyServer
             {
                 Port = listenPort;
                 TCPDataCallback.BindFunc(DataCallback, SetCallbackTime);
+                FirstHeartbeat.MateChannelCallback = (serial, channe) => !string.IsNullOrEmpty(serial);
                 Task.Factory.StartNew(() => TcpConnServer.RunServerAsync(Port));
                 AcsTcp.Server.TCPLog.SetLog("启动TCP服务");
                 IsRunning = true;
