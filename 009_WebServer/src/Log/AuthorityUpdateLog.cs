@@ -1,5 +1,4 @@
 using WebServer;
-using WebServer.DAL.Log;
 
 namespace WebServer.Log
 {

@@ -1,5 +1,4 @@
 using AcsSystem;
-using MsgBox;
 using System;
 using System.Data;
 using System.Windows.Forms;

@@ -1,9 +1,7 @@
-using MsgBox;
 using System;
 using System.Linq;
 using System.Windows.Forms;
 using AcsSystem;
-using AcsSystem.Model;
 using WebServer;
 
 namespace UploadEvent

@@ -1,11 +1,9 @@
-using MsgBox;
 using System;
 using System.Collections;
 using System.Data;
 using System.Text;
 using System.Windows.Forms;
 using AcsSystem;
-using AcsSystem.Model;
 using System.Threading;
 using WebServer;
 using WebServer.UploadEvent.InterfaceData;
@@ -129,31 +127,31 @@ namespace UploadEvent
 
                 case "GetMapData":
                     var hashData = WebServer.APExternal.Decode(json) as Hashtable;
-                    return ExternalData.MapDataHandle.GetMapData(hashData);
+                    return WebServer.ExternalData.MapDataHandle.GetMapData(hashData);
                 case "GetDoorStateData":
-                    return ExternalData.DoorDataHandle.GetDoorData(json);
+                    return WebServer.ExternalData.DoorDataHandle.GetDoorData(json);
                 case "GetDoorNameList":
                     return MemoryTBHandle.VDoor.GetDoorNameList();
                 case "GetAccess":
-                    return ExternalData.UpdateEmpAcs.QueryTACCESS();
+                    return WebServer.ExternalData.UpdateEmpAcs.QueryTACCESS();
                 case "SetEmpAcs":
-                    return ExternalData.UpdateEmpAcs.SetEmpAcs(json);
+                    return WebServer.ExternalData.UpdateEmpAcs.SetEmpAcs(json);
                 case "SetEmpAcsDownload":
-                    return ExternalData.UpdateEmpAcs.SetEmpAcsDownload(json);
+                    return WebServer.ExternalData.UpdateEmpAcs.SetEmpAcsDownload(json);
                 case "SetVisitor":
-                    return ExternalData.VisitorDataHandle.SetVisitorData(json, false);
+                    return WebServer.ExternalData.VisitorDataHandle.SetVisitorData(json, false);
                 case "SetVisitorExpire":
-                    return ExternalData.VisitorDataHandle.SetVisitorExpire(json, ref mess);
+                    return WebServer.ExternalData.VisitorDataHandle.SetVisitorExpire(json, ref mess);
                 case "SetVisitor2":
-                    return ExternalData.VisitorDataHandle.SetVisitorData2(json, ref mess);
+                    return WebServer.ExternalData.VisitorDataHandle.SetVisitorData2(json, ref mess);
                 case "VisitorVerificationPhone":
-                    return ExternalData.VisitorDataHandle.VisitorVerificationPhone(json);
+                    return WebServer.ExternalData.VisitorDataHandle.VisitorVerificationPhone(json);
                 case "VisitorLogin":
-                    return ExternalData.VisitorDataHandle.VisitorLogin(json);
+                    return WebServer.ExternalData.VisitorDataHandle.VisitorLogin(json);
                 case "SetBatchEmpAcs":
-                    return ExternalData.SetBatchEmpAcs.SetBatchAcs(json);
+                    return WebServer.ExternalData.SetBatchEmpAcs.SetBatchAcs(json);
                 case "DownloadEmpExpires":
-                    return ExternalData.DownloadEmpExpires.SetDownload(json);
+                    return WebServer.ExternalData.DownloadEmpExpires.SetDownload(json);
                 case "GetAlarmEvent":
                     return interfaceAlarmEvent.QueryAlarmEvent(json, ref mess);
                 case "CalculateKQ":

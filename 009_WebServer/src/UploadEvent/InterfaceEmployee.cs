@@ -1,5 +1,4 @@
 using WebServer;
-using MsgBox;
 using System;
 using System.Collections;
 using System.Data;
@@ -119,14 +118,14 @@ namespace UploadEvent
                 var emp = MemoryTBHandle.VEmployee.GetEmpDataEmpID(dataModel.Data.EmpID.ToString());
                 if (emp!=null)
                 {
-                    Log.InterfaceEmpUpdateLog.SetLog("人员信息资料(DeleteEmployee)-:卡号" + APExternal.ToString(emp["CardNo"], "")
+                    WebServer.Log.InterfaceEmpUpdateLog.SetLog("人员信息资料(DeleteEmployee)-:卡号" + APExternal.ToString(emp["CardNo"], "")
                                                    + " 名称:" + APExternal.ToString(emp["EmployeeName"], "")
                                                    + " 工号:" + APExternal.ToString(emp["EmployeeCode"], "")
                                                    + "-进行了人员删除");
                 }
                 else
                 {
-                    Log.InterfaceEmpUpdateLog.SetLog("人员信息资料(DeleteEmployee)-:进行了人员删除(EmpID=" + dataModel.Data.EmpID + ")");
+                    WebServer.Log.InterfaceEmpUpdateLog.SetLog("人员信息资料(DeleteEmployee)-:进行了人员删除(EmpID=" + dataModel.Data.EmpID + ")");
                 }
                 return dal.DeleteEmployee(dataModel.Data.EmpID);
             }
@@ -170,7 +169,7 @@ namespace UploadEvent
                     employeeid = int.Parse(dt_employeeid.Rows[0][0].ToString());
                 }
                 
-                Log.InterfaceEmpUpdateLog.SetLog("人员信息资料(AddEmployee)-:卡号" + APExternal.ToString(m.CardNo, "")
+                WebServer.Log.InterfaceEmpUpdateLog.SetLog("人员信息资料(AddEmployee)-:卡号" + APExternal.ToString(m.CardNo, "")
                                               + " 名称:" + APExternal.ToString(m.EmployeeName, "")
                                               + " 工号:" + APExternal.ToString(m.EmployeeCode, "")
                                               + "-进行了人员信息修改");
@@ -210,7 +209,7 @@ namespace UploadEvent
                         Hashtable h = new Hashtable();
                         h["EmpID"] = m.EmpID;
                         hashTable.Add(h);
-                        ExternalData.SetBatchEmpAcs.SetAcs(m.EmpID,m.AcslistName);
+                        WebServer.ExternalData.SetBatchEmpAcs.SetAcs(m.EmpID,m.AcslistName);
                     }
                     
                 }
@@ -225,7 +224,7 @@ namespace UploadEvent
                         Hashtable h = new Hashtable();
                         h["EmpID"] = m.EmpID;
                         hashTable.Add(h);
-                        ExternalData.SetBatchEmpAcs.SetAcs(m.EmpID,m.AcslistName);
+                        WebServer.ExternalData.SetBatchEmpAcs.SetAcs(m.EmpID,m.AcslistName);
                     }
                 }                
                 return hashTable;
@@ -256,7 +255,7 @@ namespace UploadEvent
                     return false;
                 }
                 
-                Log.InterfaceEmpUpdateLog.SetLog("人员信息资料(UpdateEmployee)-:卡号" + APExternal.ToString(m.CardNo, "")
+                WebServer.Log.InterfaceEmpUpdateLog.SetLog("人员信息资料(UpdateEmployee)-:卡号" + APExternal.ToString(m.CardNo, "")
                                               + " 名称:" + APExternal.ToString(m.EmployeeName, "")
                                               + " 工号:" + APExternal.ToString(m.EmployeeCode, "")
                                               + "-进行了人员信息修改");
@@ -299,7 +298,7 @@ namespace UploadEvent
                     Hashtable h = new Hashtable();
                     h["EmpID"] = m.EmpID;
                     hashTable.Add(h);
-                    ExternalData.SetBatchEmpAcs.SetAcs(m.EmpID, m.AcslistName);
+                    WebServer.ExternalData.SetBatchEmpAcs.SetAcs(m.EmpID, m.AcslistName);
                 }                
                 return hashTable;
             }

@@ -1,6 +1,4 @@
 using AcsSystem;
-using InterfaceRefer;
-using MsgBox;
 using System;
 using System.Data;
 using System.Windows.Forms;

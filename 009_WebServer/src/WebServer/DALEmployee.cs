@@ -10,7 +10,7 @@ using WebServer.GlobalDataHandle;
 using AcsTcp;
 using WebServer.ControllerDistribute;
 using AcsLanguage;
-using Util = WebServer.GlobalDataHandle.DBUtil;
+using Util = WebServer.DBUtil;
 using NorleVo;
 using WebServer.DAL;
 

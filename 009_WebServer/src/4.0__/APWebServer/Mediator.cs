@@ -50,7 +50,7 @@ namespace WebServer
                 controllist.SetOEMCode(GetOEMCode());
                 
                 APExternal.Debug("Mediator", "Server", "Init", "Init controllist finish");
-                apfilter = new AcsSystem.APFilter(this);
+                apfilter = new APFilter(this);
                 
                 APExternal.Debug("Mediator", "Server", "Init", "Init apfilter finish");
                 map.Filter = apfilter;
@@ -66,31 +66,31 @@ namespace WebServer
 
                 Thread thread = new Thread(() =>
                 {
-                    report = new AcsSystem.APReport(this);
+                    report = new APReport(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init report finish");
-                    access = new AcsSystem.VelraRel(this);
+                    access = new VelraRel(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init access finish");
                     accessItem = new AcsAccessItem(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init accessItem finish");
                     area = new AcsSystem.APArea(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init area finish");
-                    log = new AcsSystem.TSysLog(this);
+                    log = new TSysLog(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init log finish");
                     job = new AcsSystem.APJob(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init job finish");
                     dept = new AcsSystem.APDept(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init dept finish");
-                    _event = new AcsSystem.APEvent(this);
+                    _event = new APEvent(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init _event finish");
                     video = new TVideoSnap(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init video finish");
                     kqInfo = new KQInfo(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init kqInfo finish");
-                    timestand = new AcsSystem.TimeStand(this);
+                    timestand = new TimeStand(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init timestand finish");
-                    timesystem = new AcsSystem.TimeSystem(this);
+                    timesystem = new TimeSystem(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init timesystem finish");
-                    timestandfield = new AcsSystem.TimeStandField(this);
+                    timestandfield = new TimeStandField(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init timestandfield finish");
                     askrecess = new AskRecess(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init askrecess finish");
@@ -168,20 +168,20 @@ namespace WebServer
         private static EventPool pool;
         private static APEmp employee;
         private static APReport report;
-        private static AcsSystem.VelraRel access;
+        private static VelraRel access;
         private static AcsSystem.APArea area;
         private static AcsAccessItem accessItem;
-        private static AcsSystem.TSysLog log;
+        private static TSysLog log;
         private static AcsSystem.APJob job;
         private static AcsSystem.APDept dept;
-        private static AcsSystem.APFilter apfilter;
-        private static AcsSystem.APEvent _event;
+        private static APFilter apfilter;
+        private static APEvent _event;
         private static TVideoSnap video;
         private static TAPWeatherBase weather;
         private static KQInfo kqInfo;
-        private static AcsSystem.TimeStand timestand;
-        private static AcsSystem.TimeSystem timesystem;
-        private static AcsSystem.TimeStandField timestandfield;
+        private static TimeStand timestand;
+        private static TimeSystem timesystem;
+        private static TimeStandField timestandfield;
         private static AskRecess askrecess;
         private static Evect evect;
         private static KQPo kqpo;
@@ -424,7 +424,7 @@ namespace WebServer
         }
         public string GetOneMapTempRec(string mType, string ObjID)
         {
-            return APExternal.Encode(GetOneMapTempRec(mType, ObjID));
+            return map.GetOneMapTempRec("", ObjID, mType);
         }
         public string UpdateUserMap(string UserId, object Id, object mapType, object mapString, object name, object vColumn, object Data)
         {
@@ -471,7 +471,7 @@ namespace WebServer
                 map = new TMap(this);
                 if (apfilter == null)
                 {
-                    apfilter = new AcsSystem.APFilter(this);
+                    apfilter = new APFilter(this);
                     map.Filter = apfilter;
                 }
                 map.LoadMapItem();

@@ -11,8 +11,6 @@ using System.Collections;
 using WebServer.Controller;
 using static WebServer.KfFace.KfAPI;
 using System.Configuration;
-using WebServer.Common;
-using WebServer.RegisterAPI;
 using WebServer.ControllerDistribute.Model;
 using WebServer.ControllerDistribute;
 

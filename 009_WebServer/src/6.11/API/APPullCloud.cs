@@ -3,13 +3,8 @@ using System.Windows.Forms;
 using System.IO;//写文件
 using AcsSystem;
 using AcsTcp;
-using MySqlPartition;
 using NorleVo;
 using WebServer.ControllerDistribute;
-using DalsavexCloud;
-using WebServer.CloudGroup;
-using WebServer.RegisterAPI;
-using WebServer.Common;
 
 namespace WebServer
 {

@@ -1,10 +1,6 @@
 using AcsSystem;
-using LJFaceWebClient;
-using Lanroza.KitDotNet;
 using System.Collections;
 using System.Collections.Generic;
-using ZKFPCS;
-using static Hardware.Faceface;
 
 namespace WebServer
 {

@@ -1,6 +1,5 @@
 using NorleVo;
 using AcsSystem;
-using LJFaceWebClient;
 using Logger;
 using Newtonsoft.Json.Linq;
 using System;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Web;
 using WebServer.ExternalData.Model;
 using AcsSystem;
-using AcsSystem.APModel;
 
 namespace WebServer.ExternalData
 {
@@ -488,7 +487,7 @@ namespace WebServer.ExternalData
             }
             catch (Exception ex)
             {
-                Log.WebServerLog.SetLog(ex.ToString());
+                WebServerLog.SetLog(ex.ToString());
             }
         }
         private static void SendData()

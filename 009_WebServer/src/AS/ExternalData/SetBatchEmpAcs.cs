@@ -1,6 +1,6 @@
 using NorleVo;
 using AcsSystem;
-using AcsSystem.APModel;
+using AcsLanguage;
 using System;
 using System.Collections;
 using System.Collections.Generic;

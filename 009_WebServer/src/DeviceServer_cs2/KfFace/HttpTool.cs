@@ -6,7 +6,7 @@ using System.Text;
 
 namespace WebServer.KfFace
 {
-    public class HttpTool
+    public partial class HttpTool
     {
         public static string Post(string url, Dictionary<string, string> dic)
         {

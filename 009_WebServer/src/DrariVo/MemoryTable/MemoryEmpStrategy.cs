@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using WebServer.Force;
-using WebServer.Force.PlatformForm;
 namespace WebServer.MemoryTable
     {
     public class MemoryEmpStrategy : MemoryTask

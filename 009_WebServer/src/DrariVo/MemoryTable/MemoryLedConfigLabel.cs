@@ -5,7 +5,6 @@ using System.Linq;
 using System.Data;
 using System.Threading.Tasks;
 using System.Data.SqlClient;
-using WebServer.Force;
 namespace WebServer.MemoryTable
     {
     /// <summary>

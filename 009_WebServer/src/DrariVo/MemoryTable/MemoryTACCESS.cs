@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Threading.Tasks;
-using WebServer.Force;
-using WebServer.Force.PlatformForm;
 
 namespace WebServer.MemoryTable
     {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using WebServer.Force;
-using WebServer.Force.PlatformForm;
 namespace WebServer.MemoryTable
     {
     /// <summary>

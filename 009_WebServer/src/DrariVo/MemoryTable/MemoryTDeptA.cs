@@ -6,7 +6,6 @@ using System.Text;
 using System.Data;
 using System.Threading.Tasks;
 using System.Data.SqlClient;
-using WebServer.Force;
 using WebServer.ExternalData;
 namespace WebServer.MemoryTable
     {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Data;
 using System.Threading.Tasks;
 using System.Data.SqlClient;
-using WebServer.Force;
 using WebServer.ExternalData;
 namespace WebServer.MemoryTable
     {

@@ -2,21 +2,11 @@ using System;
 using System.Collections;
 using System.Linq;
 
-using Map.MapItem.FloatingPictureLabel.Model;
-using WebServer.Map.MapItem.NewCountLabel.Data;
 using WebServer.Map.MapItem.NewCountLabel.Model;
 using WebServer.CardEventRecord;
 using WebServer.ExternalData;
-using WebServer.Map.MapItem.FloatingPictureLabel.Data;
-using WebServer.Map.MapItem.Bar3DColumn.Data;
 using WebServer.CardEventRecord.Model;
-using WebServer.Map.MapItem.Bar3DColumn.Model;
-using WebServer.Map.MapItem.DynamicLine.Model;
-using WebServer.Map.MapItem.DynamicLine.Data;
 using WebServer.CardEventRecord.DAL;
-using WebServer.Map.MapItem.Label.Model;
-using WebServer.Map.ControllerStateEx;
-using WebServer.Map.CountLabel;
 
 namespace WebServer.CardEventRecord
 {

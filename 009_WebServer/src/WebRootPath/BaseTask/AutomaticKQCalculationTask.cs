@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using WebServer.AttendanceHandle;
 using WebServer.DAL;
 using WebServer.ExternalData;
 

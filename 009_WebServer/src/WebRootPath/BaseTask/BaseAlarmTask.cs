@@ -1,18 +1,12 @@
-using ACS_WebServer;
-using ACS_WebServer.Utils;
 using AcsLanguage;
-using BLL;
+using AcsSystem;
 using Model;
 using System.Timers;
 using WebServer.BaseTask.CustomizedTask.Alarm;
 using WebServer.CardEventRecord.DAL;
 using WebServer.CardEventRecord.Model;
-using WebServer.ClientManage;
 using WebServer.DAL;
-using WebServer.DBDAL;
 using WebServer.ExternalData;
-using WebServer.Serial;
-using WebServer.UNMProtocol;
 
 namespace WebServer.BaseTask
 {

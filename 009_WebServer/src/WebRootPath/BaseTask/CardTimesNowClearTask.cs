@@ -1,4 +1,5 @@
 using System;
+using AcsSystem;
 using System.Threading;
 using System.Threading.Tasks;
 using WebServer.DAL;

@@ -382,7 +382,7 @@ namespace WebServer
                         DataTable dataAll = ds.Tables[1];
                         UpdateDoorName(ref dataAll);
                         DBSys.CardFormatArrayList(dataAll, "CardNo");
-                        ArrayList datasArr = AcsSystem.APExternal.DataTableToArrayList(dataAll);
+                        ArrayList datasArr = APExternal.DataTableToArrayList(dataAll);
                         cardlist.Add(datasArr);
                         page.Index += 1;
                         if (dataAll.Rows.Count < page.Size)

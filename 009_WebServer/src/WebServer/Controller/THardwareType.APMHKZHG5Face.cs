@@ -7,11 +7,8 @@ using System.Configuration;
 using System.Data;
 using System.Threading;
 using System.Windows.Forms;
-using WebServer.Class;
 using WebServer.ControllerDistribute.Model;
 using WebServer.HKZH_G5Face;
-using WebServer.Mode;
-using WebServer.SysM;
 
 namespace WebServer
 {

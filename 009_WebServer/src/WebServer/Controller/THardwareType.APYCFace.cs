@@ -7,10 +7,7 @@ using System.Configuration;
 using System.Data;
 using System.Threading;
 using System.Windows.Forms;
-using WebServer.Class;
 using WebServer.ControllerDistribute.Model;
-using WebServer.Mode;
-using WebServer.SysM;
 using WebServer.YCFace;
 
 namespace WebServer

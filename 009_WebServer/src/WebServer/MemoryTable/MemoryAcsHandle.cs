@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using WebServer.UserClass;
 
 namespace WebServer.MemoryTable
 {

@@ -3,8 +3,7 @@ using AcsSystem.APConfigHandle.BaseHandle;
 using Logger;
 using System;
 using System.Collections;
-using static WebServer.MemoryTBHandle.MainDB;
-using WebServer.MemoryTBHandle;
+using static WebServer.MemoryTBHandle;
 using WebServer.ControllerDistribute;
 using System.Net.Sockets;
 

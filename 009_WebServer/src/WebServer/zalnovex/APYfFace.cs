@@ -1,5 +1,4 @@
 using AcsSystem;
-using AcsLib;
 using AcsTcp;
 using LJFace;
 using System;

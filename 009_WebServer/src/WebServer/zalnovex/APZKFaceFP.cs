@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using AcsSystem;
-using AcsLib;
 using AcsTcp;
 using LJFace;
 using System.Linq;

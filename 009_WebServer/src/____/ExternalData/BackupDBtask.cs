@@ -1,5 +1,4 @@
 using AcsSystem.APConfigHandle.BaseHandle;
-using AcsSystem.APConfigHandle.ControlConfigHandle.DeviceData;
 using System;
 using System.Collections;
 using System.Threading;
@@ -66,7 +65,7 @@ namespace WebServer.ExternalData
             {
                 if (!String.IsNullOrEmpty(AcsSystem.GlobalAPConfig.BackupDB.DataModel.path))
                 {
-                    string fileName = AcsSystem.GlobalAPConfig.BackupDB.DataModel.path + @"\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak";
+                    string fileName = AcsSystem.GlobalAPConfig.BackupDB.DataModel.path + "/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak";
                     bool r = UploadEvent.SQLHelper.ExcuteBackupDB(fileName);
                     return r;
                 }

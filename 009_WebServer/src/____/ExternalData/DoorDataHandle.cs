@@ -1,8 +1,5 @@
 using AcsSystem.APConfigHandle.BaseHandle;
-using AcsSystem.APConfigHandle.ControlConfigHandle.DeviceData;
-using AcsSystem.APConfigHandle.ControlConfigHandle.EmployeeData;
 using AcsSystem.DiagnoseSystem.DataModelHandle;
-using AcsSystem.TcpBS;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +9,6 @@ using System.Threading.Tasks;
 using WebServer.BaseTask.Model;
 using WebServer.FaceCallBack;
 using WebServer.ExternalData.Model;
-using WebServer.ExternalData.Mediators;
 
 namespace WebServer.ExternalData
 {

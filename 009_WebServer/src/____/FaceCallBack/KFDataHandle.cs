@@ -1,9 +1,4 @@
 using AcsSystem.APConfigHandle.BaseHandle;
-using AcsSystem.APConfigHandle.ControlConfigHandle.DeviceData;
-using AcsSystem.APConfigHandle.ControlConfigHandle.EmployeeData;
-using AcsSystem.APConfigHandle.ControlConfigHandle.VisitorData;
-using AcsSystem.TcpBS;
-using AcsSystem.THB.Visitor.Handle;
 using System;
 using System.Collections;
 using System.Linq;
@@ -24,30 +19,30 @@ namespace WebServer.FaceCallBack
                     return null;
                 }
                 if (json.Contains("object")) return null;
-                Hashtable hashtable = AcsSystem.APExternal.JsonToModel<Hashtable>(json);
+                Hashtable hashtable = APExternal.JsonToModel<Hashtable>(json);
                 Hashtable combox = new Hashtable();
-                string strIdentity = AcsSystem.APExternal.ToString(hashtable["id"], "");
-                int Identity = AcsSystem.APExternal.ToInt(strIdentity, 0);
+                string strIdentity = APExternal.ToString(hashtable["id"], "");
+                int Identity = APExternal.ToInt(strIdentity, 0);
 
-                string type = AcsSystem.APExternal.ToString(hashtable["type"], "");
-                string Score = AcsSystem.APExternal.ToString(hashtable["Score"], "");
-                string Result = AcsSystem.APExternal.ToString(hashtable["Result"], "");
-                string Identity2 = AcsSystem.APExternal.ToString(hashtable["Identity"], "");
+                string type = APExternal.ToString(hashtable["type"], "");
+                string Score = APExternal.ToString(hashtable["Score"], "");
+                string Result = APExternal.ToString(hashtable["Result"], "");
+                string Identity2 = APExternal.ToString(hashtable["Identity"], "");
                 if (!string.IsNullOrEmpty(Identity2))
                 {
-                    Identity = AcsSystem.APExternal.ToInt(Identity2, 0);
+                    Identity = APExternal.ToInt(Identity2, 0);
                 }
                 if (Score == "")
                 {
                     if (Identity != 0 && type == "1")
                     {
 
-                        string idcard = AcsSystem.APExternal.ToString(hashtable["idcard"], "").Trim();
-                        string name = AcsSystem.APExternal.ToString(hashtable["name"], "").Trim();
-                        string photo = AcsSystem.APExternal.ToString(hashtable["base64"], "");
-                        string phone = AcsSystem.APExternal.ToString(hashtable["phone"], "");
-                        string Note1 = AcsSystem.APExternal.ToString(hashtable["visitingReason"], "");
-                        string VisitorPerson = AcsSystem.APExternal.ToString(hashtable["intervieweeSName"], "");
+                        string idcard = APExternal.ToString(hashtable["idcard"], "").Trim();
+                        string name = APExternal.ToString(hashtable["name"], "").Trim();
+                        string photo = APExternal.ToString(hashtable["base64"], "");
+                        string phone = APExternal.ToString(hashtable["phone"], "");
+                        string Note1 = APExternal.ToString(hashtable["visitingReason"], "");
+                        string VisitorPerson = APExternal.ToString(hashtable["intervieweeSName"], "");
                         Hashtable list = new Hashtable();
                         list["address"] = "";
                         list["sex"] = "男";
@@ -64,9 +59,9 @@ namespace WebServer.FaceCallBack
                 {
                     if (Identity == 0 && Result == "succ")
                     {
-                        string idcard = AcsSystem.APExternal.ToString(hashtable["Identity"], "").Trim();
-                        string name = AcsSystem.APExternal.ToString(hashtable["Name"], "").Trim();
-                        string photo = AcsSystem.APExternal.ToString(hashtable["tagphoto"], "");
+                        string idcard = APExternal.ToString(hashtable["Identity"], "").Trim();
+                        string name = APExternal.ToString(hashtable["Name"], "").Trim();
+                        string photo = APExternal.ToString(hashtable["tagphoto"], "");
                         Hashtable list = new Hashtable();
                         list["address"] = "";
                         list["sex"] = "男";
@@ -79,9 +74,9 @@ namespace WebServer.FaceCallBack
                     combox["ip"] = hashtable["ip"].ToString();
                     combox["time"] = GetDateTime(hashtable["Time"].ToString()).ToString(AcsSystem.AcsTime.TimeLongFormat);
                     combox["id"] = Identity;
-                    combox["temperature"] = AcsSystem.APExternal.ToString(hashtable["description"], "");
+                    combox["temperature"] = APExternal.ToString(hashtable["description"], "");
 
-                    string picData = AcsSystem.APExternal.ToString(hashtable["photo"], "");
+                    string picData = APExternal.ToString(hashtable["photo"], "");
                     if (picData != "")
                     {
                         string newFile = Guid.NewGuid().ToString();

@@ -1,9 +1,4 @@
 using AcsSystem.APConfigHandle.BaseHandle;
-using AcsSystem.APConfigHandle.ControlConfigHandle.DeviceData;
-using AcsSystem.APConfigHandle.ControlConfigHandle.EmployeeData;
-using AcsSystem.APConfigHandle.ControlConfigHandle.VisitorData;
-using AcsSystem.TcpBS;
-using AcsSystem.THB.Visitor.Handle;
 using System;
 using System.Collections;
 using System.Linq;
@@ -21,7 +16,7 @@ namespace WebServer.FaceCallBack
             Hashtable combox = new Hashtable();
             if (json.Contains("{"))
             {
-                MFaceCallback mKS = AcsSystem.APExternal.JsonToModel<MFaceCallback>(json);
+                MFaceCallback mKS = APExternal.JsonToModel<MFaceCallback>(json);
 
                 if (mKS == null)
                 {

@@ -1,9 +1,4 @@
 using AcsSystem.APConfigHandle.BaseHandle;
-using AcsSystem.APConfigHandle.ControlConfigHandle.DeviceData;
-using AcsSystem.APConfigHandle.ControlConfigHandle.EmployeeData;
-using AcsSystem.APConfigHandle.ControlConfigHandle.VisitorData;
-using AcsSystem.TcpBS;
-using AcsSystem.THB.Visitor.Handle;
 using System;
 using System.Collections;
 
@@ -21,17 +16,17 @@ namespace WebServer.FaceCallBack
                 {
                     return null;
                 }
-                Hashtable hashtable = AcsSystem.APExternal.JsonToModel<Hashtable>(json);
-                int RStatus = AcsSystem.APExternal.ToInt(hashtable["resultStatus"], 0);
-                string picData = AcsSystem.APExternal.ToString(hashtable["scenePhoto"], "");
-                string WCondition1 = AcsSystem.APExternal.ToString(hashtable["Temp"], "");
-                string idnum = AcsSystem.APExternal.ToString(hashtable["idNum"], "");
+                Hashtable hashtable = APExternal.JsonToModel<Hashtable>(json);
+                int RStatus = APExternal.ToInt(hashtable["resultStatus"], 0);
+                string picData = APExternal.ToString(hashtable["scenePhoto"], "");
+                string WCondition1 = APExternal.ToString(hashtable["Temp"], "");
+                string idnum = APExternal.ToString(hashtable["idNum"], "");
                 Hashtable combox = new Hashtable();
-                string strmac = AcsSystem.APExternal.ToString(hashtable["mac"], "");
+                string strmac = APExternal.ToString(hashtable["mac"], "");
                 strmac = strmac.Replace(":", "");
                 combox["ip"] = "";
                 combox["Serial"] = strmac;
-                combox["time"] = AcsSystem.APExternal.ToString(hashtable["time"], System.DateTime.Now.ToString(AcsSystem.AcsTime.TimeLongFormat));
+                combox["time"] = APExternal.ToString(hashtable["time"], System.DateTime.Now.ToString(AcsSystem.AcsTime.TimeLongFormat));
                 combox["card"] = idnum;
                 combox["id"] = "";
 
@@ -58,7 +53,7 @@ namespace WebServer.FaceCallBack
             }
             catch (Exception ex)
             {
-                WebServer.FaceCallBack.ControllerHTTPLog.SetLog(ex.ToString());
+                WebServer.ControllerHTTPLog.SetLog(ex.ToString());
                 return null;
             }
         }

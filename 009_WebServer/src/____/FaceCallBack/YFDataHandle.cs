@@ -1,9 +1,4 @@
 using AcsSystem.APConfigHandle.BaseHandle;
-using AcsSystem.APConfigHandle.ControlConfigHandle.DeviceData;
-using AcsSystem.APConfigHandle.ControlConfigHandle.EmployeeData;
-using AcsSystem.APConfigHandle.ControlConfigHandle.VisitorData;
-using AcsSystem.TcpBS;
-using AcsSystem.THB.Visitor.Handle;
 using System;
 using System.Collections;
 using System.Configuration;
@@ -21,7 +16,7 @@ namespace WebServer.FaceCallBack
             {
                 return null;
             }
-            Hashtable hashtable = AcsSystem.APExternal.JsonToModel<Hashtable>(json);
+            Hashtable hashtable = APExternal.JsonToModel<Hashtable>(json);
             Hashtable combox = new Hashtable();
             combox["ip"] = hashtable["ip"].ToString();
             combox["time"] = GetDateTime(hashtable["time"].ToString()).ToString(AcsSystem.AcsTime.TimeLongFormat);
@@ -31,8 +26,8 @@ namespace WebServer.FaceCallBack
                 personId = "0";
             }
             combox["id"] = personId;
-            string picData = AcsSystem.APExternal.ToString(hashtable["path"], "");
-            string data = AcsSystem.APExternal.ToString(hashtable["base64"], "");
+            string picData = APExternal.ToString(hashtable["path"], "");
+            string data = APExternal.ToString(hashtable["base64"], "");
             if (!string.IsNullOrEmpty(data))
             {
                 string newFile = Guid.NewGuid().ToString();

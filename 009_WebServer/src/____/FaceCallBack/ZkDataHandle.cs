@@ -1,9 +1,4 @@
 using AcsSystem.APConfigHandle.BaseHandle;
-using AcsSystem.APConfigHandle.ControlConfigHandle.DeviceData;
-using AcsSystem.APConfigHandle.ControlConfigHandle.EmployeeData;
-using AcsSystem.APConfigHandle.ControlConfigHandle.VisitorData;
-using AcsSystem.TcpBS;
-using AcsSystem.THB.Visitor.Handle;
 using System.Collections;
 
 namespace WebServer.FaceCallBack
@@ -16,7 +11,7 @@ namespace WebServer.FaceCallBack
             {
                 return null;
             }
-            Hashtable hashtable = AcsSystem.APExternal.JsonToModel<Hashtable>(json);
+            Hashtable hashtable = APExternal.JsonToModel<Hashtable>(json);
             Hashtable combox = new Hashtable();
             combox["ip"] = hashtable["ip"].ToString();
             combox["time"] = hashtable["time"].ToString();

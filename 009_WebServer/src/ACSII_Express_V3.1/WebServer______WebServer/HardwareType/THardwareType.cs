@@ -1,8 +1,6 @@
 using NorleVo;
 using AcsSystem;
 using AcsTcp;
-using APSDK.Model;
-using drasatec.cores.helpers;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +10,6 @@ using WebServer.BaseTask.CustomizedTask;
 using WebServer.CardEventRecord;
 using WebServer.Controller;
 using WebServer.ControllerDistribute;
-using WebServer.Tools;
 
 namespace WebServer
 {
@@ -1102,7 +1099,7 @@ namespace WebServer
 
         public virtual int InsertDoor(int hardwareid, Hashtable Controller, APControl aPControl)
         {
-            return WebServer.DAL.DALHardware.InsertDoor(hardwareid, Controller, aPControl);
+            return WebServer.DALHardware.InsertDoor(hardwareid, Controller, aPControl);
         }
         public virtual void BatchAddDoor(APControl hardware)
         {
@@ -1110,13 +1107,13 @@ namespace WebServer
         }
         public virtual void UpdateDoor(Hashtable Door, int doorid, string DoorName)
         {
-            WebServer.DAL.DALHardware.UpdateDoor(Door);
+            WebServer.DALHardware.UpdateDoor(Door);
         }
 
         public virtual string GetDoor(Hashtable data)
         {
             string layoutId = APExternal.ToString(data["DoorID"], "");
-            return APExternal.Encode(DAL.DALHardware.GetDoor(layoutId));
+            return APExternal.Encode(DALHardware.GetDoor(layoutId));
         }
 
         public virtual string GetDoorName(string p, int Reader = 0)

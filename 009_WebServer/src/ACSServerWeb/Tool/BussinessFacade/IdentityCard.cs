@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using WebServer.TB;
-using static WebServer.TDoor;
 
 namespace WebServer
 {

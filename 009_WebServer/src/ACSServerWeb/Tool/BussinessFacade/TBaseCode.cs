@@ -1,5 +1,4 @@
 using AcsSystem.APConfigHandle;
-using AcsSystem.ExternalSDK;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,9 +7,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using WebServer.ExternalData;
-using WebServer.TB;
-using static AcsSystem.APConfigHandle.GlobalAPConfigCollection;
-using static WebServer.TDoor;
 
 namespace WebServer
 {

@@ -1,9 +1,5 @@
 using AcsSystem;
-using APPCSANDPR.models;
 using AuthenticationProgram;
-using PalmVeinLib.CloudIter;
-using PalmVeinLib.Service;
-using PalmVeinLib.widget;
 using SuperSocket.SocketBase;
 using SuperSocket.SocketBase.Command;
 using SuperSocket.SocketBase.Config;
@@ -11,7 +7,6 @@ using SuperSocket.SocketBase.Logging;
 using SuperSocket.SocketBase.Protocol;
 using SuperWebSocket;
 using SuperWebSocket.Command;
-using SysModel;
 using System.Collections.Concurrent;
 using System.Security.Policy;
 using System.Web.Script.Serialization;

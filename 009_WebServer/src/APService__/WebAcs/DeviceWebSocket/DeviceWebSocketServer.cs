@@ -7,10 +7,6 @@ using SuperWebSocket;
 using SuperSocket.SocketBase.Logging;
 using SuperSocket.SocketBase.Protocol;
 using SuperSocket.SocketBase.Command;
-using APPCSANDPR.models;
-using PalmVeinLib.CloudIter;
-using PalmVeinLib.Service;
-using PalmVeinLib.widget;
 using AuthenticationProgram;
 using System.Web.Script.Serialization;
 

@@ -1,18 +1,11 @@
 using AcsLanguage;
 using AcsSystem;
-using AcsSystem.Model;
-using AcsSystem.Model.FsinSelModel;
-using FSEventLib.Dal;
-using FSEventLib.Model;
-using FSEventLib.Model.FsinSelModel;
-using HS.DALEngine;
 using System;
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
-using static AcsLanguage.Language;
 
 namespace WebServer
 {

@@ -6,7 +6,6 @@ using System.Data;
 using System.Linq;
 using WebServer.DAL;
 using WebServer.Map.MapItem.NewCountLabel.Model;
-using WebServer.Map.MapItem.SysTime;
 
 namespace WebServer.Map.MapItem.NewCountLabel
 {

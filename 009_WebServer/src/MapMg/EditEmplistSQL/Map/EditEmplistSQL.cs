@@ -147,7 +147,7 @@ namespace WebServer.Map
                 DataTable dt = taskList[guid] as DataTable;
                 if (dt != null)
                 {
-                    bool b = NorleVo.DBSys.SqlBulkCopyByDatatable("TMapCountTemp", dt);
+                    bool b = DBSys.SqlBulkCopyByDatatable("TMapCountTemp", dt);
                     if (!b)
                     {
                         WebServerLog.SetLog("EditEmplistSQL.Save:拷贝失败");
@@ -178,7 +178,7 @@ namespace WebServer.Map
                     }
                     sql.Append(")");
 
-                    var b = NorleVo.DBSys.Execute(sql.ToString());
+                    var b = DBSys.Execute(sql.ToString());
                     if (!b)
                     {
                         WebServerLog.SetLog("EditEmplistSQL.Save:删除失败" + sql);
@@ -211,7 +211,7 @@ namespace WebServer.Map
                         i++;
                         if (i == 10)
                         {
-                            var b = NorleVo.DBSys.Execute(sb.ToString());
+                            var b = DBSys.Execute(sb.ToString());
                             if (!b)
                             {
                                 WebServerLog.SetLog("EditEmplistSQL.Save:更新失败");
@@ -222,7 +222,7 @@ namespace WebServer.Map
                     }
                     if (sb.ToString().Length > 0)
                     {
-                        var b = NorleVo.DBSys.Execute(sb.ToString());
+                        var b = DBSys.Execute(sb.ToString());
                         if (!b)
                         {
                             WebServerLog.SetLog("EditEmplistSQL.Save:更新失败");

@@ -183,19 +183,19 @@ namespace WebServer.Map
                                 sbc++;
                                 if (sbc == 10)
                                 {
-                                    b = NorleVo.DBSys.Execute(sb.ToString());
+                                    b = DBSys.Execute(sb.ToString());
                                     sbc = 0;
                                     sb.Clear();
                                 }
                             }
                             if (sbc > 0)
                             {
-                                b = NorleVo.DBSys.Execute(sb.ToString());
+                                b = DBSys.Execute(sb.ToString());
                             }
                         }
                         else
                         {
-                            b = NorleVo.DBSys.Execute(sbstring);
+                            b = DBSys.Execute(sbstring);
                         }
 
                         if (!b)
@@ -233,19 +233,19 @@ namespace WebServer.Map
                                 sbc++;
                                 if (sbc == 10)
                                 {
-                                    b = NorleVo.DBSys.Execute(sb.ToString());
+                                    b = DBSys.Execute(sb.ToString());
                                     sbc = 0;
                                     sb.Clear();
                                 }
                             }
                             if (sbc > 0)
                             {
-                                b = NorleVo.DBSys.Execute(sb.ToString());
+                                b = DBSys.Execute(sb.ToString());
                             }
                         }
                         else
                         {
-                            b = NorleVo.DBSys.Execute(sbstring);
+                            b = DBSys.Execute(sbstring);
                         }
 
                         if (!b)
@@ -312,7 +312,7 @@ namespace WebServer.Map
             }
 
             var sql = "SELECT * FROM (select a.* from TEvent a WHERE a.EventTime > '" + DateTime.Now.ToString(AcsTime.TimeShortFormat) + " 00:00:00' AND a.EmployeeID<>0 \r\nAND not exists(select 1 from TEvent b where b.EmployeeID=a.EmployeeID and b.EventTime>a.EventTime))c LEFT JOIN TEmployee t ON t.EmployeeID=c.EmployeeID WHERE c.Reader=0" + strWhere;
-            var dt = NorleVo.DBSys.QueryDataTable(sql);
+            var dt = DBSys.QueryDataTable(sql);
             if (dt != null)
             {
                 foreach (DataRow dr in dt.Rows)

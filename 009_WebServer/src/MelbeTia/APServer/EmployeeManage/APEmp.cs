@@ -12,7 +12,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Caching;
 using System.Windows.Forms;
-using WebServer.MemoryTBHandle;
+using static WebServer.MemoryTBHandle;
 using WebServer.ControllerDistribute;
 using AcsLanguage;
 using WebServer.BaseTask.CustomizedTask.EmpUpdate;

@@ -7,8 +7,6 @@ using System.Collections;
 using System.Configuration;
 using System.Text;
 using System.Threading;
-using ThoughtWorks.QRCode.Codec;
-using ThoughtWorks.QRCode.Codec.Data;
 
 namespace WebServer
 {
@@ -295,7 +293,7 @@ namespace WebServer
             }
             catch (Exception exx)
             {
-                FaceLog.SetLog("AddCard:" + exx.Message);
+                LJFace.FaceLog.SetLog("AddCard:" + exx.Message);
                 this.Suspend = false;
                 return true;
             }

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Text;
 using WebServer.Controller;
 using WebServer.ControllerDistribute.Model;
-using WebServer.Net;
 
 namespace WebServer
 {

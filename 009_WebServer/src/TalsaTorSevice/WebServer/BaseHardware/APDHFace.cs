@@ -1,13 +1,10 @@
 using LJFace;
-using LJFace.Base;
 using System;
 using System.Collections;
 using System.Text;
 using WebServer.Controller;
 using WebServer.ControllerDistribute.Model;
 using WebServer.Face;
-using WebServer.Face.BioStarAPI;
-using WebServer.Net;
 
 namespace WebServer
 {

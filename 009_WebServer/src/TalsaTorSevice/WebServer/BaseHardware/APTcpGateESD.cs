@@ -1,5 +1,3 @@
-using RALTALIA;
-using WebServer.Net;
 
 namespace WebServer
 {

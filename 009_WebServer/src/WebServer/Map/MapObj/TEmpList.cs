@@ -1,6 +1,5 @@
 using System;
 using SuperWebSocket;
-using DbOpetion;
 using AcsSystem;
 using System.Collections;
 using Newtonsoft.Json;

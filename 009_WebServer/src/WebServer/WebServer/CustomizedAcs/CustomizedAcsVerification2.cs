@@ -1,7 +1,6 @@
 using AcsSystem;
 using System.Web;
 using WebServer.BaseTask.CustomizedTask;
-using WebServer.BaseTask.TimeAttTask;
 using WebServer.DAL;
 using WebServer.HttpCard.Model;
 

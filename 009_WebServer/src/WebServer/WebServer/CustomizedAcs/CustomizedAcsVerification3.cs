@@ -2,7 +2,6 @@ using AcsSystem;
 using System.Collections;
 using System.Web;
 using WebServer.BaseTask.CustomizedTask;
-using WebServer.BaseTask.TimeAttTask;
 using WebServer.DAL;
 using WebServer.HttpCard.Model;
 

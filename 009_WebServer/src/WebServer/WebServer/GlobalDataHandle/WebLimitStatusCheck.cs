@@ -1,6 +1,5 @@
 using AcsSystem;
 using System;
-using WebServer.BaseTask.EmpFace;
 using WebServer.DAL;
 using WebServer.FaceCallBack;
 using WebServer.HttpCard.Model;

@@ -1,4 +1,3 @@
-using ACSXSDK;
 using System;
 using System.Collections;
 using System.Collections.Generic;

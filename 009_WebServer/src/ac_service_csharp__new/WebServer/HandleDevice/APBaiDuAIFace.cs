@@ -1,5 +1,4 @@
 using AcsTcp;
-using AcsTcp.TWEventArgs;
 using AcsSystem;
 using WebServer.FaceHandle.HttpCard;
 using WebServer.FaceHandle.HttpCard.BaiDuFace;

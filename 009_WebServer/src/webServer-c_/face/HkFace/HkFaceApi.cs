@@ -1,6 +1,4 @@
 using ACSHKFACE;
-using APDevice.EventPool;
-using APDevice.Mediator;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using AcsSystem;
-using APTcpCloudB;
+using static WebServer.APTcpCloudB;
 using System;
 using System.Text;
 

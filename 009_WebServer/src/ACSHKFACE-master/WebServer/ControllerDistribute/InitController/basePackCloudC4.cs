@@ -1,4 +1,4 @@
-using APTcpCloudB;
+using static WebServer.APTcpCloudB;
 
 namespace WebServer
 {

@@ -1,12 +1,7 @@
 using System;
 using System.Collections;  
-using AcsSystem.AcsRec;
 using AcsSystem;
 using NorleVo;
-using AcsSystem.AcsAlarm;
-using AcsSystem.AcsEmp;
-using WebServer.Lib1;
-using CommonTools;
 
 namespace WebServer
 {

@@ -8,7 +8,6 @@ using System.Security.Cryptography;
 using AcsLanguage;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
-using AcsSystem.Model;
 
 namespace AcsBS
 {

@@ -1,8 +1,4 @@
 using APBase;
-using APBLL.APControl;
-using APBLL.APDoor;
-using APBLL.APEmployee;
-using APBLL.APEmrollInfo;
 using AcsSystem;
 using System;
 using System.Collections;

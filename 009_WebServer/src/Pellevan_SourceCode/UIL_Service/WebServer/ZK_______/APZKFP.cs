@@ -11,8 +11,6 @@ using System.Configuration;
 using System.Text;
 using System.Threading;
 using WebServer.ControllerDistribute.Model;
-using WebServer.ControllerDistribute.OnLine;
-using WebServer.ControllerDistribute.SendCmd;
 using WebServer.FaceCallBack;
 namespace WebServer
 {

@@ -1,4 +1,3 @@
-using WebServer.Net;
 
 namespace WebServer
 {

@@ -6,9 +6,7 @@ using System.Net.Security;
 using System.Text;
 using System.Security.Cryptography.X509Certificates;
 using static WebServer.HttpCard.BaseHandle.CardDataUnpack.DZQRCodeHandle;
-using AcsSoft;
 using Logger;
-using AcsTable;
 using System.Collections;
 using System.Web;
 

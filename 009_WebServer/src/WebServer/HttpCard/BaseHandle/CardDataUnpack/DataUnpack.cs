@@ -7,7 +7,6 @@ using WebServer.HttpCard.Acs;
 using WebServer.HttpCard.BaseHandle;
 using WebServer.HttpCard.FaceHandle;
 using WebServer.HttpCard.Model;
-using WebServer.WXApplet;
 
 namespace WebServer.HttpCard.BaseHandle.CardDataUnpack
 {

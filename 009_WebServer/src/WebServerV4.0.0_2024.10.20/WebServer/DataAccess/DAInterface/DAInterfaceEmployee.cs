@@ -128,7 +128,7 @@ namespace UploadEvent
                 if (Rows == 1)
                 {
                     MemoryTBHandle.VEmployee.Add(m.EmpID);
-                    ControllerDistribute.ControllerAddDistribute.AddEmployeeDistribute(m.EmpID);
+                    WebServer.ControllerDistribute.ControllerAddDistribute.AddEmployeeDistribute(m.EmpID);
                 }
                 return Rows;
             }
@@ -199,7 +199,7 @@ namespace UploadEvent
                 if (Rows == 1)
                 {
                     MemoryTBHandle.VEmployee.Add(m.EmpID);
-                    ControllerDistribute.ControllerAddDistribute.AddEmployeeDistribute(m.EmpID);
+                    WebServer.ControllerDistribute.ControllerAddDistribute.AddEmployeeDistribute(m.EmpID);
                 }
                 return Rows;
             }
@@ -273,7 +273,7 @@ namespace UploadEvent
                 if (Rows == 1)
                 {
                     MemoryTBHandle.VEmployee.Add(m.EmpID);
-                    ControllerDistribute.ControllerAddDistribute.AddEmployeeDistribute(m.EmpID);
+                    WebServer.ControllerDistribute.ControllerAddDistribute.AddEmployeeDistribute(m.EmpID);
                 }
                 return Rows;
             }
@@ -327,7 +327,7 @@ namespace UploadEvent
                 int Rows = SQLHelper.ExecuteSql(sql, para) > 0 ? 1 : 0;
                 if (Rows > 0)
                 {
-                    ControllerDistribute.ControllerAddDistribute.AddEmployeeDistribute(EmployeeID.ToString());
+                    WebServer.ControllerDistribute.ControllerAddDistribute.AddEmployeeDistribute(EmployeeID.ToString());
 
                     MemoryTBHandle.VEmployee.Add(EmpID);
                 }

@@ -1,4 +1,3 @@
-using NorleVo.DALControl;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;
@@ -12,7 +11,6 @@ using WebServer.ControllerDistribute;
 using WebServer.ControllerDistribute.Model;
 using WebServer.Controller;
 using WebServer.KsFace;
-using WebServer.KsFace.Model;
 
 namespace WebServer
 {

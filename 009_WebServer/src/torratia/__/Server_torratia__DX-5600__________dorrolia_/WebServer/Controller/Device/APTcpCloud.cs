@@ -1,7 +1,3 @@
-using NorleVo.DALCardEvent;
-using NorleVo.DALControl;
-using NorleVo.DALFirmware;
-using NorleVo.DALTaskQueue;
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using AcsLanguage;
 using AcsSystem;
-using AcsSystem.Common;
 using WebServer.ControllerDistribute.Model;
 using System.Collections;
 using AP_FaceDemo.Model;
