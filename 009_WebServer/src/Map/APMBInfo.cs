@@ -110,7 +110,7 @@ namespace WebServer
                 APWelsaRiaRun WelsaRiaSms = (APWelsaRiaRun)MapItemObj.m_data.APObject;
                 return Start(WelsaRiaSms, ref result);
             }
-            return true;
+            return false;
         }
 
         bool Start(APWelsaRiaRun sms, ref string result)

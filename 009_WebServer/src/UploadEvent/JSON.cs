@@ -56,6 +56,14 @@ namespace UploadEvent
         }
 
         /// <summary>
+        /// JSON 转模型（t 只用于推断类型），失败时为 default(T)
+        /// </summary>
+        public static T JsonToModel<T>(T t, string json)
+        {
+            return APJson.JsonToModel<T>(json);
+        }
+
+        /// <summary>
         /// 模型转JSON
         /// </summary>
         public static string ModelToJson(object o)

@@ -15,10 +15,26 @@ namespace WebServer
     /// </summary>
     public static class APExternal
     {
+        static TDataBase dataBase;
+        static readonly object dataBaseLock = new object();
+
         /// <summary>
-        /// 数据库操作对象（Mediator 挂 build_event 以推送建库进度）
+        /// 数据库操作对象（Mediator 挂 build_event 以推送建库进度）；首次使用时建立，读取连接字符串 "SQL"
         /// </summary>
-        public static TDataBase APDataBase = new TDataBase();
+        public static TDataBase APDataBase
+        {
+            get
+            {
+                if (dataBase == null)
+                {
+                    lock (dataBaseLock)
+                    {
+                        if (dataBase == null) dataBase = new TDataBase();
+                    }
+                }
+                return dataBase;
+            }
+        }
 
         #region 转换
         /// <summary>

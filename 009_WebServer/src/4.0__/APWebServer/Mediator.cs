@@ -28,6 +28,7 @@ namespace WebServer
             {
 
                 
+                WebSocketHandle.Start();
                 APExternal.Debug("Mediator", "Server", "Init", "Init WebSocket finish");
                 code = new APCode(this);
                 

@@ -103,7 +103,7 @@ namespace WebServer
                 if (dtDoor.Count > 0)
                 {
                     APControl c= mediator.GetControlByID(APExternal.ToString(dtDoor["ControlID"], ""));
-                    ht["DoorName"] = ((ITcpCmd)c.hardwareType).GetDoorName(APExternal.ToString(dtDoor["DoorName"], ""), 0);
+                    ht["DoorName"] = c == null || !(c.hardwareType is ITcpCmd) ? dtDoor["DoorName"] : ((ITcpCmd)c.hardwareType).GetDoorName(APExternal.ToString(dtDoor["DoorName"], ""), 0);
                     tp["MapString"] = APExternal.Encode(ht);
                 }
                 return tp;

@@ -33,7 +33,7 @@ namespace WebServer
             if (!isTesting)
             {
                 isTesting = true;
-                MapItem.MapCountTempCorrect.AddTask(m_data);
+                Map.MapItem.MapCountTempCorrect.AddTask(m_data);
                 System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(TestingTask));
             }
         }
@@ -87,7 +87,7 @@ namespace WebServer
             }
             else
             {
-                MapItem.MapCountTempCorrect.DeleteTask(m_data.id);
+                Map.MapItem.MapCountTempCorrect.DeleteTask(m_data.id);
             }
         }
 

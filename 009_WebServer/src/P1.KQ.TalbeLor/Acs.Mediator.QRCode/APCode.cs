@@ -7,7 +7,7 @@ using System.Data.SqlClient;
 
 namespace WebServer
 {
-    public delegate void AddEventShow(string content);
+    public delegate void AddEventShow(REvent content);
 
     public class APCode : IAPCode
     {

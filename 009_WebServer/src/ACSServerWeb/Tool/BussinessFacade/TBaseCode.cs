@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using WebServer.ExternalData;
+using static WebServer.TDoor;
 
 namespace WebServer
 {

@@ -11,7 +11,7 @@ namespace WebServer.GlobalData2
 {
     public class EmpPhoto
     {
-        private static string EmpPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData\\EmpPhoto\\";
+        private static string EmpPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData/EmpPhoto/";
 
         private string GetEmpPhotoPath(string likeWhere, ref string photoName)
         {
@@ -34,7 +34,7 @@ namespace WebServer.GlobalData2
                     {
                         return "";
                     }
-                    path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData\\EmpPhoto\\" + PhotoName;
+                    path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData/EmpPhoto/" + PhotoName;
                 }
                 return path;
             }
@@ -294,7 +294,7 @@ namespace WebServer.GlobalData2
                         }
                     }
                 }
-                string imgDirectory =string.Format("{0}{1}",AppDomain.CurrentDomain.BaseDirectory, "ProjectData\\EmpPhoto\\");
+                string imgDirectory =string.Format("{0}{1}",AppDomain.CurrentDomain.BaseDirectory, "ProjectData/EmpPhoto/");
                 string tempName = imgDirectory + "model.jpg";
                 string Name = imgDirectory + EmpidFileName + ".jpg";
 
