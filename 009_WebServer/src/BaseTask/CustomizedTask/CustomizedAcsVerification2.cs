@@ -277,7 +277,7 @@ namespace WebServer.BaseTask.CustomizedTask
                 string iniPath = AppDomain.CurrentDomain.BaseDirectory + "INI\\CustomizedAcsVerification2Task.ini";
                 if (File.Exists(iniPath))
                 {
-                    IniFiles mf = new IniFiles(iniPath);
+                    TALSATOR.IniHandle mf = new TALSATOR.IniHandle(iniPath);
                     string section = "base";
                     int groups = APExternal.ToInt(mf.IniReadValue(section, "groups"), 10);
                     for (int i = 1; i <= groups; i++)

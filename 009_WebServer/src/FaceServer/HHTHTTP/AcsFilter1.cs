@@ -32,7 +32,7 @@ namespace WebServer
             {
                 string filepathnew = System.AppDomain.CurrentDomain.BaseDirectory + "INI\\AcsFilter1.ini";
 
-                IniFiles file = new IniFiles(filepathnew);
+                TALSATOR.IniHandle file = new TALSATOR.IniHandle(filepathnew);
 
                 string sectionName = "base";
                 SetcontrollerSerial(controller1Serial, file.IniReadValue(sectionName, "Door1"));

@@ -24,7 +24,7 @@ namespace WebServer.BaseTask
                 string FilePath = AppDomain.CurrentDomain.BaseDirectory + "INI\\CH_AutomaticLogOutTask.ini";
                 if (File.Exists(FilePath))
                 {
-                    IniFiles iniFile = new IniFiles(FilePath);
+                    TALSATOR.IniHandle iniFile = new TALSATOR.IniHandle(FilePath);
                     string sec = "base";
                     string IsOpen = APExternal.ToString(iniFile.IniReadValue(sec, "IsOpen"), "");
                     SyncTime = APExternal.ToString(iniFile.IniReadValue(sec, "SyncTime"), "");

@@ -28,7 +28,7 @@ namespace WebServer.Controller
                 string fileName = path +"INI\\CustomizedAreaAlarm2.ini";
                 if (File.Exists(fileName))
                 {
-                    IniFiles iniFiles = new IniFiles(fileName);
+                    TALSATOR.IniHandle iniFiles = new TALSATOR.IniHandle(fileName);
                     string session = "base";
                     int count = 3;
                     for (int i = 1; i <= count; i++)

@@ -108,7 +108,7 @@ namespace WebServer
         TAP_Lift = 5,
         TAP_Http = 16,
         TAP_Gate = 36,
-        TAP_CloudB = 37,
+        TAP_CloudC = 37,
         TAP_HqFace = 38,
         TAP_CloudC2Door = 52,
         TAP_CloudC4Door = 53,

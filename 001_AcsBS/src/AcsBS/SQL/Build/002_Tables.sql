@@ -624,7 +624,10 @@ CREATE TABLE [dbo].[TUserMap] (
   [Filter] nvarchar(max) NULL,
   [Result] nvarchar(max) NULL,
   [ResultTime] datetime NULL,
-  [Image] nvarchar(max) NULL
+  [Image] nvarchar(max) NULL,
+  [ZIndex] int NULL DEFAULT(0),
+  [ShareUser] nvarchar(max) NULL DEFAULT(''),
+  [UpdateStamp] nvarchar(50) NULL
 )
 GO
 -- People currently counted by a map item.

@@ -64,7 +64,7 @@ namespace WebServer
             }
             catch
             {
-                throw new ArgumentNullException("Create Socket is null", modelname);
+                throw new ArgumentNullException(modelname, "Create Socket is null");
             }
         }
 
@@ -200,7 +200,7 @@ namespace WebServer
 
                 if (buff[iTmpRecvLen - 1] == 3 && pack.CheckSum(buff, iTmpRecvLen))
                 {
-                    EventHandler(Serial, buff, len, remoteip, controllerTCPChanne);
+                    EventHandler(Serial, buff, iTmpRecvLen, remoteip, controllerTCPChanne);
                 }
                 else
                 {
@@ -1073,6 +1073,7 @@ namespace WebServer
         {
             if (socket != null)
             {
+                byte cmd = TX.Length > 2 ? TX[2] : (byte)0;
                 if (GlobalAPConfig.TcpAes.DataModel.IsOpen == 1)
                 {
                     TX = GlobalData.dataEncryption.Encrypt(TX, GlobalAPConfig.TcpAes.DataModel.AesKey, TX.Length);
@@ -1085,7 +1086,6 @@ namespace WebServer
                 {
                     bool wait = true;
 
-                    byte cmd = TX[2];
                     if ((cmd >= 82 && cmd <= 86) || cmd == 88 || cmd == 89 || cmd == 231)
                         wait = false;
 

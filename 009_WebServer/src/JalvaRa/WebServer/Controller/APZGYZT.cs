@@ -2,7 +2,7 @@ using AcsSystem;
 using LJFace;
 using Newtonsoft.Json;
 using NPOI.Util;
-using SerialPortLib;
+using AcsTcp;
 using TALSATOR;
 using System;
 using System.Collections;

@@ -73,7 +73,7 @@ namespace WebServer.Map.MapItem.NewCountLabel
                         
                         nc.MapType = APExternal.ToString(dr["MapType"], "");
                         var map_size = APExternal.ToString(dr["MapSize"], "");
-                        nc.MapSize = APExternal.Decode(map_size) as MMapSize;
+                        nc.MapSize = APExternal.JsonToModel<MMapSize>(map_size);
                         var map_strings = APExternal.ToString(dr["MapString"], "");
                         nc.MapString = APExternal.JsonToModel<MMapString>(map_strings)  ;
                         nc.Filter = new MMapFilter();

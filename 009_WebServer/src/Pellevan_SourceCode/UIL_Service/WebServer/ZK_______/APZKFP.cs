@@ -2,7 +2,6 @@ using NorleVo;
 using AcsSystem;
 using AcsTcp;
 using CmdClass;
-using CmdClass.TCPBufAndStruct;
 using LJFace;
 using System;
 using System.Collections;
