@@ -8,6 +8,7 @@ namespace WebServer
 
         protected  int BufferTXLen = 2048;
         protected  int BufferCardsTXLen = (2048);
+        protected byte[] cardsBuffer;
         public virtual byte[] AckHeart(UInt32 indexCmd,UInt32 OEMCode, byte[] rec)
         {
             if(rec[0]!= 2)
@@ -113,7 +114,7 @@ namespace WebServer
             UInt32 TZ, byte Status,string Name,DateTime StartTime,DateTime enddatetime)
         {
             TCPDataHandle TxBuf = new TCPDataHandle();
-            byte[] buffer = new byte[BufferCardsTXLen];
+            if (CardofPack == 0 || cardsBuffer == null) cardsBuffer = new byte[BufferCardsTXLen]; byte[] buffer = cardsBuffer;
             buffer[2] = (byte)137;
             buffer[7] = Convert.ToByte(PackIndex + 1 & 0xFF);
             buffer[8] = Convert.ToByte((PackIndex + 1) >> 8);
@@ -136,7 +137,7 @@ namespace WebServer
         {
            
             TCPDataHandle TxBuf = new TCPDataHandle();
-            byte[] buffer = new byte[BufferCardsTXLen];
+            byte[] buffer = cardsBuffer ?? new byte[BufferCardsTXLen];
 
             TxBuf.BuildCS(ref DataLen, buffer);
             byte[] data = new byte[DataLen];
@@ -147,7 +148,7 @@ namespace WebServer
         public virtual void SendEmpTcpOne(ref UInt32 DataLen, string CardNo,string pin,UInt32 TZ1,byte Status,string Name,DateTime StartTime,DateTime enddatetime)
         {
             TCPDataHandle TxBuf = new TCPDataHandle();
-            byte[] buffer = new byte[BufferCardsTXLen];
+            byte[] buffer = cardsBuffer ?? new byte[BufferCardsTXLen];
 
 
             TxBuf.PutBufCard(CardNo, ref DataLen, buffer);
@@ -164,7 +165,7 @@ namespace WebServer
         {
 
             TCPDataHandle TxBuf = new TCPDataHandle();
-            byte[] buffer = new byte[BufferCardsTXLen];
+            byte[] buffer = cardsBuffer ?? new byte[BufferCardsTXLen];
             byte[] bufferTmp = new byte[BufferTXLen];//临时缓存
             TxBuf.PutBufCard(CardNo, ref DataLen, buffer);
             TxBuf.PutBufPin4(pin, ref DataLen, buffer);
@@ -174,8 +175,8 @@ namespace WebServer
             TxBuf.PutBuf(Convert.ToByte(TZ1 >> 8), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(Status), ref DataLen, buffer);
             TxBuf.PutBufDate(StartTime, ref DataLen, buffer);
-            TxBuf.PutBuf(Convert.ToByte(StartTime.Hour), ref DataLen, bufferTmp);
-            TxBuf.PutBuf(Convert.ToByte(StartTime.Minute), ref DataLen, bufferTmp);
+            TxBuf.PutBuf(Convert.ToByte(StartTime.Hour), ref DataLen, buffer);
+            TxBuf.PutBuf(Convert.ToByte(StartTime.Minute), ref DataLen, buffer);
             TxBuf.PutBufDate(enddatetime, ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(enddatetime.Hour), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(enddatetime.Minute), ref DataLen, buffer);

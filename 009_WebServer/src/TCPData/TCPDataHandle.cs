@@ -125,6 +125,14 @@ namespace WebServer
             PutBuf(Convert.ToByte(dt.Minute), ref len, buf);
         }
 
+        /// <summary>截止日期时间 + ESD 测试模式</summary>
+        public void PutTimeTcpESD(DateTime dt, ref UInt32 len, byte[] buf, int ESDMode)
+        {
+            PutBufDate(dt, ref len, buf);
+            PutBufHourMinute(dt, ref len, buf);
+            PutBuf(Convert.ToByte(ESDMode & 0xff), ref len, buf);
+        }
+
         public void AddTZ(byte[] TZ, byte count, ref UInt32 len, byte[] buf)
         {
             for (int i = 0; i < count; i++)

@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using WebServer.BaseTask.DAL;
-using WebServer.Communication;
 using WebServer.ExternalData;
 using WebServer.ExternalData.Model;
 
@@ -174,7 +173,7 @@ namespace WebServer.BaseTask.CustomizedTask
         /// <param name="intDoorIndex"></param>
         private void OpenDoor(int intDoorIndex = 0)
         {
-            WebServer.Communication.Mediator.GetMediator().OpenDoorLong(AlertDevice, "1", intDoorIndex);
+            WebServer.Mediator.GetMediator().OpenDoorLong(AlertDevice, "1", intDoorIndex);
         }
 
         /// <summary>
@@ -183,7 +182,7 @@ namespace WebServer.BaseTask.CustomizedTask
         /// <param name="intDoorIndex"></param>
         private void CloseDoor(int intDoorIndex = 0)
         {
-            WebServer.Communication.Mediator.GetMediator().CloseDoor(AlertDevice, "1", intDoorIndex);
+            WebServer.Mediator.GetMediator().CloseDoor(AlertDevice, "1", intDoorIndex);
         }
 
         /// <summary>
@@ -274,7 +273,7 @@ namespace WebServer.BaseTask.CustomizedTask
         {
             try
             {
-                string iniPath = AppDomain.CurrentDomain.BaseDirectory + "INI\\CustomizedAcsVerification2Task.ini";
+                string iniPath = AppDomain.CurrentDomain.BaseDirectory + "INI/CustomizedAcsVerification2Task.ini";
                 if (File.Exists(iniPath))
                 {
                     TALSATOR.IniHandle mf = new TALSATOR.IniHandle(iniPath);

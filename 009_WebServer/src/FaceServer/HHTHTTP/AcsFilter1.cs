@@ -30,7 +30,7 @@ namespace WebServer
         {
             try
             {
-                string filepathnew = System.AppDomain.CurrentDomain.BaseDirectory + "INI\\AcsFilter1.ini";
+                string filepathnew = System.AppDomain.CurrentDomain.BaseDirectory + "INI/AcsFilter1.ini";
 
                 TALSATOR.IniHandle file = new TALSATOR.IniHandle(filepathnew);
 

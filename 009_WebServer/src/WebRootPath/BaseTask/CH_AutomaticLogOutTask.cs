@@ -21,7 +21,7 @@ namespace WebServer.BaseTask
         {
             try
             {
-                string FilePath = AppDomain.CurrentDomain.BaseDirectory + "INI\\CH_AutomaticLogOutTask.ini";
+                string FilePath = AppDomain.CurrentDomain.BaseDirectory + "INI/CH_AutomaticLogOutTask.ini";
                 if (File.Exists(FilePath))
                 {
                     TALSATOR.IniHandle iniFile = new TALSATOR.IniHandle(FilePath);

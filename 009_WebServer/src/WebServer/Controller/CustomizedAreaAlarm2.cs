@@ -25,7 +25,7 @@ namespace WebServer.Controller
             try
             {
                 string path = AppDomain.CurrentDomain.BaseDirectory;
-                string fileName = path +"INI\\CustomizedAreaAlarm2.ini";
+                string fileName = path +"INI/CustomizedAreaAlarm2.ini";
                 if (File.Exists(fileName))
                 {
                     TALSATOR.IniHandle iniFiles = new TALSATOR.IniHandle(fileName);
