@@ -32,6 +32,32 @@ namespace TALSATOR
         }
 
         /// <summary>
+        /// 读取键值，文件、节或键不存在时返回 ""
+        /// </summary>
+        public string IniReadValue(string section, string key)
+        {
+            lock (olock)
+            {
+                if (!File.Exists(path)) return "";
+                bool inSection = false;
+                foreach (string raw in File.ReadAllLines(path))
+                {
+                    string l = raw.Trim();
+                    if (l.StartsWith("["))
+                    {
+                        inSection = l.Equals("[" + section + "]", StringComparison.OrdinalIgnoreCase);
+                        continue;
+                    }
+                    if (!inSection || l.StartsWith(";") || l.StartsWith("#")) continue;
+                    int eq = l.IndexOf('=');
+                    if (eq > 0 && l.Substring(0, eq).Trim().Equals(key, StringComparison.OrdinalIgnoreCase))
+                        return l.Substring(eq + 1).Trim();
+                }
+                return "";
+            }
+        }
+
+        /// <summary>
         /// 写入键值，节或键不存在时添加
         /// </summary>
         public void IniWriteValue(string section, string key, string value)

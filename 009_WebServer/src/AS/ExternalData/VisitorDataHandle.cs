@@ -109,7 +109,7 @@ namespace WebServer.ExternalData
             if (note1 != "") Mediator.GetMediator().SetEmpNote1(empID, note1);
             try
             {
-                DALVisitor.AddVisitor(new MVisitor
+                WebServer.DAL.DAVisitor.AddVisitor(new MVisitor
                 {
                     EmpID = empID,
                     Name = name,
