@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace UploadEvent
 {
     /// <summary>
@@ -27,7 +29,7 @@ namespace UploadEvent
         /// <summary>门禁权限组ID</summary>
         public string ACCESSID { get; set; } = "";
         /// <summary>权限组名称列表（SetBatchEmpAcs）</summary>
-        public string AcslistName { get; set; } = "";
+        public List<string> AcslistName { get; set; } = new List<string>();
         public string EmpEnable { get; set; } = "1";
         public string RegDate { get; set; } = "";
         public string EndDate { get; set; } = "";

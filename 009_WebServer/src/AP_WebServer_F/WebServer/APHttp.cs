@@ -1,6 +1,5 @@
 using AcsSystem;
 using AcsTcp;
-using Hardware;
 using System;
 using System.Configuration;
 using System.Net;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using WebServer.CardEventRecord.DAL;
+using WebServer.CardEventRecord.Model;
 namespace WebServer.CardEventRecord
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using AcsLanguage;
 using AcsSystem;
-using Model;
 using System.Timers;
 using WebServer.BaseTask.CustomizedTask.Alarm;
 using WebServer.CardEventRecord.DAL;

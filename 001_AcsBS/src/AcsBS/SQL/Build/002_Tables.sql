@@ -1000,3 +1000,16 @@ CREATE TABLE [dbo].[TKQInfo] (
   [Note] nvarchar(500) NULL
 )
 GO
+-- Video devices (cameras) for event snapshots (VideoType 0 Hikvision, 1 Dahua).
+CREATE TABLE [dbo].[TVideo] (
+  [VideoID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+  [VideoName] nvarchar(100) NULL DEFAULT(''),
+  [VideoType] int NULL DEFAULT(0),
+  [IP] nvarchar(50) NULL DEFAULT(''),
+  [Port] int NULL DEFAULT(8000),
+  [UserName] nvarchar(50) NULL DEFAULT(''),
+  [Password] nvarchar(50) NULL DEFAULT(''),
+  [Enable] bit NULL DEFAULT(1),
+  [Note] nvarchar(200) NULL DEFAULT('')
+)
+GO

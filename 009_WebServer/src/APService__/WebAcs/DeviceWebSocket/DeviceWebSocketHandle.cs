@@ -1,5 +1,4 @@
 using AcsSystem;
-using AuthenticationProgram;
 using SuperSocket.SocketBase;
 using SuperSocket.SocketBase.Command;
 using SuperSocket.SocketBase.Config;

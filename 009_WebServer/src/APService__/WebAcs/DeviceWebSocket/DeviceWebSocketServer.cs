@@ -7,7 +7,6 @@ using SuperWebSocket;
 using SuperSocket.SocketBase.Logging;
 using SuperSocket.SocketBase.Protocol;
 using SuperSocket.SocketBase.Command;
-using AuthenticationProgram;
 using System.Web.Script.Serialization;
 
 namespace DeviceWebSocket

@@ -1,5 +1,4 @@
 using NorleVo;
-using Hardware;
 using Logger;
 
 namespace WebServer

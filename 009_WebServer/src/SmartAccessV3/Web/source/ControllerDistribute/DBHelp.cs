@@ -5,7 +5,6 @@ using System.Data.OleDb;
 using AcsSystem;
 using NorleVo;
 using System.Data.SqlClient;
-using Config;
 
 namespace WebServer.ControllerDistribute
 {
