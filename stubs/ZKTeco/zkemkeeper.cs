@@ -49,8 +49,29 @@ namespace zkemkeeper
         }
     }
 
+    public delegate void _IZKEMEvents_OnAttTransactionExEventHandler(string EnrollNumber, int IsInValid, int AttState, int VerifyMethod,
+        int Year, int Month, int Day, int Hour, int Minute, int Second, int WorkCode);
+
     public class CZKEMClass
     {
+        /// <summary>Real-time verification records, raised by the terminal once RegEvent asked for them.</summary>
+        public event _IZKEMEvents_OnAttTransactionExEventHandler OnAttTransactionEx;
+        private int eventMask;
+
+        public bool RegEvent(int dwMachineNumber, int EventMask)
+        {
+            if (!Connected()) return false;
+            eventMask = EventMask;
+            return true;
+        }
+
+        /// <summary>The terminal side: a person verified at the device (card, face, fingerprint).</summary>
+        public void RaiseAttTransaction(string enrollNumber, int verifyMethod, DateTime time)
+        {
+            if ((eventMask & 1) != 0 && OnAttTransactionEx != null)
+                OnAttTransactionEx(enrollNumber, 0, 0, verifyMethod, time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second, 0);
+        }
+
         private ZKDevice device;
         private int commPassword;
         private int lastError;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using AcsSystem;
 using System.Threading;
 using WebServer;
-using WebServer.UploadEvent.InterfaceData;
 
 namespace UploadEvent
 {

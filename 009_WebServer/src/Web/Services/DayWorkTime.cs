@@ -240,7 +240,7 @@ namespace WebServer
         private void Buildsql(ref string sql, string vFrmDate, string vToDate, string userid, string key, int EmployeeID, int DeptID, int JobID, int AreaID = 0)
         {
 
-            string userTFilter = mediator.GetFilter(userid, "RWorktime");
+            string userTFilter = mediator.GetFilter(userid, "RWorktime", "");
             string EmpFilter = APSystem.GetSelctInStr(mediator.GetFieldFilter(userTFilter, "Emp")); ;
             string ControlFilter = APSystem.GetSelctInStr(mediator.GetFieldFilter(userTFilter, "Control"));
             string DeptFilter = APSystem.GetSelctInStr(mediator.GetFieldFilter(userTFilter, "Dept"));

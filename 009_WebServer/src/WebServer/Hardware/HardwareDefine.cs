@@ -259,7 +259,7 @@ namespace WebServer
         public string AreaName;
         public string First = "";
         public string Last = "";
-        public string Sex;
+        public bool Sex;
         public string RecStr;
         public int worktime;
         public int Times;

@@ -1,5 +1,4 @@
 using AcsSystem.APConfigHandle.BaseHandle;
-using AcsSystem.DiagnoseSystem.DataModelHandle;
 using System;
 using System.Collections;
 using System.Collections.Generic;
