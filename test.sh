@@ -5,9 +5,10 @@ set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build Acs.sln -c Release -v q -nologo || { echo "0 passed, 1 failed"; exit 1; }
 dotnet build stubs/SqlServer -c Release -v q -nologo || { echo "0 passed, 1 failed"; exit 1; }
-# the SQL Server stand-in on 127.0.0.1:14330 with the product's schema (tests/App.config points "SQL" at it)
+# the SQL Server stand-in on 127.0.0.1:14330 (SQLPORT to change it) with the product's schema (tests/App.config points "SQL" at it)
+sqlport=${SQLPORT:-14330}
 sqllog=$(mktemp)
-dotnet stubs/SqlServer/bin/Release/net10.0/SqlServer.dll 14330 001_AcsBS/src/AcsBS/SQL/Build > "$sqllog" 2>&1 &
+dotnet stubs/SqlServer/bin/Release/net10.0/SqlServer.dll $sqlport 001_AcsBS/src/AcsBS/SQL/Build > "$sqllog" 2>&1 &
 sqlpid=$!
 trap 'kill $sqlpid 2>/dev/null' EXIT
 for i in $(seq 1 100); do grep -q "listening on" "$sqllog" && break; sleep 0.2; done
@@ -16,7 +17,7 @@ grep -q "listening on" "$sqllog" || { cat "$sqllog"; echo "0 passed, 1 failed"; 
 # (ACS_OBJ, if set, is where Directory.Build.props put bin/; arguments go to the runner, e.g. -class Tests.BaseLibsTests)
 bin=${ACS_OBJ:+$ACS_OBJ/bin/tests/Release}; bin=${bin:-tests/bin/Release}
 cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/* "$bin/"
-cp "$bin/tests.dll.config" "$bin/xunit.console.exe.config"
+sed "s/127.0.0.1,14330/127.0.0.1,$sqlport/" "$bin/tests.dll.config" > "$bin/xunit.console.exe.config"
 mkdir -p "$bin/Log"
 out=$(mktemp)
 (cd "$bin" && mono xunit.console.exe tests.dll -noshadow -noappdomain -parallel none "$@") 2>&1 | tee "$out"
