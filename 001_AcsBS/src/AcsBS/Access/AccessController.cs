@@ -3,13 +3,9 @@ using WebServer;
 using WebServer.MemoryTable;
 using WebServer.Controller;
 using WebServer.Controller.CloudHttp;
-using WebServer.Controller.Http;
-using WebServer.Controller.OnLicence;
-using WebServer.Controller.Tcp;
 using WebServer.DAL;
 using System.Net.NetworkInformation;
 using AcsSystem;
-using AcsSystem.Settings;
 using System.Web.Script.Serialization;
 using System.Web.Mvc;
 

@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.Mvc;
 
 using AcsSystem;
-using AcsSystem.Settings;
 using WebServer.Controller.CloudHttp;
 using WebServer.DAL;
 using WebServer.MemoryTable;

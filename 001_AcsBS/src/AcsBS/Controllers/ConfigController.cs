@@ -1,7 +1,4 @@
 using AcsSystem;
-using AcsSystem.APCard;
-using AcsSystem.APConfigHandle.Model;
-using AcsSystem.AutomaticControl;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,6 +13,7 @@ using System.Web.Mvc;
 using System.Text.RegularExpressions;
 using AcsBS.BLL;
 using WebServer;
+using ExternalData = WebServer.ExternalData;
 namespace AcsBS.Controllers
 {
     [ValidateInput(false)]
@@ -1095,7 +1093,7 @@ namespace AcsBS.Controllers
             if (!String.IsNullOrEmpty(data))
             {
                 Int32 id = 0;
-                Response.Write(UploadEvent.DAUpload.UpdateUploadConfigDetailed(data, out id));
+                Response.Write(UploadEvent.DAUpload.UpdateUploadConfigDetailed(data, ref id));
                 UploadEvent.UploadManager.SetConfig(id);
             }
         }

@@ -194,13 +194,13 @@ namespace AcsBS.Controllers
             {
                 pageSize = 5000;
             }
-            var json = daHardware.SearchsPage(LoginUserID, Request["AreaSel"], Request["key"], Request["pageIndex"], pageSize, Request["sortField"], Request["sortOrder"],true);
+            var json = daHardware.SearchsPage(LoginUserID, Request["AreaSel"], Request["key"], Request["pageIndex"], pageSize, Request["sortField"], Request["sortOrder"],true, false, false);
             if (type == "1")
             {
                 string Excel = Request["Excel"];
                 var dt = APExternal.ToHashtable(json);
                 ArrayList list = (ArrayList)dt["data"];
-                var exportExcel = new BLL.BLLImportExcel.ControllerListExportExcel();
+                var exportExcel = new AcsBS.BLL.BLLImportExcel.ControllerListExportExcel();
                 exportExcel.ExportExcel(Response, list, Excel);
             }
             else
@@ -216,7 +216,7 @@ namespace AcsBS.Controllers
             {
                 pageSize = Request["pageSize"];
             }
-            Hashtable ht = daHardware.SearchsDT(LoginUserID, Request["AreaSel"], Request["key"], Request["pageIndex"], pageSize, Request["sortField"], Request["sortOrder"],true);
+            Hashtable ht = daHardware.SearchsDT(LoginUserID, Request["AreaSel"], Request["key"], Request["pageIndex"], pageSize, Request["sortField"], Request["sortOrder"],true, false, false);
             if (string.IsNullOrEmpty(Request["type"]))
             {
                 DataTable dt =  ht["data"] as DataTable;
@@ -475,7 +475,7 @@ namespace AcsBS.Controllers
             int DoorID = APExternal.ToInt(Request["DoorID"], 0);
             int otype = APExternal.ToInt(Request["otype"],0);
             string key = APExternal.ToString(Request["key"],"");
-            DataTable table = new BLL.BLLDoorEmp().QueryDoorEmpList(DoorID, key);
+            DataTable table = new WebServer.BLL.BLLDoorEmp().QueryDoorEmpList(DoorID, key);
             if (otype == 1)
             { //导出Excel
                 ArrayList list = APExternal.DataTableToListHashtable2(table);

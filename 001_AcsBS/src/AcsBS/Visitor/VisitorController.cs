@@ -7,12 +7,8 @@ using WebServer;
 using WebServer.MemoryTable;
 using WebServer.Controller;
 using WebServer.Controller.CloudHttp;
-using WebServer.Controller.Http;
-using WebServer.Controller.OnLicence;
-using WebServer.Controller.Tcp;
 using System.Net.NetworkInformation;
 using AcsSystem;
-using AcsSystem.Settings;
 using AcsLanguage;
 using System.Web.Configuration;
 using WebServer.DAL;
@@ -111,7 +107,7 @@ namespace AcsBS.Controllers
 
             string jsonStr = daEmployee.SearchVisitor(LoginUserID, Request["key"],
                 Request["data"], Request["pageIndex"], pageSize,
-                Request["sortField"], Request["sortOrder"], false);
+                Request["sortField"], Request["sortOrder"], 0);
 
             if (string.IsNullOrEmpty(Request["type"])) //非excel导出
             {
@@ -155,7 +151,7 @@ namespace AcsBS.Controllers
             string jsonStr = daEmployee.SearchVisitorNote(LoginUserID, Request["key"],
                 Request["pageIndex"], pageSize,
                 Request["sortField"], Request["sortOrder"],
-                Request["FrmDate"], Request["ToDate"], false);
+                Request["FrmDate"], Request["ToDate"], 0);
 
             if (string.IsNullOrEmpty(Request["type"])) //非excel导出
             {

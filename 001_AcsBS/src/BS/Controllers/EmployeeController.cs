@@ -13,9 +13,9 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using AcsSystem;
 using AcsLanguage;
-using AcsBS.DAL;
 using AcsBS.BLL.BLLImportExcel;
 using WebServer;
+using WebServer.ExternalData;
 using AcsBS.BLL;
 
 namespace AcsBS.Controllers
@@ -374,7 +374,7 @@ namespace AcsBS.Controllers
                 }
             }
             catch { }
-            Response.Write(daEmployee.SaveEmps(Request["data"], ad, ac, Response, Request["DoorTZ"]));
+            Response.Write(daEmployee.SaveEmps(ary, ad, ac, Response, Request["DoorTZ"]));
             RealTimeMonitoringData.AgainLoad(null);
         }
 
@@ -697,7 +697,7 @@ namespace AcsBS.Controllers
             string path = AppDomain.CurrentDomain.BaseDirectory;
             string pathFilepath = Path.Combine(path, uploadFileName);
             file.SaveAs(pathFilepath);
-            this.ReadExcelByOledb(pathFilepath);
+            ToArrayList(ImportEmpExcelHandle.ReadFirstSheet(pathFilepath)); // OleDb ACE is Windows-only: ExcelDataReader
 
         }
         /// <summary>

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Reflection;
 using System.Web.UI;
 using WebServer;
+using APExternal = AcsBS.APExternal;
 
 public class data_AjaxAcs : Page
 {

@@ -1,5 +1,4 @@
 using AcsSystem;
-using AcsSystem.APSystemHandle.BaseHandle;
 using AcsSystem.APConfigHandle.BaseHandle;
 using System;
 using System.Collections;
@@ -9,9 +8,6 @@ using System.Data.SqlClient;
 using System.Web;
 using System.Web.Http;
 using System.Web.Script.Serialization;
-using AcsSystem.APExternalHandle.BaseHandle;
-using AcsSystem.AcsWebHandle.BaseHandle;
-using AcsLanguage.LanguageHandle.BaseHandle;
 
 namespace AcsBS
 {

@@ -203,7 +203,7 @@ namespace AcsBS
         #region "出勤基礎數據"
         public string QueryKQInfo(string json,string key, WebServer.APPage apPage = null)
         {
-            return ServiceInterface.GetService().QueryKQInfo(json, key, apPage);
+            return APExternal.Encode(ServiceInterface.GetService().QueryKQInfo(json, key, apPage));
         }
         public void RecalculationKQ(string json)
         {
@@ -248,12 +248,12 @@ namespace AcsBS
 
         public string QueryKQInfoCount(string json, string key, WebServer.APPage apPage = null)
         {
-            return ServiceInterface.GetService().QueryKQInfoCount(json, key, apPage);
+            return APExternal.Encode(ServiceInterface.GetService().QueryKQInfoCount(json, key, apPage));
         }
 
         public string GetKQInfoCount(string json, string key)
         {
-            return ServiceInterface.GetService().GetKQInfoCount(json, key);
+            return APExternal.Encode(ServiceInterface.GetService().GetKQInfoCount(json, key));
         }
 
         public void TimeFieldNodeMove(string ID, string Type)
@@ -269,7 +269,7 @@ namespace AcsBS
         /// </summary>
         public string QueryKQInfoSummary(string json, string key, string tableType, string ShowValueType)
         {
-            return ServiceInterface.GetService().QueryKQInfoSummary(json, key, tableType, ShowValueType);
+            return APExternal.Encode(ServiceInterface.GetService().QueryKQInfoSummary(json, key, tableType, ShowValueType));
         }
 
     }

@@ -40,13 +40,13 @@ namespace AcsBS
         }
         public string GetEmp(string id)
         {
-            return ServiceInterface.GetService().GetEmp(id);
+            return APExternal.Encode(ServiceInterface.GetService().GetEmp(id));
         }
 
         public string GetWeChatEmp(string UserID,object key,object index,object size,object sortField,object sortOrder)
         {
             WebServer.APPage apPage = new WebServer.APPage(UserID, key, sortField,sortOrder, index, size,null,null,null,null);
-            return ServiceInterface.GetService().GetWeChatEmp(apPage);
+            return APExternal.Encode(ServiceInterface.GetService().GetWeChatEmp(apPage));
         }
 
         public string BindWechatID(object emp, object wechatEmp)
@@ -103,11 +103,11 @@ namespace AcsBS
         }
         public string SaveEmpsCards(object vData)
         {
-            return ServiceInterface.GetService().SaveEmpsCards(vData);
+            return ServiceInterface.GetService().SaveEmpsCards(vData as ArrayList ?? APExternal.ToArrayList(vData));
         }
         public string SaveEmps(object vData,string WebPower,  string LoginUserID, HttpResponseBase Response, object o)
         {
-            return ServiceInterface.GetService().SaveEmps(vData,o);
+            return ServiceInterface.GetService().SaveEmps(vData as ArrayList ?? APExternal.ToArrayList(vData),o);
         }
 
         public string SaveEmployeePhoto(object vData,object Id, string filePath)

@@ -136,7 +136,7 @@ namespace AcsBS
 
         public string GetESDMode()
         {
-            return ServiceInterface.GetService().GetESDMode();
+            return APExternal.Encode(ServiceInterface.GetService().GetESDMode());
         }
 
         public string GetControESDSetValues(string ControlID)

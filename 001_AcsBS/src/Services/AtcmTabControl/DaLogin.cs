@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Web;
-using WebServer.Logic;
 
 namespace AcsBS
 {

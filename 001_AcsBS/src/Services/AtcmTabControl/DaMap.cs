@@ -29,7 +29,7 @@ namespace AcsBS
                                       object JobID)
         {
 
-            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, DeptID, JobID, null, null, null, null);
+            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, null, null, DeptID, JobID, null, null);
             return ServiceInterface.GetService().GetFilter(apPage, EventType, Id, "Door", false);
         }
 
@@ -38,7 +38,7 @@ namespace AcsBS
                                       object JobID)
         {
 
-            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, DeptID, JobID, null, null, null, null);
+            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, null, null, DeptID, JobID, null, null);
             return ServiceInterface.GetService().GetFilter(apPage, EventType, Id, "Door", true);
         }
         public string GetFilterControlSel(string UserId, object EventType, object Id,
@@ -46,7 +46,7 @@ namespace AcsBS
                                       object JobID)
         {
 
-            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, DeptID, JobID, null, null, null, null);
+            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, null, null, DeptID, JobID, null, null);
             return ServiceInterface.GetService().GetFilter(apPage, EventType, Id, "Control", true);
         }
         public string GetFilterControlNo(string UserId, object EventType, object Id,
@@ -54,7 +54,7 @@ namespace AcsBS
                                       object JobID)
         {
 
-            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, DeptID, JobID, null, null, null, null);
+            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, null, null, DeptID, JobID, null, null);
             return ServiceInterface.GetService().GetFilter(apPage, EventType, Id, "Control", false);
         }
         public string GetFilterJobNo(string UserId, object EventType, object Id,
@@ -62,7 +62,7 @@ namespace AcsBS
                                       object JobID)
         {
 
-            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, DeptID, JobID, null, null, null, null);
+            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, null, null, DeptID, JobID, null, null);
             return ServiceInterface.GetService().GetFilter(apPage, EventType, Id, "Job", false);
         }
         public string GetFilterJobSel(string UserId, object EventType, object Id,
@@ -70,7 +70,7 @@ namespace AcsBS
                                       object JobID)
         {
 
-            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, DeptID, JobID, null, null, null, null);
+            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, null, null, DeptID, JobID, null, null);
             return ServiceInterface.GetService().GetFilter(apPage, EventType, Id, "Job", true);
         }
 
@@ -79,7 +79,7 @@ namespace AcsBS
                                       object JobID)
         {
 
-            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, DeptID, JobID, null, null, null, null);
+            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, null, null, DeptID, JobID, null, null);
             return ServiceInterface.GetService().GetFilter(apPage, EventType, Id, "EventType", true);
         }
         public string GetFilterEventType(string UserId, object EventType, object Id,
@@ -87,7 +87,7 @@ namespace AcsBS
                                       object JobID)
         {
 
-            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, DeptID, JobID, null, null, null, null);
+            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, null, null, DeptID, JobID, null, null);
             return ServiceInterface.GetService().GetFilter(apPage, EventType, Id, "EventType", false);
         }
         public string GetFilterEmpNo(string UserID, object EventType, object Id,
@@ -101,7 +101,7 @@ namespace AcsBS
                                      object Key, object sortField, object sortOrder,
                                      object DeptID, object JobID)
         {
-            WebServer.APPage apPage = new WebServer.APPage(UserID, Key, sortField, sortOrder, DeptID, JobID, null, null, null, null);
+            WebServer.APPage apPage = new WebServer.APPage(UserID, Key, sortField, sortOrder, null, null, DeptID, JobID, null, null);
             return ServiceInterface.GetService().GetFilter(apPage, EventType, Id, "Emp", true);
         }
 
@@ -110,7 +110,7 @@ namespace AcsBS
                                       object JobID)
         {
 
-            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, DeptID, JobID, null, null, null, null);
+            WebServer.APPage apPage = new WebServer.APPage(UserId, Key, SortField, SortOrder, null, null, DeptID, JobID, null, null);
             return ServiceInterface.GetService().GetFilter(apPage, EventType, Id, "Dept", true);
         }
         public string SearchCountEmps(string UserID, object EventType, object Id, 

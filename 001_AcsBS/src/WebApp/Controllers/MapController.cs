@@ -1,5 +1,4 @@
 using AcsSystem;
-using AcsSystem.Daos;
 using System;
 using System.Collections;
 using System.Drawing;

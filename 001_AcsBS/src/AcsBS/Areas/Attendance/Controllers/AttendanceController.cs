@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using WebServer;
-using MethodServer;
 using AcsSystem;
 
 namespace AcsBS
@@ -23,8 +22,8 @@ namespace AcsBS
         private string TsSelect = "";
 
         private DaAttendance  attenDance = new DaAttendance ();
-        TKQRule.DaTKQRule daTKQRule = new TKQRule.DaTKQRule();
-        Report.DaReport daReport = new Report.DaReport();
+        DaTKQRule daTKQRule = new DaTKQRule();
+        DaReport daReport = new DaReport();
         
         public ActionResult TimeStand()
         {
@@ -670,7 +669,7 @@ namespace AcsBS
 
         public void SearchDoors()
         {
-            string OutData = new DaAccess.DaHardware.DaHardware().SearchDoors("1", "", "", 0, 100, "", "", false);
+            string OutData = new DaHardware().SearchDoors("1", "", "", 0, 100, "", "", false);
             Response.Write(OutData);
         }
         #endregion

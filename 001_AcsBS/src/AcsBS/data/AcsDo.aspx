@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="data_AcsDo" EnableSessionState="True" EnableViewState="false" %>

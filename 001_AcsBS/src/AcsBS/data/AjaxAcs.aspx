@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="data_AjaxAcs" EnableSessionState="True" EnableViewState="false" %>
