@@ -80,18 +80,27 @@ namespace Tests
         public void Kf2PushBecomesCardRecord()
         {
             var h = new WebServer.FaceCallBack.KF2DataHandle();
-            Hashtable r = h.DataToHashtable("{\"personId\":\"7\",\"deviceKey\":\"KF-1\",\"ip\":\"127.0.0.1\",\"time\":\"1700000000000\",\"type\":\"face_0\"}");
+            // J1 body (MKF2Data): "object" is a string holding the JSON array of records (MKF2DataObject), createtime in ms
+            Hashtable r = h.DataToHashtable("{\"ip\":\"127.0.0.1\",\"serialNumber\":\"KF-1\",\"type\":1,\"object\":\"[{\\\"id\\\":\\\"1\\\",\\\"personId\\\":\\\"7\\\",\\\"iccard\\\":\\\"10001\\\",\\\"createtime\\\":\\\"1700000000000\\\",\\\"score\\\":92.5,\\\"temperature\\\":36.5}]\"}");
             Assert.NotNull(r);
             Assert.Equal("127.0.0.1", Convert.ToString(r["ip"]));
+            Assert.Equal(7, r["id"]);
+            Assert.Equal("10001", Convert.ToString(r["card"]));
+            Assert.Equal("36.5", Convert.ToString(r["temperature"]));
+            Assert.StartsWith("2023-11-1", Convert.ToString(r["time"]));
         }
 
         [Fact]
         public void HqPushBecomesCardRecord()
         {
             var h = new WebServer.FaceCallBack.HQDataHandle();
-            Hashtable r = h.DataToHashtable("{\"ip\":\"127.0.0.1\",\"PersonCode\":\"7\",\"CardNo\":\"10001\",\"Time\":\"2024-01-01 08:00:00\"}");
+            // HQ body (MHQData): the record in "info"; no card or ip in it: the pipeline finds the terminal by Serial, the person by id
+            Hashtable r = h.DataToHashtable("{\"operator\":\"VerifyPush\",\"info\":{\"DeviceID\":\"1234567\",\"PersonID\":\"3\",\"CreateTime\":\"2024-01-01 08:00:00\",\"VerifyStatus\":\"1\",\"CustomizeID\":\"7\"},\"SanpPic\":\"\"}");
             Assert.NotNull(r);
-            Assert.Equal("10001", Convert.ToString(r["card"]));
+            Assert.Equal("1234567", Convert.ToString(r["Serial"]));
+            Assert.Equal("7", Convert.ToString(r["id"]));
+            Assert.Equal("2024-01-01 08:00:00", Convert.ToString(r["time"]));
+            Assert.Null(h.DataToHashtable("{\"info\":{\"DeviceID\":\"1234567\",\"CreateTime\":\"2024-01-01 08:00:00\",\"VerifyStatus\":\"2\",\"CustomizeID\":\"7\"}}"));
         }
     }
 }
