@@ -40,7 +40,7 @@ namespace AcsBS
         {
             string userIP = "";
             string REMOTE_ADDR = "REMOTE_ADDR";
-                userIP = HttpContext.Current.Request.ServerVariables[REMOTE_ADDR] ?? "";
+                userIP = HttpContext.Current?.Request.ServerVariables[REMOTE_ADDR] ?? "";
             return userIP;
         }
     }

@@ -1,8 +1,9 @@
-// Pending until 009_WebServer builds (then: reference ../001_AcsBS/AcsBS.csproj and the Mono MVC/Web API dlls from tests.csproj,
-// rename to .cs). Needs the SQL Server stand-in (test.sh starts it; seed user admin/123456 in TUser).
+// 001 AcsBS controllers driven with fake HTTP contexts. Needs the SQL Server stand-in (test.sh starts it; seed user admin/123456 in TUser).
+using System;
 using System.Collections;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Web;
@@ -52,8 +53,8 @@ namespace Tests
         {
             ctx = ctx ?? new FakeContext();
             c.ControllerContext = new ControllerContext(ctx, new RouteData(), c);
-            // DaLogin reads REMOTE_ADDR from HttpContext.Current
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(TextWriter.Null));
+            // no HttpContext.Current: on Mono creating one outside a host swaps in the web config system for the whole
+            // process (ConfigurationManager then throws), and DaLogin takes REMOTE_ADDR as "" without it
             return ctx;
         }
 
@@ -116,6 +117,32 @@ namespace Tests
             };
             var reply = api.upRecord();
             Assert.Equal("succ", reply.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void LedConfigSavedIsReadBack()
+        {
+            var ctx = LoggedIn();
+            string name = "Led" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var led = new LedConfigController();
+            Attach(led, ctx);
+            ctx.request.Values["method"] = "AddLedConfig";
+            ctx.request.Values["data"] = "{\"actionType\":\"add\",\"OperationType\":0,\"Name\":\"" + name
+                + "\",\"IP\":\"127.0.0.1\",\"Port\":5005,\"Width\":128,\"Height\":64,\"Scale\":1,\"Type\":2,\"Enable\":0}";
+            led.Ajax();
+            Assert.Equal("1", ctx.response.Text.ToString());
+            ctx.response.Text.Clear();
+            ctx.request.Values["method"] = "QueryAllLedConfig";
+            led.Ajax();
+            var row = ((ArrayList)AcsSystem.APJson.Decode(ctx.response.Text.ToString())).Cast<Hashtable>().Single(r => (string)r["Name"] == name);
+            Assert.Equal("127.0.0.1", row["IP"]);
+            Assert.Equal(128, Convert.ToInt32(row["Width"]));
+            Assert.Equal(2, Convert.ToInt32(row["Type"]));
+            ctx.response.Text.Clear();
+            ctx.request.Values["method"] = "DeleteLedConfig";
+            ctx.request.Values["id"] = row["ID"].ToString();
+            led.Ajax();
+            Assert.Equal("1", ctx.response.Text.ToString());
         }
     }
 }
