@@ -20,12 +20,21 @@ cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/* "$bin/"
 sed "s/127.0.0.1,14330/127.0.0.1,$sqlport/" "$bin/tests.dll.config" > "$bin/xunit.console.exe.config"
 mkdir -p "$bin/Log"
 out=$(mktemp)
-(cd "$bin" && mono xunit.console.exe tests.dll -noshadow -noappdomain -parallel none "$@") 2>&1 | tee "$out"
-rc=${PIPESTATUS[0]}
-line=$(grep -E "^=== TEST EXECUTION SUMMARY|Total: [0-9]+" "$out" | tail -1)
+# the product's own worker threads (card-event and face-callback loops) are not background threads and keep Mono
+# alive after the run: once the runner has printed its summary, it is given a few seconds and then ended
+(cd "$bin" && exec mono xunit.console.exe tests.dll -noshadow -noappdomain -parallel none "$@") > "$out" 2>&1 &
+runner=$!
+tail -f --pid=$runner "$out" &
+for i in $(seq 1 3600); do
+  kill -0 $runner 2>/dev/null || break
+  grep -qE "^ +tests +Total: " "$out" && { sleep 3; kill $runner 2>/dev/null; break; }
+  sleep 0.5
+done
+kill $runner 2>/dev/null; wait $runner 2>/dev/null; sleep 0.2
+line=$(grep -E "Total: [0-9]+" "$out" | tail -1)
 total=$(echo "$line" | sed -nE 's/.*Total: ([0-9]+).*/\1/p'); failed=$(echo "$line" | sed -nE 's/.*Failed: ([0-9]+).*/\1/p')
-skipped=$(echo "$line" | sed -nE 's/.*Skipped: ([0-9]+).*/\1/p')
-total=${total:-0}; failed=${failed:-1}; skipped=${skipped:-0}
-[ "$total" -gt 0 ] || { failed=1; rc=1; }
+errors=$(echo "$line" | sed -nE 's/.*Errors: ([0-9]+).*/\1/p'); skipped=$(echo "$line" | sed -nE 's/.*Skipped: ([0-9]+).*/\1/p')
+total=${total:-0}; failed=$(( ${failed:-1} + ${errors:-0} )); skipped=${skipped:-0}
+[ "$total" -gt 0 ] || failed=1
 echo "$((total - failed - skipped)) passed, $failed failed"
-exit $rc
+[ "$failed" -eq 0 ]
