@@ -103,7 +103,7 @@ namespace Tests
             Assert.Null(Find(M().GetEvect(new APPage("1", name, "", "", 0, 10)), "EmployeeName", name));   // not a business trip
 
             M().RemoveAskRecess(id);
-            Assert.Empty((ArrayList)APExternal.Decode(M().SearchAskRecess(id)));
+            Assert.Equal("", M().SearchAskRecess(id));      // no rows: APSystem.Encode gives "" for []
         }
     }
 }
