@@ -1,8 +1,10 @@
-// Pending: enable once WebServer builds. Needs the SQL Server stand-in (stubs/SqlServer) with SQL/Build loaded,
-// Ap.config Server.Port = port below, and stubs/DoorController. Controller row: TControl(Serial 'T00001', Type 0, Enable 1, ConnModel 0).
+// Needs the SQL Server stand-in (stubs/SqlServer) with SQL/Build loaded and stubs/DoorController. The fixture adds the
+// controller row TControl(Serial 'T00001', Type 0, Enable 1, ConnModel 0) and puts the Mediator's listener on a free loopback port.
 using System;
 using System.Collections;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using DoorController;
 using WebServer;
@@ -10,16 +12,46 @@ using Xunit;
 
 namespace Tests
 {
-    public class ControllerTests
+    public class ControllerTests : IClassFixture<ControllerTests.Listener>
     {
         const string Serial = "T00001";
         static Mediator M => Mediator.GetMediator();
 
+        /// <summary>Controller row T00001 and the Mediator's listener (Server.Port) on a free loopback port; stopped in Dispose.</summary>
+        public class Listener : IDisposable
+        {
+            public Listener()
+            {
+                var l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                AcsSystem.GlobalAPConfig.Server.DataModel.Server = "127.0.0.1";
+                AcsSystem.GlobalAPConfig.Server.DataModel.Port = ((IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+                if (M.GetControlBySerial(Serial) == null)
+                    M.SaveHardware(new Hashtable { ["Name"] = "ctl-test", ["Serial"] = Serial, ["Type"] = 0, ["Enable"] = 1, ["ConnModel"] = 0 });
+                Assert.NotNull(M.GetControlBySerial(Serial));
+                M.StartListener();
+                Assert.True(Wait(() => { try { using (new System.Net.Sockets.TcpClient("127.0.0.1", AcsSystem.GlobalAPConfig.Server.DataModel.Port)) return true; } catch (SocketException) { return false; } }));
+            }
+
+            public void Dispose()
+            {
+                APTcpClient.Stop();
+            }
+        }
+
+        /// <summary>Stand-in connected; one heartbeat (a periodic one would race the command under test on the driver's shared buffer)</summary>
         static DoorControllerStub Connect()
         {
-            var d = new DoorControllerStub(Serial, 1000);
+            var d = new DoorControllerStub(Serial);
             d.Connect("127.0.0.1", AcsSystem.GlobalAPConfig.Server.DataModel.Port);
             return d;
+        }
+
+        /// <summary>Online and its heartbeat acknowledged: the driver has finished with the heartbeat</summary>
+        static void WaitOnline(DoorControllerStub d)
+        {
+            Assert.True(Wait(() => M.GetControlBySerial(Serial).Status.Online && d.Received.Any(f => f[2] == DoorControllerStub.CMD_HEART)));
         }
 
         static bool Wait(Func<bool> f, int ms = 5000)
@@ -32,7 +64,7 @@ namespace Tests
         public void HeartbeatBringsControllerOnline()
         {
             using (var d = Connect())
-                Assert.True(Wait(() => M.GetControlBySerial(Serial).Status.Online));
+                WaitOnline(d);
         }
 
         [Fact]
@@ -40,7 +72,7 @@ namespace Tests
         {
             using (var d = Connect())
             {
-                Wait(() => M.GetControlBySerial(Serial).Status.Online);
+                WaitOnline(d);
                 string r = M.OpenDoor(Serial, "", "0");
                 Assert.Contains("true", r.ToLower());
                 Assert.Contains(d.Received, f => f[2] == 44 && f[4] == 1);
@@ -52,11 +84,8 @@ namespace Tests
         {
             using (var d = Connect())
             {
-                Wait(() => M.GetControlBySerial(Serial).Status.Online);
-                DateTime t = DateTime.Now;
-                // 0x53: card 4 bytes LE, s m h d mo yy, event|reader<<7, door, status, record index
-                byte[] data = { 0x39, 0x30, 0, 0, (byte)t.Second, (byte)t.Minute, (byte)t.Hour, (byte)t.Day, (byte)t.Month, (byte)(t.Year - 2000), 1, 1, 1, 7 };
-                d.Send(DoorControllerStub.Frame(0x53, data));
+                WaitOnline(d);
+                d.Send(DoorControllerStub.CardSwipe(12345, DateTime.Now, 1, 0, 1, 1, 7));
                 Assert.True(Wait(() => d.Received.Any(f => f[2] == 0x53)));      // ACK with record index
                 Assert.True(Wait(() => WebServer.DBSys.QueryDataTable("SELECT * FROM TEvent WHERE CardNo='12345'").Rows.Count > 0, 10000));
             }
@@ -67,7 +96,7 @@ namespace Tests
         {
             using (var d = Connect())
             {
-                Wait(() => M.GetControlBySerial(Serial).Status.Online);
+                WaitOnline(d);
                 var table = new ArrayList {
                     new Hashtable { ["EmployeeID"] = 1, ["CardNo"] = "1001", ["EmployeeName"] = "A", ["EmpEnable"] = true },
                     new Hashtable { ["EmployeeID"] = 2, ["CardNo"] = "1002", ["EmployeeName"] = "B", ["EmpEnable"] = true } };

@@ -1,7 +1,7 @@
 // Stand-in for a door controller (TCP-client mode), a plain stand-in for the device: it connects to the
 // controller listener (006 AcsTcp, port from Ap.config Server.Port), sends heartbeats (cmd 0x56) carrying its
-// 6-character serial at offset 28, answers every other command frame with an acknowledgement frame, and
-// records every frame it received. Frames: STX 0x02, [1] address, [2] command, [3..4] 0, [5..6] data length
+// 6-character serial at offset 28, sends events (card swipe 0x53), answers every other command frame with an
+// acknowledgement frame (not the platform's acknowledgements of its own events), and records every frame it received. Frames: STX 0x02, [1] address, [2] command, [3..4] 0, [5..6] data length
 // (big-endian), data from [7], XOR of all bytes before it, ETX 0x03 (as FirstHeartbeat and THardwareType check them).
 // Later developers extend Heartbeat/Ack for controller jobs (events, card downloads, door status).
 using System;
@@ -27,6 +27,7 @@ namespace DoorController
         public int HeartbeatMs;
 
         private readonly List<byte[]> received = new List<byte[]>();
+        private readonly HashSet<byte> sentCmds = new HashSet<byte>();
         private System.Net.Sockets.TcpClient client;
         private NetworkStream stream;
         private volatile bool running;
@@ -67,7 +68,21 @@ namespace DoorController
 
         public void Send(byte[] frame)
         {
-            lock (this) stream.Write(frame, 0, frame.Length);
+            lock (this)
+            {
+                if (frame.Length > 2) sentCmds.Add(frame[2]);
+                stream.Write(frame, 0, frame.Length);
+            }
+        }
+
+        /// <summary>
+        /// 刷卡事件帧(0x53)：卡号4字节低位在前，秒分时日月年-2000，事件类型(读头在bit7)，门，状态，记录序号
+        /// </summary>
+        public static byte[] CardSwipe(uint card, DateTime t, byte eventType, byte reader, byte door, byte status, byte index)
+        {
+            return Frame(0x53, new byte[] { (byte)card, (byte)(card >> 8), (byte)(card >> 16), (byte)(card >> 24),
+                (byte)t.Second, (byte)t.Minute, (byte)t.Hour, (byte)t.Day, (byte)t.Month, (byte)(t.Year - 2000),
+                (byte)((eventType & 0x7f) | (reader << 7)), door, status, index });
         }
 
         /// <summary>
@@ -141,7 +156,9 @@ namespace DoorController
                         byte[] f = pending.GetRange(0, total).ToArray();
                         pending.RemoveRange(0, total);
                         lock (received) received.Add(f);
-                        if (IsValid(f) && f[2] != CMD_HEART) Send(Ack(f));
+                        bool own;
+                        lock (this) own = sentCmds.Contains(f[2]); // 平台对本机事件的应答，不再回应
+                        if (IsValid(f) && !own) Send(Ack(f));
                     }
                 }
             }

@@ -33,10 +33,12 @@ namespace WebServer
                 }
                 server.SetTOnReceive(onReceive);
                 server.SetTOnDisconnect(onDisconnect);
-                if (server.IsRunning)
+                if (server.IsRunning && server.Port == port)
                 {
                     return true;
                 }
+                if (server.IsRunning)
+                    server.Stop(""); // 换端口：先停上一次的监听
                 return server.Start(ip, port);
             }
         }

@@ -10,15 +10,13 @@ namespace DotNettyServer
 {
     internal class TcpConnServer
     {
-        private static IEventLoopGroup bossGroup;
-
-        private static IEventLoopGroup workerGroup;
-
         private static bool isStart=false;
+        private static int generation = 0; // 每次启动一代：Stop 后立即再启动时，上一代的循环也会结束
         public async static void RunServerAsync(int strControllerPort=8005)
         {
-            bossGroup = new MultithreadEventLoopGroup();
-            workerGroup = new MultithreadEventLoopGroup();
+            IEventLoopGroup bossGroup = new MultithreadEventLoopGroup();
+            IEventLoopGroup workerGroup = new MultithreadEventLoopGroup();
+            int gen = Interlocked.Increment(ref generation);
             isStart = true;
             try
             {
@@ -38,7 +36,7 @@ namespace DotNettyServer
 
                 IChannel bootstrapChannel = await bootstrap.BindAsync(strControllerPort);
                 AcsTcp.Server.TCPLog.SetLog("服务启动完成...");
-                while (isStart)
+                while (isStart && gen == generation)
                 {
                     Thread.Sleep(100);
                 }

@@ -554,6 +554,11 @@ namespace WebServer
         {
             return controllist.Restart(obj);
         }
+        /// 按配置 Server.Server/Port 重新开启控制器监听
+        public void StartListener()
+        {
+            controllist.StartListener();
+        }
         public APControl GetControlBySerial(string serial)
         {
             return controllist.GetHardwareBySerial(serial);

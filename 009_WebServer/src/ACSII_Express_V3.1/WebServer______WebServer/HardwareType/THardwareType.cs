@@ -4,6 +4,7 @@ using AcsTcp;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using WebServer.BaseTask.CustomizedTask;
@@ -96,6 +97,13 @@ namespace WebServer
 
         private void OnRecvEvent(string Serial,Byte[] buffRX, int len, string remoteip, ITcp controllerTCPChanne)
         {
+            int n = len > 9 && len <= buffRX.Length && buffRX[0] == 2 ? buffRX[5] * 256 + buffRX[6] + 9 : len;
+            if (n < len) //一次收到多帧（粘包）时逐帧处理
+            {
+                OnRecvEvent(Serial, buffRX.Take(n).ToArray(), n, remoteip, controllerTCPChanne);
+                OnRecvEvent(Serial, buffRX.Skip(n).Take(len - n).ToArray(), len - n, remoteip, controllerTCPChanne);
+                return;
+            }
             lock (byteRecvEvent)
             {
                 DotNettyServer.TCPDataCallback.SetCallbackTime(Serial);
@@ -771,6 +779,7 @@ namespace WebServer
 
 
             ret = pack.AddCards(CardIndex, vEmp, TZ, Status); //控制器时区内0-3时间段 1-4真实时间段
+            if (isLastRecord) pack.BufferTX[10] = 1; //末包标志（同 TcpBaseData.AddCards）
 
             if (ret || isLastRecord)
             {
