@@ -65,6 +65,7 @@ namespace AcsBS
             Run("ESDTask", WebServer.BaseTask.ESDTask.Start);
             Run("ScheduledClearVisitorTask", WebServer.BaseTask.ScheduledClearVisitorTask.StartTask);
             Run("MapDataToLedTask", MapDataToLedTask.Start);
+            Run("LedSendTask.BindDevice", global::BLL.LedSendTask.BindDevice);
             Run("DeviceWebSocketHandle.Init", DeviceWebSocket.DeviceWebSocketHandle.Init);
             Run("HubHandle.Load", AcsBS.BLL.SignalR.HubHandle.Load);
         }
