@@ -91,7 +91,7 @@ namespace WebServer
 
         public override uint AddCards(ref uint DataLen, bool isLast, uint PackIndex, byte CardofPack, uint CardIndex, string CardNo, string pin, string QRCode, string ChinaCard, uint TZ, byte Status, string Name, DateTime StartTime, DateTime enddatetime)
         {
-            byte[] bufferTx = new byte[BufferCardsTXLen];
+            if (CardofPack == 0 || cardsBuffer == null) cardsBuffer = new byte[BufferCardsTXLen]; byte[] bufferTx = cardsBuffer;
             bufferTx[2] = 0x89;
             bufferTx[7] = Convert.ToByte((PackIndex + 1) & 0xff); ;
             bufferTx[8] = Convert.ToByte((PackIndex + 1) >> 8); ;
@@ -110,7 +110,7 @@ namespace WebServer
         }
         public override byte[] EndSendCards(uint DataLen)
         {
-            byte[] bufferTx = new byte[BufferCardsTXLen];
+            byte[] bufferTx = cardsBuffer ?? new byte[BufferCardsTXLen];
             baseHandle.BuildCS(ref DataLen, bufferTx);
             byte[] buffer = new byte[DataLen];
             Array.Copy(bufferTx, buffer, DataLen);
@@ -118,7 +118,7 @@ namespace WebServer
         }
         public override void SendEmpTcpOne(ref uint DataLen, string CardNo, string pin, uint TZ1, byte Status, string Name, DateTime StartTime, DateTime enddatetime)
         {
-            byte[] bufferTx = new byte[BufferCardsTXLen];
+            byte[] bufferTx = cardsBuffer ?? new byte[BufferCardsTXLen];
             baseHandle.PutBufCard(CardNo, ref DataLen, bufferTx);
             baseHandle.PutBufPin4(pin, ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(TZ1), ref DataLen, bufferTx);
@@ -132,7 +132,7 @@ namespace WebServer
         public override void SendEmpTcpOneCardAQR(ref uint DataLen, string CardNo, string pin, string QRCode, string chinaCard, uint TZ1, byte Status, string Name, DateTime StartTime, DateTime enddatetime)
         {
             byte[] bufferTx = new byte[BufferTXLen];
-            byte[] bufferCards = new byte[BufferCardsTXLen];
+            byte[] bufferCards = cardsBuffer ?? new byte[BufferCardsTXLen];
             baseHandle.PutBufCard(CardNo, ref DataLen, bufferCards);
             baseHandle.PutBufPin4(pin, ref DataLen, bufferCards);
             baseHandle.PutBufString(QRCode, 9, ref DataLen, bufferCards);
@@ -141,8 +141,8 @@ namespace WebServer
             baseHandle.PutBuf(Convert.ToByte(TZ1 >> 8), ref DataLen, bufferCards);
             baseHandle.PutBuf(Convert.ToByte(Status), ref DataLen, bufferCards);
             baseHandle.PutBufDate(StartTime, ref DataLen, bufferCards);
-            baseHandle.PutBuf(Convert.ToByte(StartTime.Hour), ref DataLen, bufferTx);
-            baseHandle.PutBuf(Convert.ToByte(StartTime.Minute), ref DataLen, bufferTx);
+            baseHandle.PutBuf(Convert.ToByte(StartTime.Hour), ref DataLen, bufferCards);
+            baseHandle.PutBuf(Convert.ToByte(StartTime.Minute), ref DataLen, bufferCards);
             baseHandle.PutBufDate(enddatetime, ref DataLen, bufferCards);
             baseHandle.PutBuf(Convert.ToByte(enddatetime.Hour), ref DataLen, bufferCards);
             baseHandle.PutBuf(Convert.ToByte(enddatetime.Minute), ref DataLen, bufferCards);

@@ -111,7 +111,7 @@ namespace WebServer
         }
         public override UInt32 AddCards(ref UInt32 DataLen, bool isLast, UInt32 PackIndex, byte CardofPack, UInt32 CardIndex, string CardNo, string pin, string QRCode, string ChinaCard, UInt32 TZ, byte Status, string Name, DateTime StartTime, DateTime enddatetime)
         {
-            byte[] bufferTx = new byte[BufferCardsTXLen];
+            if (CardofPack == 0 || cardsBuffer == null) cardsBuffer = new byte[BufferCardsTXLen]; byte[] bufferTx = cardsBuffer;
             bufferTx[2] = (byte)TCPCommand.GP_ADD_RECORDS;
             bufferTx[7] = Convert.ToByte((PackIndex + 1) & 0xff);
             bufferTx[8] = Convert.ToByte((PackIndex + 1) >> 8);
@@ -131,7 +131,7 @@ namespace WebServer
 
         public override byte[] EndSendCards(UInt32 DataLen)
         {
-            byte[] bufferTx = new byte[BufferCardsTXLen];
+            byte[] bufferTx = cardsBuffer ?? new byte[BufferCardsTXLen];
             baseHandle.BuildCS(ref DataLen, bufferTx);
             byte[] buffer = new byte[DataLen];
             Array.Copy(bufferTx, buffer, DataLen);
@@ -146,7 +146,7 @@ namespace WebServer
             DateTime StartTime,
             DateTime enddatetime)
         {
-            byte[] bufferCardsTx = new byte[BufferCardsTXLen];
+            byte[] bufferCardsTx = cardsBuffer ?? new byte[BufferCardsTXLen];
             baseHandle.PutBufCard(CardNo, ref DataLen, bufferCardsTx);//卡号 (8)
             baseHandle.PutBufPin4(pin, ref DataLen, bufferCardsTx); //pin[4] (4)
             baseHandle.PutBuf(Convert.ToByte(TZ1), ref DataLen, bufferCardsTx);
@@ -168,7 +168,7 @@ namespace WebServer
             DateTime enddatetime)
         {
             byte[] bufferTx = new byte[BufferTXLen];
-            byte[] bufferCardsTx = new byte[BufferCardsTXLen];
+            byte[] bufferCardsTx = cardsBuffer ?? new byte[BufferCardsTXLen];
             baseHandle.PutBufCard(CardNo, ref DataLen, bufferCardsTx);//卡号 (8)
             baseHandle.PutBufPin4(pin, ref DataLen, bufferCardsTx); //pin[4] (4)
             baseHandle.PutBufString(QRCode, 9, ref DataLen, bufferCardsTx); //one (9)
@@ -177,8 +177,8 @@ namespace WebServer
             baseHandle.PutBuf(Convert.ToByte(TZ1 >> 8), ref DataLen, bufferCardsTx);
             baseHandle.PutBuf(Convert.ToByte(Status), ref DataLen, bufferCardsTx);
             baseHandle.PutBufDate(StartTime, ref DataLen, bufferCardsTx); //Type为1时，这三个字节为开始月日年；Type为0时，填0
-            baseHandle.PutBuf(Convert.ToByte(StartTime.Hour), ref DataLen, bufferTx);
-            baseHandle.PutBuf(Convert.ToByte(StartTime.Minute), ref DataLen, bufferTx);
+            baseHandle.PutBuf(Convert.ToByte(StartTime.Hour), ref DataLen, bufferCardsTx);
+            baseHandle.PutBuf(Convert.ToByte(StartTime.Minute), ref DataLen, bufferCardsTx);
             baseHandle.PutBufDate(enddatetime, ref DataLen, bufferCardsTx); //enddatetime
             baseHandle.PutBuf(Convert.ToByte(enddatetime.Hour), ref DataLen, bufferCardsTx);
             baseHandle.PutBuf(Convert.ToByte(enddatetime.Minute), ref DataLen, bufferCardsTx);
