@@ -22,7 +22,8 @@ pids+=($!)
 for i in $(seq 1 100); do grep -q "listening on" "$run/sql.log" && break; sleep 0.2; done
 grep -q "listening on" "$run/sql.log" || { cat "$run/sql.log"; exit 1; }
 
-MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$site"/ /socket=tcp:127.0.0.1:$FCGI_PORT /printlog=false > "$run/fastcgi.log" 2>&1 &
+# ASP.NET runs shadow copies of bin/: the native stand-ins (libkernel32.so, libLEDSender2010.so) are found through LD_LIBRARY_PATH
+LD_LIBRARY_PATH="$site/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" fastcgi-mono-server4 /applications=/:"$site"/ /socket=tcp:127.0.0.1:$FCGI_PORT /printlog=false > "$run/fastcgi.log" 2>&1 &
 pids+=($!)
 
 cat > "$run/nginx.conf" <<NGX

@@ -1,8 +1,10 @@
-// Pending (enable once WebServer builds): face-terminal drivers against stubs/FaceTerminal, vendor SDK stand-ins,
-// and the /api/AcsFaceDataApi push parsers. Needs tests.csproj references to WebServer, stubs/FaceTerminal, stubs/ZKTeco,
-// stubs/DahuaNetSDK, stubs/AcsDog.
+// Face terminals: 009 drivers against stubs/FaceTerminal, vendor SDK stand-ins, the dongle stand-in, and the
+// /api/AcsFaceDataApi push parsers (each terminal's record body → the Hashtable the card-event pipeline takes).
 using System;
 using System.Collections;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using FaceTerminal;
 using Xunit;
 
@@ -48,6 +50,48 @@ namespace Tests
                 Assert.Equal(2, t.Faces.Count);
                 Assert.True(api.DeleteEmp("127.0.0.1", "E001", ref msg));
                 Assert.False(t.Persons.ContainsKey("E001"));
+            }
+        }
+
+        // MFD (and YF: same paths) at port 8090 with the "mfd" setting as pass; the image is url-encoded once, by the driver
+        [Fact]
+        public void MfdDriverApiPushesTwoEmployeesWithPhoto()
+        {
+            using (var t = new Terminal(Kind.Kf, 8090, "admin"))
+            {
+                var api = new WebServer.MfdFace.MfdAPI();
+                string msg = "";
+                Assert.True(api.GetOnlineState("127.0.0.1"));
+                Assert.True(api.AddEmp("127.0.0.1", "1", "10001", "张三", ref msg));
+                Assert.True(api.AddFace("127.0.0.1", "1", Jpeg, false, ref msg));
+                Assert.True(api.AddEmp("127.0.0.1", "2", "10002", "李四", ref msg));
+                Assert.True(api.AddFace("127.0.0.1", "2", Jpeg, false, ref msg));
+                Assert.Equal("张三", (string)t.Persons["1"]["name"]);
+                Assert.Equal("10002", (string)t.Persons["2"]["idcardNum"]);
+                Assert.Equal(Jpeg, t.Faces["2"]);
+                Assert.True(api.deletePerson("127.0.0.1", "1", ref msg));
+                Assert.False(t.Faces.ContainsKey("1"));
+            }
+        }
+
+        // YC at port 8091: LK-like JSON, but "password", employee_number, register_base64 and setIdentifyCallBck
+        [Fact]
+        public void YcDriverApiPushesTwoEmployeesWithPhoto()
+        {
+            using (var t = new Terminal(Kind.Lk, 8091, "admin"))
+            {
+                var api = new WebServer.YCFace.YCAPI("YC-1");
+                string msg = "";
+                Assert.True(api.GetOnlineState("127.0.0.1"));
+                Assert.True(api.AddEmp("127.0.0.1", "E001", "10001", "张三", Jpeg, ref msg));
+                Assert.True(api.AddEmp("127.0.0.1", "E002", "10002", "李四", Jpeg, ref msg));
+                Assert.Equal("10001", (string)t.Persons["E001"]["icno"]);
+                Assert.Equal("李四", (string)t.Persons["E002"]["name"]);
+                Assert.Equal(2, t.Faces.Count);
+                Assert.True(api.DeleteEmp("127.0.0.1", "E001", ref msg));
+                Assert.False(t.Persons.ContainsKey("E001"));
+                Assert.True(api.SetRecordCallBackFace("127.0.0.1", ref msg));
+                Assert.EndsWith("/api/AcsFaceDataApi/UploadYC", t.CallbackUrl);
             }
         }
 
@@ -101,6 +145,60 @@ namespace Tests
             Assert.Equal("7", Convert.ToString(r["id"]));
             Assert.Equal("2024-01-01 08:00:00", Convert.ToString(r["time"]));
             Assert.Null(h.DataToHashtable("{\"info\":{\"DeviceID\":\"1234567\",\"CreateTime\":\"2024-01-01 08:00:00\",\"VerifyStatus\":\"2\",\"CustomizeID\":\"7\"}}"));
+        }
+
+        // The parser FaceCallBackHandle picks for a push: "WebServer.FaceCallBack." + the controller's className + "DataHandle".
+        static Hashtable Parse(string type, string body)
+        {
+            var h = (WebServer.FaceCallBack.DataHandle)System.Reflection.Assembly.Load("WebServer").CreateInstance("WebServer.FaceCallBack." + type + "DataHandle");
+            Assert.NotNull(h);
+            return h.DataToHashtable(body);
+        }
+
+        // expect: "key=value;..." compared as strings ("*" ends a prefix: ms timestamps are local times), or null for a dropped record.
+        // 1700000000000 ms = 2023-11-14/15 in any time zone.
+        [Theory]
+        [InlineData("Mfd", "{\"ip\":\"127.0.0.1\",\"personId\":\"7\",\"time\":\"1700000000000\",\"temperature\":\"36.55\"}", "ip=127.0.0.1;id=7;temperature=36.6;time=2023-11-1*")]
+        [InlineData("Mfd", "ip=127.0.0.1&personId=STRANGERBABY&time=1700000000000&temperature=", "ip=127.0.0.1;id=-1;temperature=;time=2023-11-1*")]
+        [InlineData("YF", "{\"ip\":\"127.0.0.1\",\"personId\":\"STRANGERBABY\",\"time\":\"1700000000000\",\"path\":\"\"}", "ip=127.0.0.1;id=0;FaceSnap=-1;time=2023-11-1*")]
+        [InlineData("KF", "{\"id\":\"7\",\"ip\":\"127.0.0.1\",\"Time\":\"1700000000000\",\"Score\":\"90\",\"Result\":\"succ\",\"description\":\"36.5\"}", "ip=127.0.0.1;id=7;temperature=36.5;time=2023-11-1*")]
+        [InlineData("KF", "{\"ip\":\"127.0.0.1\",\"object\":\"[{\\\"id\\\":\\\"1\\\"}]\"}", null)]
+        [InlineData("GardaBex", "{\"id\":\"7\",\"ip\":\"127.0.0.1\",\"Time\":\"1700000000000\",\"description\":\"36.5\"}", "ip=127.0.0.1;id=7;temperature=36.5;time=2023-11-1*")]
+        [InlineData("GardaBex", "{\"ip\":\"127.0.0.1\"}", null)]
+        [InlineData("LK", "{\"mac\":\"AA:BB:CC:DD:EE:FF\",\"time\":\"2024-01-01 08:00:00\",\"idNum\":\"10001\",\"Temp\":\"0.00\",\"resultStatus\":1}", "ip=;Serial=AABBCCDDEEFF;card=10001;id=;temperature=;time=2024-01-01 08:00:00")]
+        [InlineData("KS", "{\"device_ip\":\"127.0.0.1\",\"device_sn\":\"KS-1\",\"person_id\":\"7\",\"card_number\":\"10001\",\"timestamp\":1700000000000}", "ip=127.0.0.1;Serial=KS-1;id=7;card=10001;time=2023-11-1*")]
+        [InlineData("YC", "{\"SN\":\"YC-1\",\"time\":\"2024-01-01 08:00:00\",\"employee_number\":\"7\"}", "ip=;Serial=YC-1;id=7;time=2024-01-01 08:00:00")]
+        [InlineData("Zk", "{\"ip\":\"127.0.0.1\",\"userid\":\"7\",\"time\":\"2024-1-1 8:0:0\"}", "ip=127.0.0.1;id=7;time=2024-1-1 8:0:0")]
+        [InlineData("HKZHG5", "{\"userId\":\"7\",\"devSn\":\"G5-1\",\"time\":\"\"}", "Serial=G5-1;id=7")]
+        [InlineData("HKZHG5", "{\"userId\":\"0\",\"devSn\":\"G5-1\"}", null)]
+        public void PushBecomesCardRecord(string type, string body, string expect)
+        {
+            Hashtable r = Parse(type, body);
+            if (expect == null) { Assert.Null(r); return; }
+            Assert.NotNull(r);
+            foreach (string kv in expect.Split(';'))
+            {
+                string k = kv.Substring(0, kv.IndexOf('=')), v = kv.Substring(k.Length + 1), got = Convert.ToString(r[k]);
+                if (v.EndsWith("*")) Assert.StartsWith(v.TrimEnd('*'), got); else Assert.Equal(v, got);
+            }
+        }
+
+        // A pushed snapshot (base64 in the field each format names) is saved where TVideoSnap reads it: ProjectData/Snap/yyyyMMdd/<FaceSnap>.jpg
+        [Theory]
+        [InlineData("KF", "{\"id\":\"7\",\"ip\":\"127.0.0.1\",\"Time\":\"1700000000000\",\"Score\":\"90\",\"photo\":\"{photo}\"}")]
+        [InlineData("KF2", "{\"ip\":\"127.0.0.1\",\"object\":\"[{\\\"id\\\":\\\"1\\\",\\\"personId\\\":\\\"7\\\",\\\"createtime\\\":\\\"1700000000000\\\",\\\"recordbase64\\\":\\\"{photo}\\\"}]\"}")]
+        [InlineData("LK", "{\"mac\":\"AA\",\"idNum\":\"10001\",\"scenePhoto\":\"{photo}\"}")]
+        [InlineData("YF", "{\"ip\":\"127.0.0.1\",\"personId\":\"7\",\"time\":\"1700000000000\",\"base64\":\"data:image/jpeg;base64,{photo}\"}")]
+        [InlineData("HQ", "{\"info\":{\"DeviceID\":\"1234567\",\"CreateTime\":\"2024-01-01 08:00:00\",\"CustomizeID\":\"7\"},\"SanpPic\":\"{photo}\"}")]
+        [InlineData("HKZHG5", "{\"userId\":\"7\",\"devSn\":\"G5-1\",\"photo\":\"{photo}\"}")]
+        public void PushedSnapshotIsSaved(string type, string body)
+        {
+            string photo;
+            using (var b = new Bitmap(4, 4)) using (var m = new MemoryStream()) { b.Save(m, ImageFormat.Jpeg); photo = Convert.ToBase64String(m.ToArray()); }
+            Hashtable r = Parse(type, body.Replace("{photo}", photo));
+            string name = Convert.ToString(r["FaceSnap"]);
+            Assert.NotEqual("", name);
+            Assert.True(File.Exists(AppDomain.CurrentDomain.BaseDirectory + "ProjectData/Snap/" + DateTime.Now.ToString("yyyyMMdd") + "/" + name + ".jpg"));
         }
     }
 }

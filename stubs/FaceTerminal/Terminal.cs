@@ -1,9 +1,11 @@
 // Stand-in for HTTP face terminals (devices: plain stand-in). One Terminal listens on 127.0.0.1:<port> and answers
 // by path in the form the 009 drivers parse:
-//   Kind.Kf  (KfAPI / MfdAPI, form POST, reply {result:1,success:true,msg,data}): getDeviceKey, person/create|update|delete,
-//            face/create, setIdentifyCallBack, device/openDoorControl; "pass" must match.
-//   Kind.Lk  (LkAPI / YCAPI, JSON POST {pass,data}, reply {result:0,message,data}): getDeviceTime, setDeviceTime,
-//            addDeviceWhiteList, deleteDeviceWhiteList, deleteDeviceAllWhiteList, setDeviceRemoteOpen, setDeviceParameter, heartBeat.
+//   Kind.Kf  (KfAPI / MfdAPI / YfAPI at port 8090, form POST, reply {result:1,success:true,msg,data}): getDeviceKey,
+//            person/create|update|delete, face/create|update, face/deletePerson, setIdentifyCallBack, device/openDoorControl;
+//            "pass" must match.
+//   Kind.Lk  (LkAPI; YCAPI at port 8091 sends "password", employee_number, register_base64; JSON POST {pass,data},
+//            reply {result:0,message,data}): getDeviceTime, setDeviceTime, addDeviceWhiteList, deleteDeviceWhiteList,
+//            deleteDeviceAllWhiteList, setDeviceRemoteOpen, setDeviceParameter, setIdentifyCallBck, heartBeat.
 // What it was sent is kept (Persons by id, Faces by id, DoorOpens, CallbackUrl, Requests) so a run can read it back.
 using System;
 using System.Collections.Concurrent;
@@ -87,11 +89,15 @@ namespace FaceTerminal
                     Faces.TryRemove(f["id"], out fx);
                     return Persons.TryRemove(f["id"], out x) ? KfRet(true, "") : KfRet(false, "no such person");
                 case "face/create":
+                case "face/update":
                     if (!Persons.ContainsKey(f["personId"] ?? "")) return KfRet(false, "no such person");
                     if (string.IsNullOrEmpty(f["imgBase64"])) return KfRet(false, "no image");
                     Convert.FromBase64String(f["imgBase64"]);
                     Faces[f["personId"]] = f["imgBase64"];
                     return KfRet(true, "");
+                case "face/deletePerson":
+                    string fp;
+                    return Faces.TryRemove(f["person"] ?? "", out fp) ? KfRet(true, "") : KfRet(false, "no such face");
                 case "setIdentifyCallBack":
                     CallbackUrl = f["callbackUrl"] ?? "";
                     return KfRet(true, "");
@@ -110,7 +116,7 @@ namespace FaceTerminal
         private string Lk(string path, string body)
         {
             JObject req = JObject.Parse(body);
-            if ((string)req["pass"] != Pass) return LkRet(1, "pass error", null);
+            if (((string)req["pass"] ?? (string)req["password"]) != Pass) return LkRet(1, "pass error", null);
             JToken data = req["data"];
             if (data != null && data.Type == JTokenType.String) data = JObject.Parse((string)data);
             switch (path)
@@ -123,15 +129,17 @@ namespace FaceTerminal
                     Clock = DateTime.Parse((string)data["time"]);
                     return LkRet(0, "", null);
                 case "addDeviceWhiteList":
-                    string id = (string)data["idno"];
+                    string id = (string)data["idno"] ?? (string)data["employee_number"];
                     if (string.IsNullOrEmpty(id)) return LkRet(1, "no idno", null);
                     Persons[id] = (JObject)data;
-                    if (!string.IsNullOrEmpty((string)data["picData1"])) Faces[id] = (string)data["picData1"];
+                    string pic = (string)data["picData1"] ?? (string)data["register_base64"];
+                    if (!string.IsNullOrEmpty(pic)) Faces[id] = pic;
                     return LkRet(0, "", null);
                 case "deleteDeviceWhiteList":
                     JObject x; string fx;
-                    Faces.TryRemove((string)data["idno"], out fx);
-                    return Persons.TryRemove((string)data["idno"], out x) ? LkRet(0, "", null) : LkRet(1, "no such person", null);
+                    string did = (string)data["idno"] ?? (string)data["employee_number"];
+                    Faces.TryRemove(did, out fx);
+                    return Persons.TryRemove(did, out x) ? LkRet(0, "", null) : LkRet(1, "no such person", null);
                 case "deleteDeviceAllWhiteList":
                     Persons.Clear();
                     Faces.Clear();
@@ -141,6 +149,9 @@ namespace FaceTerminal
                     return LkRet(0, "", null);
                 case "setDeviceParameter":
                     CallbackUrl = (string)data["platformIp"] ?? "";
+                    return LkRet(0, "", null);
+                case "setIdentifyCallBck":
+                    CallbackUrl = (string)req["platformIp"] ?? "";
                     return LkRet(0, "", null);
             }
             return LkRet(1, "unknown path " + path, null);

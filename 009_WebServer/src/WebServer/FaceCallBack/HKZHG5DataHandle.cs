@@ -44,14 +44,14 @@ namespace WebServer.FaceCallBack
                 {
                     string FileName = Guid.NewGuid().ToString();
 
-                    string path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData\\Snap\\" + DateTime.Now.ToString("yyyyMMdd");
+                    string path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData/Snap/" + DateTime.Now.ToString("yyyyMMdd");
                     if (!File.Exists(path))
                     {
                         Directory.CreateDirectory(path);
                     }
 
 
-                    string filePath = path + "\\" + FileName + ".jpg";
+                    string filePath = path + "/" + FileName + ".jpg";
 
                     string base64 = Picture.Replace("data:image/png;base64,", "");
                     base64 = base64.Replace("data:image/jpg;base64,", "");

@@ -68,13 +68,13 @@ namespace WebServer.FaceCallBack
                 {
                     string FileName = Guid.NewGuid().ToString();
 
-                    string path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData\\Snap\\" + DateTime.Now.ToString("yyyyMMdd");
+                    string path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData/Snap/" + DateTime.Now.ToString("yyyyMMdd");
                     if (!System.IO.File.Exists(path))
                     {
                         System.IO.Directory.CreateDirectory(path);
                     }
 
-                    string filePath = path + "\\" + FileName + ".jpg";
+                    string filePath = path + "/" + FileName + ".jpg";
 
                     byte[] imageBuffer = Convert.FromBase64String(picture);
 

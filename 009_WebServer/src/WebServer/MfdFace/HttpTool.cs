@@ -7,7 +7,7 @@ using System.Text;
 namespace WebServer.MfdFace
 {
     /// <summary>
-    /// MFD 人脸机的 HTTP 接口: 表单 POST(值 url 编码), 失败返回空串
+    /// MFD 人脸机的 HTTP 接口: 表单 POST(值原样拼接, 需编码的值由调用方编码, 如 imgBase64), 失败返回空串
     /// </summary>
     public class HttpTool
     {
@@ -21,7 +21,7 @@ namespace WebServer.MfdFace
                     foreach (var item in dic)
                     {
                         if (builder.Length > 0) builder.Append("&");
-                        builder.Append(item.Key).Append("=").Append(Uri.EscapeDataString(item.Value ?? ""));
+                        builder.Append(item.Key).Append("=").Append(item.Value);
                     }
                 }
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);

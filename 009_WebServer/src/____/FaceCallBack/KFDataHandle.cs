@@ -81,12 +81,12 @@ namespace WebServer.FaceCallBack
                     {
                         string newFile = Guid.NewGuid().ToString();
 
-                        string saveFileDir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData\\Snap\\" + DateTime.Now.ToString("yyyyMMdd");
+                        string saveFileDir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData/Snap/" + DateTime.Now.ToString("yyyyMMdd");
                         if (!System.IO.File.Exists(saveFileDir))
                         {
                             System.IO.Directory.CreateDirectory(saveFileDir);
                         }
-                        string filename = saveFileDir + "\\" + newFile + ".jpg";
+                        string filename = saveFileDir + "/" + newFile + ".jpg";
                         byte[] bt = Convert.FromBase64String(picData);
                         System.IO.MemoryStream stream = new System.IO.MemoryStream(bt, 0, bt.Length);
                         stream.Write(bt, 0, bt.Length);

@@ -32,12 +32,12 @@ namespace WebServer.FaceCallBack
             {
                 string newFile = Guid.NewGuid().ToString();
 
-                string saveFileDir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData\\Snap\\" + DateTime.Now.ToString("yyyyMMdd");
+                string saveFileDir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData/Snap/" + DateTime.Now.ToString("yyyyMMdd");
                 if (!System.IO.File.Exists(saveFileDir))
                 {
                     System.IO.Directory.CreateDirectory(saveFileDir);
                 }
-                string filename = saveFileDir + "\\" + newFile + ".jpg";
+                string filename = saveFileDir + "/" + newFile + ".jpg";
                 data = data.Replace("data:image/png;base64,", "");
                 data = data.Replace("data:image/jpg;base64,", "");
                 data = data.Replace("data:image/jpeg;base64,", "");
@@ -56,12 +56,12 @@ namespace WebServer.FaceCallBack
             {
                 string newFile = Guid.NewGuid().ToString();
 
-                string saveFileDir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData\\Snap\\" + DateTime.Now.ToString("yyyyMMdd");
+                string saveFileDir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData/Snap/" + DateTime.Now.ToString("yyyyMMdd");
                 if (!System.IO.File.Exists(saveFileDir))
                 {
                     System.IO.Directory.CreateDirectory(saveFileDir);
                 }
-                string filename = saveFileDir + "\\" + newFile + ".jpg";
+                string filename = saveFileDir + "/" + newFile + ".jpg";
 
                 Ftpdownloadfile(picData, filename, pass);
                 combox["FaceSnap"] = newFile;
