@@ -140,7 +140,7 @@ public static class Tr
             if (t.IsOp("("))
             {
                 int j = TSql.Close(l, i);
-                o.Add(t); o.AddRange(Expr(l.GetRange(i + 1, Math.Max(0, j - i - 1)))); if (j < l.Count && j > i) o.Add(l[j]); i = j; continue;
+                o.Add(t); o.AddRange(Expr(OuterOrder(l.GetRange(i + 1, Math.Max(0, j - i - 1))))); if (j < l.Count && j > i) o.Add(l[j]); i = j; continue;
             }
             if (t.Is("CASE"))
             {
@@ -151,6 +151,24 @@ public static class Tr
         }
         o = Top(o);
         return Plus(o);
+    }
+
+    /// <summary>A subquery whose ORDER BY names only outer aliases (v.Col: a constant to T-SQL, unknown to SQLite): that ORDER BY is dropped.</summary>
+    static List<Tok> OuterOrder(List<Tok> l)
+    {
+        if (l.Count == 0 || !l[0].Is("SELECT")) return l;
+        int d = 0, ob = -1;
+        for (int k = 0; k + 1 < l.Count; k++)
+        {
+            if (l[k].IsOp("(")) d++; else if (l[k].IsOp(")")) d--;
+            else if (d == 0 && l[k].Is("ORDER") && l[k + 1].Is("BY")) ob = k;
+        }
+        if (ob < 0) return l;
+        var bound = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        for (int k = 0; k < ob; k++) if (l[k].IsName && !(k + 1 < l.Count && l[k + 1].IsOp("."))) bound.Add(l[k].S);
+        foreach (var it in TSql.SplitTop(l.GetRange(ob + 2, l.Count - ob - 2)))
+            if (it.Count < 3 || !it[1].IsOp(".") || bound.Contains(it[0].S) || it.Count > 4 || (it.Count == 4 && !it[3].IsAny("ASC", "DESC"))) return l;
+        return l.GetRange(0, ob);
     }
 
     static int CaseEnd(List<Tok> l, int i)

@@ -21,6 +21,7 @@ namespace AcsSystem
         /// </summary>
         public static string Encode(object obj)
         {
+            if (obj is string) return (string)obj;  // 字符串原样返回（原JSON库如此，调用方把结果当作ID列表用）
             return JsonConvert.SerializeObject(obj, settings);
         }
 

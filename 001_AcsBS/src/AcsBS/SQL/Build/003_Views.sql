@@ -30,11 +30,12 @@ SELECT c.ControlID, c.[Name], c.Serial, c.[Type], c.[Enable], c.AreaID, c.IP, d.
 FROM TControl c
 LEFT JOIN TDoor d ON d.ControlID = c.ControlID
 GO
--- Doors offered in access-group trees.
+-- Doors granted to access groups (one row per door and group).
 CREATE VIEW [dbo].[VAccessDoor] AS
-SELECT d.DoorID, c.[Name] + '-' + d.DoorName AS [Name], d.DoorName, d.DoorAddress, c.AreaID, c.ControlID, c.[Type], c.[Enable]
+SELECT DISTINCT d.DoorID, c.[Name] + '-' + d.DoorName AS [Name], d.DoorName, d.DoorAddress, c.AreaID, c.ControlID, c.[Type], c.[Enable], i.AccessID
 FROM TDoor d
 JOIN TControl c ON c.ControlID = d.ControlID
+JOIN TAccessItems i ON i.DoorID = d.DoorID
 GO
 -- All doors of enabled controllers.
 CREATE VIEW [dbo].[VAcsAllDoor] AS
