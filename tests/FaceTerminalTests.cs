@@ -95,6 +95,87 @@ namespace Tests
             }
         }
 
+        // KS: the driver adds no port to the address, so the test's address carries it; JSON REST behind a login session
+        // (errors as HTTP 4xx bodies the driver maps to texts), door and photo over KF's form paths
+        [Fact]
+        public void KsDriverApiPushesTwoEmployeesWithPhoto()
+        {
+            using (var t = new Terminal(Kind.Ks, 18081, "admin"))
+            {
+                var api = new WebServer.KsFace.KsAPI();
+                string ip = "127.0.0.1:18081", msg = "";
+                api.GetLogin(ip, "KS-1");
+                Assert.True(api.GetOnlineState(ip));
+                Assert.True(api.AddEmp(ip, "1", "10001", "张三", Jpeg, ref msg));
+                Assert.True(api.AddEmp(ip, "2", "10002", "李四", Jpeg, ref msg));
+                Assert.False(api.AddEmp(ip, "3", "10002", "王五", Jpeg, ref msg));
+                Assert.Equal("卡号重复", msg);
+                Assert.Equal("张三", (string)t.Persons["1"]["person_name"]);
+                Assert.Equal("10002", (string)t.Persons["2"]["card_number"]);
+                Assert.Equal(Jpeg, t.Faces["2"]);
+                Assert.True(api.DeleteEmp(ip, "1", ref msg));
+                Assert.False(t.Persons.ContainsKey("1"));
+                Assert.True(api.OpenDoor(ip, ref msg));
+                Assert.Equal(1, t.DoorOpens);
+            }
+        }
+
+        [Fact]
+        public void CyDriverApiPushesTwoEmployeesWithPhoto()
+        {
+            using (var t = new Terminal(Kind.Cy, 9000, "acs123"))
+            {
+                var api = new WebServer.CyFace.CyAPI();
+                string msg = "";
+                Assert.True(api.GetOnlineState("127.0.0.1"));
+                Assert.True(api.AddEmp("127.0.0.1", 1, "10001", "张三", Jpeg, ref msg));
+                Assert.True(api.AddEmp("127.0.0.1", 2, "10002", "李四", Jpeg, ref msg));
+                Assert.Equal("张三", (string)t.Persons["1"]["name"]);
+                Assert.Equal("10002", (string)t.Persons["2"]["idcardNum"]);
+                Assert.Equal(2, t.Faces.Count);
+                Assert.True(api.DeleteEmp("127.0.0.1", "1", ref msg));
+                Assert.False(t.Persons.ContainsKey("1"));
+            }
+        }
+
+        // HM001: the first online check logs in with the device key, later ones use the token
+        [Fact]
+        public void Hm001DriverApiPushesTwoEmployeesWithPhoto()
+        {
+            using (var t = new Terminal(Kind.Hm, 8080, "654321"))
+            {
+                var api = new WebServer.HM001.HM001API("HM-1", "127.0.0.1", "654321");
+                string msg = "";
+                Assert.True(api.GetOnlineState());
+                Assert.True(api.GetOnlineState());
+                Assert.True(api.AddEmp("1", "10001", "张三", Jpeg, 0, ref msg));
+                Assert.True(api.AddEmp("2", "10002", "李四", Jpeg, 0, ref msg));
+                Assert.Equal("张三", (string)t.Persons["1"]["name"]);
+                Assert.Equal("10002", (string)t.Persons["2"]["cardNum"]);
+                Assert.Equal(2, t.Faces.Count);
+                Assert.True(api.DeleteEmp("1", ref msg));
+                Assert.False(t.Persons.ContainsKey("1"));
+            }
+        }
+
+        [Fact]
+        public void XjcDriverApiPushesTwoEmployeesWithPhoto()
+        {
+            using (var t = new Terminal(Kind.Xjc, 8088, "abc"))
+            {
+                var api = new WebServer.XjcFace.XjcAPI();
+                string msg = "", code = "";
+                Assert.True(api.GetOnlineState("127.0.0.1"));
+                Assert.True(api.AddEmp("127.0.0.1", "1", "10001", "E001", "张三", Jpeg, DateTime.Now.AddYears(1), false, ref msg, ref code));
+                Assert.True(api.AddEmp("127.0.0.1", "2", "10002", "E002", "李四", Jpeg, DateTime.Now.AddYears(1), false, ref msg, ref code));
+                Assert.Equal("张三", (string)t.Persons["1"]["name"]);
+                Assert.Equal("10002", (string)t.Persons["2"]["IC_NO"]);
+                Assert.Equal(Jpeg, t.Faces["2"]);
+                Assert.True(api.DeleteEmp("127.0.0.1", "1", ref msg));
+                Assert.False(t.Persons.ContainsKey("1"));
+            }
+        }
+
         [Fact]
         public void ZkTerminalKeepsUserCardAndTemplate()
         {

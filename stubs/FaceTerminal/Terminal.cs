@@ -6,6 +6,13 @@
 //   Kind.Lk  (LkAPI; YCAPI at port 8091 sends "password", employee_number, register_base64; JSON POST {pass,data},
 //            reply {result:0,message,data}): getDeviceTime, setDeviceTime, addDeviceWhiteList, deleteDeviceWhiteList,
 //            deleteDeviceAllWhiteList, setDeviceRemoteOpen, setDeviceParameter, setIdentifyCallBck, heartBeat.
+//   Kind.Ks  (KsAPI, address "ip[:port]", JSON REST with the session in Cookie sessionID): api/auth/login/challenge,
+//            api/auth/login (sha256(pass+salt+challenge)), api/devices/status, api/persons/item[/id] GET|POST|PUT|DELETE
+//            (errors as HTTP 4xx {errors:[{error_code}]}), api/subscribe/push; other paths answered as Kind.Kf (face/create...).
+//   Kind.Cy  (CyAPI at port 9000, JSON {deviceCode,...}, reply {resultCode:0,resultMsg}): queryDeviceState, person/create|delete.
+//   Kind.Hm  (HM001API at port 8080, form with token, reply contains "success"): device/login (password = pass, reply
+//            {Code:200,Data:{Token}}), device/getDevDateTime, user/postUser (userdata JSON), user/deleteUser, user/deleteAll.
+//   Kind.Xjc (XjcAPI at port 8088, form with key = pass, reply {status:0,msg:"成功"}): getTime, setPerson, removePerson.
 // What it was sent is kept (Persons by id, Faces by id, DoorOpens, CallbackUrl, Requests) so a run can read it back.
 using System;
 using System.Collections.Concurrent;
@@ -20,7 +27,7 @@ using Newtonsoft.Json.Linq;
 
 namespace FaceTerminal
 {
-    public enum Kind { Kf, Lk }
+    public enum Kind { Kf, Lk, Ks, Cy, Hm, Xjc }
 
     public class Terminal : IDisposable
     {
@@ -56,8 +63,25 @@ namespace FaceTerminal
                 string path = ctx.Request.Url.AbsolutePath.Trim('/');
                 Requests.Enqueue(path);
                 string reply;
-                try { reply = Kind == Kind.Kf ? Kf(path, HttpUtility.ParseQueryString(body)) : Lk(path, body); }
-                catch (Exception ex) { reply = Kind == Kind.Kf ? KfRet(false, ex.Message) : LkRet(1, ex.Message, null); }
+                int status = 200;
+                try
+                {
+                    switch (Kind)
+                    {
+                        case Kind.Lk: reply = Lk(path, body); break;
+                        case Kind.Ks: reply = path.StartsWith("api/") ? Ks(ctx.Request, path, body, ref status) : Kf(path, HttpUtility.ParseQueryString(body)); break;
+                        case Kind.Cy: reply = Cy(path, JObject.Parse(body)); break;
+                        case Kind.Hm: reply = Hm(path, HttpUtility.ParseQueryString(body)); break;
+                        case Kind.Xjc: reply = Xjc(path, HttpUtility.ParseQueryString(body)); break;
+                        default: reply = Kf(path, HttpUtility.ParseQueryString(body)); break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    reply = Kind == Kind.Kf ? KfRet(false, ex.Message) : Kind == Kind.Lk ? LkRet(1, ex.Message, null) : ex.Message;
+                    if (Kind != Kind.Kf && Kind != Kind.Lk) status = 500;
+                }
+                ctx.Response.StatusCode = status;
                 byte[] bs = Encoding.UTF8.GetBytes(reply);
                 ctx.Response.ContentType = "application/json";
                 ctx.Response.OutputStream.Write(bs, 0, bs.Length);
@@ -155,6 +179,151 @@ namespace FaceTerminal
                     return LkRet(0, "", null);
             }
             return LkRet(1, "unknown path " + path, null);
+        }
+
+        private string session = "";
+
+        private static string KsErr(ref int status, int http, int code, string title)
+        {
+            status = http;
+            return JsonConvert.SerializeObject(new { errors = new[] { new { status = http, title = title, error_code = code } } });
+        }
+
+        private string Ks(HttpListenerRequest rq, string path, string body, ref int status)
+        {
+            if (path == "api/auth/login/challenge")
+            {
+                session = Guid.NewGuid().ToString("N");
+                return JsonConvert.SerializeObject(new { session_id = session, challenge = "c" + Port, salt = "s" + Port });
+            }
+            JObject j = body == "" ? new JObject() : JObject.Parse(body);
+            if (path == "api/auth/login")
+            {
+                string want = BitConverter.ToString(System.Security.Cryptography.SHA256.Create().ComputeHash(
+                    Encoding.UTF8.GetBytes(Pass + "s" + Port + "c" + Port))).Replace("-", "").ToLower();
+                if ((string)j["session_id"] != session || (string)j["password"] != want)
+                    return JsonConvert.SerializeObject(new { status = 401, lock_info = new { locked = "false", retry_time = 4 } });
+                return JsonConvert.SerializeObject(new { status = 200, session_id = session });
+            }
+            if (session == "" || (rq.Headers["Cookie"] ?? "") != "sessionID=" + session) return KsErr(ref status, 401, -1, "unauthorized");
+            string id = path.StartsWith("api/persons/item/") ? path.Substring(17) : (string)j["id"];
+            JObject x; string fx;
+            switch (rq.HttpMethod + " " + (path.StartsWith("api/persons/item") ? "api/persons/item" : path))
+            {
+                case "GET api/devices/status":
+                    return JsonConvert.SerializeObject(new { model_spec = "stand-in", serial_no = "KS-" + Port });
+                case "GET api/persons/item":
+                    return Persons.TryGetValue(id, out x) ? x.ToString() : KsErr(ref status, 404, -2141716476, "no such person");
+                case "POST api/persons/item":
+                case "PUT api/persons/item":
+                    if (rq.HttpMethod == "POST" && Persons.ContainsKey(id)) return KsErr(ref status, 400, 34, "person exists");
+                    if (rq.HttpMethod == "PUT" && !Persons.ContainsKey(id)) return KsErr(ref status, 404, -2141716476, "no such person");
+                    foreach (var p in Persons)
+                        if (p.Key != id && (string)p.Value["card_number"] == (string)j["card_number"]) return KsErr(ref status, 400, 35, "card exists");
+                    Persons[id] = j;
+                    Faces[id] = (string)j["face_list"][0]["data"];
+                    return JsonConvert.SerializeObject(new { id = id });
+                case "DELETE api/persons/item":
+                    Faces.TryRemove(id, out fx);
+                    return Persons.TryRemove(id, out x) ? "" : KsErr(ref status, 404, -2141716476, "no such person");
+                case "PUT api/subscribe/push":
+                    CallbackUrl = (string)j["server_uri"] ?? "";
+                    return "";
+            }
+            return KsErr(ref status, 404, -1, "unknown path " + path);
+        }
+
+        private static string CyRet(int code, string msg)
+        {
+            return JsonConvert.SerializeObject(new { resultCode = code, resultMsg = msg });
+        }
+
+        private string Cy(string path, JObject j)
+        {
+            if ((string)j["deviceCode"] != Pass) return CyRet(1, "deviceCode error");
+            switch (path)
+            {
+                case "queryDeviceState":
+                    return CyRet(0, "");
+                case "person/create":
+                    JObject p = (JObject)j["person"];
+                    string id = (string)p["personId"];
+                    if (Persons.ContainsKey(id)) return CyRet(1, "person exists");
+                    Persons[id] = p;
+                    Faces[id] = (string)p["imgbase64"];
+                    return CyRet(0, "");
+                case "person/delete":
+                    JObject x; string fx; bool all = true;
+                    foreach (string d in ((string)j["personIds"]).Split(','))
+                    {
+                        Faces.TryRemove(d, out fx);
+                        all &= Persons.TryRemove(d, out x);
+                    }
+                    return all ? CyRet(0, "") : CyRet(1, "no such person");
+            }
+            return CyRet(1, "unknown path " + path);
+        }
+
+        private static string HmRet(int code, string msg, object data = null)
+        {
+            return JsonConvert.SerializeObject(new { Code = code, Msg = msg, Data = data });
+        }
+
+        private string Hm(string path, System.Collections.Specialized.NameValueCollection f)
+        {
+            if (path == "device/login")
+            {
+                if (f["username"] != "admin" || f["password"] != Pass) return HmRet(401, "password error");
+                session = Guid.NewGuid().ToString("N");
+                return HmRet(200, "success", new { Token = session });
+            }
+            if (session == "" || f["token"] != session) return HmRet(401, "token error");
+            JObject x; string fx;
+            switch (path)
+            {
+                case "device/getDevDateTime":
+                    return HmRet(200, "success", Clock.ToString("yyyy-MM-dd HH:mm:ss"));
+                case "user/postUser":
+                    JObject u = JObject.Parse(f["userdata"]);
+                    string id = (string)u["workId"];
+                    Persons[id] = u;
+                    if (!string.IsNullOrEmpty((string)u["faceImg"])) Faces[id] = (string)u["faceImg"];
+                    return HmRet(200, "success");
+                case "user/deleteUser":
+                    Faces.TryRemove(f["workId"] ?? "", out fx);
+                    return Persons.TryRemove(f["workId"] ?? "", out x) ? HmRet(200, "success") : HmRet(404, "no such user");
+                case "user/deleteAll":
+                    Persons.Clear();
+                    Faces.Clear();
+                    return HmRet(200, "success");
+            }
+            return HmRet(404, "unknown path " + path);
+        }
+
+        private static string XjcRet(bool ok, string msg, object data = null)
+        {
+            return JsonConvert.SerializeObject(new { status = ok ? 0 : 1, msg = ok ? "成功" : msg, data = data });
+        }
+
+        private string Xjc(string path, System.Collections.Specialized.NameValueCollection f)
+        {
+            if (path == "getTime") return XjcRet(true, "", new { time = Clock.ToString("yyyy-MM-dd HH:mm:ss") });
+            if (f["key"] != Pass) return XjcRet(false, "key error");
+            JObject x; string fx;
+            switch (path)
+            {
+                case "setPerson":
+                    JObject p = new JObject();
+                    foreach (string k in f.AllKeys) p[k] = f[k];
+                    Convert.FromBase64String(f["photo"]);
+                    Persons[f["id"]] = p;
+                    Faces[f["id"]] = f["photo"];
+                    return XjcRet(true, "");
+                case "removePerson":
+                    Faces.TryRemove(f["id"] ?? "", out fx);
+                    return Persons.TryRemove(f["id"] ?? "", out x) ? XjcRet(true, "") : XjcRet(false, "no such person");
+            }
+            return XjcRet(false, "unknown path " + path);
         }
 
         public void Dispose()
