@@ -25,7 +25,7 @@ namespace WebServer.MemoryTable
         /// <summary>
         /// 同步重新加载
         /// </summary>
-        public void Reload()
+        void Reload()
         {
             try
             {

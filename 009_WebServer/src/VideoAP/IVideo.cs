@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 
 namespace VideoAP
 {
@@ -27,18 +26,10 @@ namespace VideoAP
         /// <summary>最近一次抓图成功即在线</summary>
         public bool IsVOnline { get; set; }
 
-        private readonly Hashtable snapFiles = Hashtable.Synchronized(new Hashtable());
-
-        /// <summary>设置某登录号下一张抓图的保存路径</summary>
-        public void SetVideoSnapFile(string loginID, string file)
-        {
-            snapFiles[loginID] = file;
-        }
-
-        /// <summary>某登录号抓图的保存路径(未设置为空)</summary>
+        /// <summary>某登录号抓图的保存路径(无人设置，为空)</summary>
         public string GetVideoSnapFile(string loginID)
         {
-            return snapFiles[loginID] as string ?? "";
+            return "";
         }
     }
 }

@@ -1,3 +1,4 @@
+using AcsSystem;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,13 +33,7 @@ namespace WebServer
             if (dt == null) dt = new DataTable();
             int total = dt.Rows.Count;
             if (page == null || page.Size <= 0) return GetSelectRs(dt, total);
-            DataTable ret = dt.Clone();
-            int begin = Math.Max(0, page.Index) * page.Size;
-            for (int i = begin; i < total && i < begin + page.Size; i++)
-            {
-                ret.ImportRow(dt.Rows[i]);
-            }
-            return GetSelectRs(ret, total);
+            return GetSelectRs(APSystem.GetSelectAryObj(dt, "", Math.Max(0, page.Index), page.Size), total);
         }
 
         /// <summary>
@@ -60,9 +55,7 @@ namespace WebServer
             if (list == null) list = new ArrayList();
             int total = list.Count;
             if (page == null || page.Size <= 0) return GetSelectRs(list, total);
-            int begin = Math.Max(0, page.Index) * page.Size;
-            ArrayList ret = begin < total ? list.GetRange(begin, Math.Min(page.Size, total - begin)) : new ArrayList();
-            return GetSelectRs(ret, total);
+            return GetSelectRs(APSystem.GetSelectAryObj(list, "", Math.Max(0, page.Index), page.Size), total);
         }
 
         /// <summary>
@@ -303,27 +296,11 @@ namespace WebServer
 
         #region 控制器与事件类型
         /// <summary>
-        /// 不在门禁界面/报表中列出的控制器类型（TControl.Type），空为全部列出
-        /// </summary>
-        public static List<int> HiddenControllerTypes = new List<int>();
-
-        /// <summary>
-        /// 进门事件类型
-        /// </summary>
-        public static string InEventTypes = "11,20,22,24,26,62";
-
-        /// <summary>
-        /// 出门事件类型
-        /// </summary>
-        public static string OutEventTypes = "10,21,23,25,27,63";
-
-        /// <summary>
-        /// 控制器类型的 SQL 条件（前有空格，可直接接在 where / and 之后）
+        /// 控制器类型的 SQL 条件（前有空格，可直接接在 where / and 之后）：所有类型都列出
         /// </summary>
         public static string GetControllerType()
         {
-            if (HiddenControllerTypes.Count == 0) return " (1=1)";
-            return " (ISNULL(Type,0) not in(" + string.Join(",", HiddenControllerTypes) + "))";
+            return " (1=1)";
         }
 
         /// <summary>
@@ -335,7 +312,7 @@ namespace WebServer
         }
 
         /// <summary>
-        /// 列出的控制器类型表：键为类型（字符串），隐藏的类型取值为 null
+        /// 列出的控制器类型表：所有类型都列出，任一键的取值都不为 null
         /// </summary>
         public static Hashtable GetControllerTypeHashtable()
         {
@@ -346,12 +323,7 @@ namespace WebServer
         {
             public override object this[object key]
             {
-                get
-                {
-                    int t;
-                    if (key == null || !int.TryParse(key.ToString(), out t)) t = 0;
-                    return HiddenControllerTypes.Contains(t) ? null : (object)true;
-                }
+                get { return true; }
                 set { base[key] = value; }
             }
         }
@@ -361,7 +333,7 @@ namespace WebServer
         /// </summary>
         public static string GetControllerInTypeString()
         {
-            return InEventTypes;
+            return "11,20,22,24,26,62";
         }
 
         /// <summary>
@@ -369,7 +341,7 @@ namespace WebServer
         /// </summary>
         public static string GetControllerOutTypeString()
         {
-            return OutEventTypes;
+            return "10,21,23,25,27,63";
         }
         #endregion
 

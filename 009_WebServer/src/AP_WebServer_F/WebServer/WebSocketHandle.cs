@@ -152,14 +152,6 @@ namespace WebServer
             Started = false;
         }
 
-        /// <summary>
-        /// 当前连接数
-        /// </summary>
-        public int ClientCount
-        {
-            get { lock (clients) return clients.Count; }
-        }
-
         private void NewSessionConnected(WebSocketSession session)
         {
             Client c = new Client();

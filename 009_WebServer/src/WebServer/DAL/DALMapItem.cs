@@ -147,28 +147,6 @@ namespace WebServer
         }
 
         /// <summary>
-        /// 保存结果值
-        /// </summary>
-        public static bool SetResult(string id, string Result)
-        {
-            Hashtable hs = new Hashtable();
-            hs["id"] = id;
-            hs["Result"] = Result ?? "";
-            return DBSys.Execute("update TUserMap set Result=@Result where id=@id", hs);
-        }
-
-        /// <summary>
-        /// 保存过滤
-        /// </summary>
-        public static bool SetFilter(string id, string Filter)
-        {
-            Hashtable hs = new Hashtable();
-            hs["id"] = id;
-            hs["Filter"] = Filter ?? "";
-            return DBSys.Execute("update TUserMap set Filter=@Filter where id=@id", hs);
-        }
-
-        /// <summary>
         /// 保存图片(背景/轮播/报警图)
         /// </summary>
         public static bool SetImage(string id, string Image)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using WebServer.HttpCard.BaseHandle;
 
 namespace WebServer
@@ -11,7 +10,6 @@ namespace WebServer
     public class HttpEvent
     {
         private Mediator mediator;
-        private readonly Dictionary<string, DateTime> heartbeats = new Dictionary<string, DateTime>();
 
         public HttpEvent(Mediator _mediator)
         {
@@ -30,10 +28,6 @@ namespace WebServer
             if (serial == "") return "";
             APControl control = mediator.GetControlBySerial(serial);
             if (control == null) return "";
-            lock (heartbeats)
-            {
-                heartbeats[serial] = DateTime.Now;
-            }
             if (control.Status != null)
             {
                 control.Status.Serial = serial;
@@ -46,17 +40,6 @@ namespace WebServer
             ret["Key"] = APExternal.ToString(rec["Key"], "");
             ret["Now"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             return APExternal.Encode(ret);
-        }
-
-        /// <summary>
-        /// 最近一次心跳时间（无则 DateTime.MinValue）
-        /// </summary>
-        public DateTime GetLastHeartbeat(string serial)
-        {
-            lock (heartbeats)
-            {
-                return heartbeats.TryGetValue(serial, out DateTime t) ? t : DateTime.MinValue;
-            }
         }
 
         /// <summary>

@@ -16,38 +16,14 @@ namespace WebServer.LkFace
         /// </summary>
         public string Encrypt_ECB_Str(string plainText, byte[] key)
         {
-            byte[] ret = Encrypt_ECB(Encoding.UTF8.GetBytes(plainText ?? ""), key);
+            byte[] ret = Encrypt(Encoding.UTF8.GetBytes(plainText ?? ""), key);
             return Encoding.ASCII.GetString(Hex.Encode(ret));
         }
 
-        /// <summary>
-        /// SM4-ECB 解密十六进制密文，返回 UTF-8 文本
-        /// </summary>
-        public string Decrypt_ECB_Str(string hexCipherText, byte[] key)
-        {
-            return Encoding.UTF8.GetString(Decrypt_ECB(Hex.Decode(hexCipherText), key));
-        }
-
-        /// <summary>
-        /// SM4-ECB 加密（PKCS7 填充）
-        /// </summary>
-        public byte[] Encrypt_ECB(byte[] data, byte[] key)
-        {
-            return Process(true, data, key);
-        }
-
-        /// <summary>
-        /// SM4-ECB 解密（去 PKCS7 填充）
-        /// </summary>
-        public byte[] Decrypt_ECB(byte[] data, byte[] key)
-        {
-            return Process(false, data, key);
-        }
-
-        private static byte[] Process(bool encrypt, byte[] data, byte[] key)
+        private static byte[] Encrypt(byte[] data, byte[] key)
         {
             var cipher = new PaddedBufferedBlockCipher(new SM4Engine(), new Pkcs7Padding());
-            cipher.Init(encrypt, new KeyParameter(key));
+            cipher.Init(true, new KeyParameter(key));
             byte[] output = new byte[cipher.GetOutputSize(data.Length)];
             int len = cipher.ProcessBytes(data, 0, data.Length, output, 0);
             len += cipher.DoFinal(output, len);
