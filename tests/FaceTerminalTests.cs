@@ -215,19 +215,6 @@ namespace Tests
             Assert.StartsWith("2023-11-1", Convert.ToString(r["time"]));
         }
 
-        [Fact]
-        public void HqPushBecomesCardRecord()
-        {
-            var h = new WebServer.FaceCallBack.HQDataHandle();
-            // HQ body (MHQData): the record in "info"; no card or ip in it: the pipeline finds the terminal by Serial, the person by id
-            Hashtable r = h.DataToHashtable("{\"operator\":\"VerifyPush\",\"info\":{\"DeviceID\":\"1234567\",\"PersonID\":\"3\",\"CreateTime\":\"2024-01-01 08:00:00\",\"VerifyStatus\":\"1\",\"CustomizeID\":\"7\"},\"SanpPic\":\"\"}");
-            Assert.NotNull(r);
-            Assert.Equal("1234567", Convert.ToString(r["Serial"]));
-            Assert.Equal("7", Convert.ToString(r["id"]));
-            Assert.Equal("2024-01-01 08:00:00", Convert.ToString(r["time"]));
-            Assert.Null(h.DataToHashtable("{\"info\":{\"DeviceID\":\"1234567\",\"CreateTime\":\"2024-01-01 08:00:00\",\"VerifyStatus\":\"2\",\"CustomizeID\":\"7\"}}"));
-        }
-
         // The parser FaceCallBackHandle picks for a push: "WebServer.FaceCallBack." + the controller's className + "DataHandle".
         static Hashtable Parse(string type, string body)
         {
@@ -252,6 +239,9 @@ namespace Tests
         [InlineData("Zk", "{\"ip\":\"127.0.0.1\",\"userid\":\"7\",\"time\":\"2024-1-1 8:0:0\"}", "ip=127.0.0.1;id=7;time=2024-1-1 8:0:0")]
         [InlineData("HKZHG5", "{\"userId\":\"7\",\"devSn\":\"G5-1\",\"time\":\"\"}", "Serial=G5-1;id=7")]
         [InlineData("HKZHG5", "{\"userId\":\"0\",\"devSn\":\"G5-1\"}", null)]
+        // HQ (MHQData): the record in "info"; no card or ip in it: the pipeline finds the terminal by Serial, the person by id
+        [InlineData("HQ", "{\"operator\":\"VerifyPush\",\"info\":{\"DeviceID\":\"1234567\",\"PersonID\":\"3\",\"CreateTime\":\"2024-01-01 08:00:00\",\"VerifyStatus\":\"1\",\"CustomizeID\":\"7\"},\"SanpPic\":\"\"}", "Serial=1234567;id=7;time=2024-01-01 08:00:00")]
+        [InlineData("HQ", "{\"info\":{\"DeviceID\":\"1234567\",\"CreateTime\":\"2024-01-01 08:00:00\",\"VerifyStatus\":\"2\",\"CustomizeID\":\"7\"}}", null)]
         public void PushBecomesCardRecord(string type, string body, string expect)
         {
             Hashtable r = Parse(type, body);

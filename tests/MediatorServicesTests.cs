@@ -1,5 +1,3 @@
-// Pending until 009_WebServer builds. To enable: rename to MediatorServicesTests.cs (tests.csproj needs the
-//   <ProjectReference Include="../009_WebServer/WebServer.csproj" /> that MediatorTests.cs.txt also asks for).
 // Needs the SQL Server stand-in on 127.0.0.1,14330 with the product's SQL/Build schema, as test.sh starts it.
 using System;
 using System.Collections;

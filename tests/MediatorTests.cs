@@ -1,6 +1,3 @@
-// Pending until 009_WebServer builds. To enable: rename to MediatorTests.cs, add to tests/tests.csproj
-//   <ProjectReference Include="../009_WebServer/WebServer.csproj" />
-//   <PackageReference Include="WebSocketSharp-netstandard" Version="1.0.1" />
 // Needs the SQL Server stand-in on 127.0.0.1,14330 with the product's SQL/Build schema and seed (admin/123456), as test.sh starts it.
 using System;
 using System.Collections;

@@ -1,4 +1,4 @@
-// Pending: enable (rename to .cs) once WebServer builds and tests/ has the SQL stand-in running (connection string "SQL").
+// Needs the SQL Server stand-in (connection string "SQL"), as test.sh starts it.
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;

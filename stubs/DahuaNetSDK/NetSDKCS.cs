@@ -113,12 +113,6 @@ namespace NetSDKCS
                 dwHour = (uint)dateTime.Hour, dwMinute = (uint)dateTime.Minute, dwSecond = (uint)dateTime.Second
             };
         }
-
-        public DateTime ToDateTime()
-        {
-            try { return new DateTime((int)dwYear, (int)dwMonth, (int)dwDay, (int)dwHour, (int)dwMinute, (int)dwSecond); }
-            catch (ArgumentException) { return DateTime.MinValue; }
-        }
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -126,10 +120,6 @@ namespace NetSDKCS
     {
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 48)]
         public string sSerialNumber;
-        public int nAlarmInPortNum;
-        public int nAlarmOutPortNum;
-        public int nDiskNum;
-        public int nDVRType;
         public int nChanNum;
     }
 
@@ -147,15 +137,9 @@ namespace NetSDKCS
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
         public string szName;
         public EM_USER_TYPE emUserType;
-        public uint nUserStatus;
         public int nUserTime;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
-        public string szCitizenIDNo;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
         public string szPsw;
-        public int nDoorNum;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
-        public int[] nDoors;
         public int nTimeSectionNum;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
         public int[] nTimeSectionNo;
@@ -184,7 +168,6 @@ namespace NetSDKCS
     {
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
         public string szUserID;
-        public int nFaceData;
         public int nFacePhoto;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 5)]
         public int[] nInFacePhotoLen;

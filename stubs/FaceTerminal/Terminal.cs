@@ -13,7 +13,7 @@
 //   Kind.Hm  (HM001API at port 8080, form with token, reply contains "success"): device/login (password = pass, reply
 //            {Code:200,Data:{Token}}), device/getDevDateTime, user/postUser (userdata JSON), user/deleteUser, user/deleteAll.
 //   Kind.Xjc (XjcAPI at port 8088, form with key = pass, reply {status:0,msg:"成功"}): getTime, setPerson, removePerson.
-// What it was sent is kept (Persons by id, Faces by id, DoorOpens, CallbackUrl, Requests) so a run can read it back.
+// What it was sent is kept (Persons by id, Faces by id, DoorOpens, CallbackUrl) so a run can read it back.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -36,7 +36,6 @@ namespace FaceTerminal
         public string Pass;
         public readonly ConcurrentDictionary<string, JObject> Persons = new ConcurrentDictionary<string, JObject>();
         public readonly ConcurrentDictionary<string, string> Faces = new ConcurrentDictionary<string, string>();
-        public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
         public int DoorOpens;
         public string CallbackUrl = "";
         public DateTime Clock = DateTime.Now;
@@ -61,7 +60,6 @@ namespace FaceTerminal
                 string body;
                 using (StreamReader r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = r.ReadToEnd();
                 string path = ctx.Request.Url.AbsolutePath.Trim('/');
-                Requests.Enqueue(path);
                 string reply;
                 int status = 200;
                 try

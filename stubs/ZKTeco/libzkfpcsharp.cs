@@ -12,7 +12,6 @@ namespace libzkfpcsharp
     public class zkfperrdef
     {
         public const int ZKFP_ERR_OK = 0;
-        public const int ZKFP_ERR_INITLIB = -1;
         public const int ZKFP_ERR_INVALID_HANDLE = -7;
         public const int ZKFP_ERR_FAIL = -17;
         public const int ZKFP_ERR_NOT_INIT = -23;

@@ -7,11 +7,6 @@ namespace AcsBS.BLL.SignalR
     /// </summary>
     public class AcsHub : Hub
     {
-        public void SendMessage(string message)
-        {
-            Clients.All.receiveMessage(message);
-        }
-
         public static void BroadcastToAll(string message)
         {
             if (string.IsNullOrEmpty(message))
