@@ -654,6 +654,7 @@ namespace WebServer
             string value = mediator.buildStr2Send("", "MapRealData", APExternal.Encode(ret));
             if (value != "")
                 mediator.send2AllClient(value, 0);
+            ExternalData.MapDataHandle.SetMapData(GetItems().Where(t => t.m_data != null).Select(t => t.m_data).ToList(), strMapSize);
         }
 
         public void SetMapObjHide(string strMapObjID, bool isHide)

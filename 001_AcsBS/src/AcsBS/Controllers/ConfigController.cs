@@ -945,28 +945,28 @@ namespace AcsBS.Controllers
             switch (Action)
             {
                 case "View":
-                    GlobalAPConfig.View.GetData();
+                    resHash = GlobalAPConfig.View.GetData();
                     break;
                 case "Server":
-                    GlobalAPConfig.Server.GetData();
+                    resHash = GlobalAPConfig.Server.GetData();
                     break;
                 case "ChinaCard":
-                    GlobalAPConfig.ChinaCard.GetData();
+                    resHash = GlobalAPConfig.ChinaCard.GetData();
                     break;
                 case "Http":
-                    GlobalAPConfig.Http.GetData();
+                    resHash = GlobalAPConfig.Http.GetData();
                     break;
                 case "CardNoFormat":
-                    GlobalAPConfig.CardNoFormat.GetData();
+                    resHash = GlobalAPConfig.CardNoFormat.GetData();
                     break;
                 case "Upload":
-                    GlobalAPConfig.Upload.GetData();
+                    resHash = GlobalAPConfig.Upload.GetData();
                     break;
                 case "WX":
-                    GlobalAPConfig.WX.GetData();
+                    resHash = GlobalAPConfig.WX.GetData();
                     break;
                 case "PX":
-                    GlobalAPConfig.PX.GetData();
+                    resHash = GlobalAPConfig.PX.GetData();
                     break;
             }
 
@@ -1036,7 +1036,7 @@ namespace AcsBS.Controllers
             try
             {
                 string FolderName = APExternal.ToString(Request["FolderName"], "");
-                var _path = AppDomain.CurrentDomain.BaseDirectory + @"UploadModel\" + FolderName + @"\";
+                var _path = AppDomain.CurrentDomain.BaseDirectory + "UploadModel/" + FolderName + "/";
                 string[] dirArr = Directory.GetFiles(_path, "UploadModel*.*");
                 if (dirArr.Length == 0)
                 {

@@ -95,6 +95,7 @@ namespace WebServer
             event_data.isAlarm = true;
             event_data.HasData = true;
             event_data.Index = EventIndex;
+            event_data.SaveTimeStamp = Guid.NewGuid().ToString();
             mediator.SnapVedio(ref event_data);
             rEvent.HasData = true;
             rEvent.isAlarm = true;

@@ -132,7 +132,7 @@ namespace UploadEvent
         {
             try
             {
-                string FilePath = AppDomain.CurrentDomain.BaseDirectory + "UploadModel\\" + FolderName;
+                string FilePath = AppDomain.CurrentDomain.BaseDirectory + "UploadModel/" + FolderName;
                 if (System.IO.Directory.Exists(FilePath))
                 {
                     System.IO.Directory.Delete(FilePath, true);
