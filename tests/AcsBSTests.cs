@@ -144,5 +144,53 @@ namespace Tests
             led.Ajax();
             Assert.Equal("1", ctx.response.Text.ToString());
         }
+
+        static string Config(FakeContext ctx, string method, params string[] fields)
+        {
+            var cfg = new ConfigController();
+            Attach(cfg, ctx);
+            ctx.request.Values.Clear();
+            ctx.request.Values["method"] = method;
+            for (int i = 0; i + 1 < fields.Length; i += 2)
+                ctx.request.Values[fields[i]] = fields[i + 1];
+            ctx.response.Text.Clear();
+            cfg.AjaxConfig();
+            return ctx.response.Text.ToString();
+        }
+
+        [Fact]
+        public void PXConfigSavedIsReadBack()
+        {
+            var ctx = LoggedIn();
+            string px = new Random().Next(10, 99).ToString();
+            Config(ctx, "SetAction", "Action", "PX", "data", "{\"px\":\"" + px + "\"}");
+            Assert.Equal(px, ((Hashtable)AcsSystem.APJson.Decode(Config(ctx, "GetAction", "Action", "PX")))["px"]);
+        }
+
+        [Fact]
+        public void UploadModelSavedIsReadBack()
+        {
+            var ctx = LoggedIn();
+            string user = "gw" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Config(ctx, "SetUploadConfigModel", "FolderName", "Add", "ID", "0",
+                "data", "{\"UserName\":\"" + user + "\",\"Address\":\"http://127.0.0.1:9/up\",\"Parameter\":[{\"Key\":\"CardNo\",\"Value\":\"CardNo\"}]}");
+            var list = (ArrayList)((Hashtable)AcsSystem.APJson.Decode(Config(ctx, "GetUploadConfig")))["list"];
+            string folder = list.Cast<Hashtable>().Single(h => (string)h["UserName"] == user)["FolderName"].ToString();
+            try
+            {
+                var model = (Hashtable)AcsSystem.APJson.Decode(Config(ctx, "GetUploadConfigModel", "FolderName", folder));
+                Assert.Equal("http://127.0.0.1:9/up", model["Address"]);
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UploadModel", folder), true);
+            }
+        }
+
+        [Fact]
+        public void MachineCodeIsAnswered()
+        {
+            Assert.DoesNotContain("\"error\"", Config(LoggedIn(), "GetMechineCode"));
+        }
     }
 }

@@ -92,6 +92,21 @@ namespace Tests
         }
 
         [Fact]
+        public void AlarmRowIsFoundByTheTimeStampItCarries()
+        {
+            using (var d = Connect())
+            {
+                WaitOnline(d);
+                DateTime t = DateTime.Now;
+                d.Send(DoorControllerStub.Frame(0x54, new byte[] { (byte)t.Second, (byte)t.Minute, (byte)t.Hour, (byte)t.Day, (byte)t.Month, (byte)(t.Year - 2000), 16, 1, 0, 9 }));
+                string stamp = "";
+                Assert.True(Wait(() => (stamp = WebServer.DBSys.QueryDataTable("SELECT SaveTimeStamp FROM TAlarm WHERE AlarmType=16").Rows
+                    .Cast<System.Data.DataRow>().Select(r => r[0].ToString()).FirstOrDefault() ?? "") != "", 10000));
+                Assert.Contains("\"AlarmType\":16", M.GetAlarmEventSaveTimeStamp(stamp));
+            }
+        }
+
+        [Fact]
         public void DownloadOfTwoEmployeesCarriesBothCards()
         {
             using (var d = Connect())

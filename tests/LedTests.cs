@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using TALSATOR;
+using WebServer;
 using Xunit;
 
 namespace Tests
@@ -14,6 +15,26 @@ namespace Tests
     /// </summary>
     public class LedTests
     {
+        [Fact]
+        public void MapLabelIsHandedToItsLedScreen()
+        {
+            Mediator m = Mediator.GetMediator();
+            for (int i = 0; i < 300 && !m.Inited; i++) System.Threading.Thread.Sleep(100);
+            string text = "MAP " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string item = m.InsertUserMap("1", "label", "{\"Name\":\"" + text + "\",\"link\":\"none\"}", "L", "");
+            m.UpdateMapSize("1", item, "{\"top\":\"10px\",\"left\":\"20px\",\"width\":\"100px\",\"height\":\"30px\"}");
+            var dal = new DALLedConfig();
+            dal.AddLedConfig(new MLedConfig { Name = text, IP = "127.0.0.1", Port = 5005, Scale = 100, Enable = 0 });
+            int led = dal.QueryAllLedConfig().Rows.Cast<System.Data.DataRow>().Where(r => r["Name"].ToString() == text).Select(r => Convert.ToInt32(r["ID"])).Single();
+            dal.AddLedConfigLabel(new MLedConfigLabel { LedID = led, MapOID = item });
+            MemoryTBHandle.LedConfigLabel.SetIsTaskQueryDataTrue();
+            ((WebServer.MemoryTable.MemoryTask)MemoryTBHandle.LedConfigLabel).QueryData();
+            m.SetMapRealDataSend();                      // what MapDataToLedTask calls each second
+            var data = (List<WebServer.ExternalData.Model.MapObj>)WebServer.ExternalData.MapDataHandle.GetMapData(new System.Collections.Hashtable { { "GroupID", led.ToString() } });
+            Assert.Contains(data, o => o.value == text && o.left == 20);
+            dal.DeleteLedConfig(new MLedConfig { ID = led });
+        }
+
         [Fact]
         public void LedHandleWithTwoDisplayObjectsReachesTheScreen()
         {
