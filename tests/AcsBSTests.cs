@@ -144,5 +144,48 @@ namespace Tests
             led.Ajax();
             Assert.Equal("1", ctx.response.Text.ToString());
         }
+
+        [Fact]
+        public void HolidayPageEditUpdatesInPlace()
+        {
+            var ctx = LoggedIn();
+            string name = "Hol" + Guid.NewGuid().ToString("N").Substring(0, 8), row = "{\"HolidayName\":\"" + name
+                + "\",\"FrmTime\":\"2026-01-01\",\"ToTime\":\"2026-01-02\",\"Group\":\"0\",\"ISEnableKQ\":\"1\",\"ISEnableAC\":\"0\",";
+            var att = new AttendanceController();
+            Attach(att, ctx);
+            Func<string, Hashtable[]> save = data =>
+            {
+                ctx.request.Values["method"] = "SaveHoliday";
+                ctx.request.Values["data"] = data;
+                att.AjaxAttendance();
+                ctx.response.Text.Clear();
+                ctx.request.Values["method"] = "GetHolidayList";
+                att.AjaxAttendance();
+                return ((ArrayList)AcsSystem.APJson.Decode(ctx.response.Text.ToString())).Cast<Hashtable>().Where(r => (string)r["HolidayName"] == name).ToArray();
+            };
+            var id = save("[" + row + "\"HolidayID\":\"\",\"HolidayNote\":\"\",\"_state\":\"add\"}]").Single()["HolidayID"];
+            var edited = save("[" + row + "\"HolidayID\":\"" + id + "\",\"HolidayNote\":\"edited\",\"_state\":\"edit\"}]");
+            Assert.Equal("edited", Assert.Single(edited)["HolidayNote"]);
+        }
+
+        [Fact]
+        public void WeChatBindIsReadBack()
+        {
+            var ctx = LoggedIn();
+            string emp = Guid.NewGuid().ToString(), open = "o+" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            WebServer.DBSys.Execute("insert into WXUser(OpenID,NickName) values(@OpenID,'t')", new Hashtable { { "OpenID", open } });
+            var c = new EmployeeController();
+            Attach(c, ctx);
+            ctx.request.Values["method"] = "BindWeChatID";
+            ctx.request.Values["emp"] = emp;
+            ctx.request.Values["WechatEmp"] = "[{\"OpenID\":\"" + open + "\"}]";
+            c.AjaxEmployee();
+            Assert.Equal("1", ctx.response.Text.ToString());
+            ctx.response.Text.Clear();
+            ctx.request.Values["method"] = "GetBindEmp";
+            ctx.request.Values["empid"] = emp;
+            c.AjaxEmployee();
+            Assert.Contains(open, ctx.response.Text.ToString());
+        }
     }
 }
