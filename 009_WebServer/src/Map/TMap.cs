@@ -173,8 +173,10 @@ namespace WebServer
                 item.SetSize(userid, id, size);
                 item.m_data.MapSize = size;
             }
-            else
+            else if (DALMapItem.GetMapItemById(id).Count > 0)
                 DALMapItem.SetSize(userid, id, size);
+            else
+                DALMap.SetSize(userid, id, size);
         }
 
         public string UpdateMapItemSize(string userid, object id, object MapSize)

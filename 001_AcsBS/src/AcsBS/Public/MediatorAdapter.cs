@@ -114,11 +114,11 @@ namespace AcsBS
 
         #region 地图
         /// <summary>
-        /// 地图(JSON): nowMap 为空时取用户地图列表的第一张 → DALMap.GetMapById
+        /// 地图(JSON): nowMap 为地图 MapID, 为空时取第一张 → DALMap.GetMapByMId
         /// </summary>
         public static string GetMap(this Mediator m, string nowMap = "")
         {
-            return APExternal.Encode(DALMap.GetMapById(APExternal.ToString(nowMap, "")));
+            return APExternal.Encode(DALMap.GetMapByMId(APExternal.ToString(nowMap, "")));
         }
         #endregion
     }

@@ -221,6 +221,22 @@ var acs = {
         x.send(new FormData(document.getElementById(formId)));
     },
 
+    /** open the WebSocket push on port (this page's host, path "/"); each push {index,cmd,value} is added as a row to the table
+        of element out (or given to out(row) when out is a function); a card event (cmd Event carrying a SaveTimeStamp) is read
+        back through GetCardEventSaveTimeStamp */
+    push: function (port, out) {
+        var rows = [], ws = new WebSocket('ws://' + location.hostname + ':' + port + '/');
+        var add = typeof out === 'function' ? out : function (r) { rows.unshift(r); acs.table(out, rows); };
+        ws.onmessage = function (e) {
+            var m = e.data, v;
+            try { m = JSON.parse(m); v = JSON.parse(m.value); } catch (x) { }
+            if (m.cmd === 'Event' && v && v.SaveTimeStamp)
+                acs.ajax('AjaxReport/AjaxReport?method=GetCardEventSaveTimeStamp', { TimeStamp: v.SaveTimeStamp }, function (r) { add(r && r.data ? r.data : v); });
+            else add(m);
+        };
+        return ws;
+    },
+
     /** go to page url (relative to the site root) */
     go: function (url) { location.href = acs.root + url; },
 
