@@ -796,7 +796,7 @@ namespace WebServer
         {
             Hashtable ht = data as Hashtable ?? APExternal.ToHashtable(data);
             if (ht == null) return Result(false);
-            ht["ID"] = id;
+            ht["id"] = id;
             DALHardware.UpdateDoorTZ(ht);
             APControl c = GetHardwareByID(cid);
             Hashtable door = DALHardware.GetDoor(did);
