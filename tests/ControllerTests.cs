@@ -109,5 +109,24 @@ namespace Tests
                 Assert.Equal(1, frame[10]);            // last pack
             }
         }
+        [Fact]
+        public void DoorTZSaveUpdatesTheRowOfThePagesId()
+        {
+            string cid = M.GetControlBySerial(Serial).Data.ControlID.ToString();
+            string did = ((Hashtable)DALHardware.GetControlDoor(cid)[0])["DoorID"].ToString();
+            DBSys.Execute("insert into TDoorTime(ControlID,DoorID,Item,DoorTimeName,FrmTime,ToTime,EndDate) values(@c,@d,0,'tz','2000-01-01 08:00','2000-01-01 18:00','2099-01-01')",
+                new Hashtable { ["c"] = cid, ["d"] = did });
+            string id = DBSys.QueryDataTable("select max(ID) from TDoorTime").Rows[0][0].ToString();
+            var row = new Hashtable { ["ID"] = id, ["DoorTimeName"] = "tz-edited", ["FrmTime"] = "2000-01-01 07:00:00", ["ToTime"] = "2000-01-01 19:00:00",
+                ["EndDate"] = "2099-01-01 00:00:00", ["Item"] = "0", ["Indetify"] = "0", ["Month"] = "", ["Group"] = "0" };
+            foreach (string k in new[] { "Week1", "Week2", "Week3", "Week4", "Week5", "Week6", "Week7", "Holiday", "PassBack", "Deleted" })
+                row[k] = k.StartsWith("Week") && k != "Week7" ? "true" : "false";      // what EditDoorTZ sends
+            using (var d = Connect())
+            {
+                WaitOnline(d);
+                M.SaveDoorTZ(APExternal.Encode(row), id, cid, did);
+            }
+            Assert.Equal("tz-edited", DBSys.QueryDataTable("select DoorTimeName from TDoorTime where ID=" + id).Rows[0][0]);
+        }
     }
 }

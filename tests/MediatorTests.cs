@@ -55,6 +55,23 @@ namespace Tests
         }
 
         [Fact]
+        public void MapOpenedFromThePlanListIsEditedByItsGuid()
+        {
+            string name = "map" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            Assert.True(DALMap.InsertnNewMap(name));
+            int count = DALMap.GetMapIDList().Rows.Count;
+            string mapId = DALMap.GetMapIDList().Select("name='" + name + "'")[0]["id"].ToString();
+            Hashtable map = (Hashtable)APExternal.Decode(AcsBS.MediatorAdapter.GetMap(M(), mapId));     // EditMap after UpdateMapModel
+            string id = APExternal.ToString(map["id"], "");
+            M().SaveMap(APExternal.Encode(new Hashtable { ["id"] = id, ["MapName"] = name + "x", ["Config"] = "{}" }));
+            M().UpdateMapSize("1", id, "{\"width\":\"800px\"}");
+            Hashtable back = DALMap.GetMapByMId(mapId);
+            Assert.Equal(name + "x", back["MapName"]);
+            Assert.Equal("{\"width\":\"800px\"}", back["MapSize"]);
+            Assert.Equal(count, DALMap.GetMapIDList().Rows.Count);
+        }
+
+        [Fact]
         public void BrowserOnEventPortReceivesCardEvent()
         {
             M();
