@@ -40,6 +40,7 @@ namespace AcsBS
             // WebServer 核心与缓存
             Run("Mediator", () => Mediator.CreateSingleInstance());
             Run("MemoryTBHandle", () => MemoryTBHandle.Load());
+            Run("MapCountHandble.LoadData", MapCountHandble.LoadData);
             // 控制器监听(Mediator 的驱动已设收发事件, 这里只确保按配置启动)
             Run("APTcpClient", () => APTcpClient.Start(GlobalAPConfig.Server.DataModel.Server, GlobalAPConfig.Server.DataModel.Port));
 

@@ -31,7 +31,7 @@ namespace UploadEvent
         /// <summary>权限组名称列表（SetBatchEmpAcs）</summary>
         public List<string> AcslistName { get; set; } = new List<string>();
         public string EmpEnable { get; set; } = "1";
-        public string RegDate { get; set; } = "";
+        public string RegDate { get; set; } = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         public string EndDate { get; set; } = "";
         /// <summary>照片文件名，或 BASE64 照片（保存后换成文件名）</summary>
         public string PhotoName { get; set; } = "";

@@ -437,7 +437,7 @@ namespace WebServer
                 //Delete old img
                 GlobalData.empPhoto.DeletePhotoFile(sqlParams["EmpID"].ToString());
                 Emp["EmpID"] = sqlParams["EmpID"].ToString();
-                MemoryTBHandle.VEmployee.Add(sqlParams["id"].ToString());
+                MemoryTBHandle.VEmployee.Add(sqlParams["EmpID"].ToString());
                 ArrayList list = new ArrayList();
                 list.Add(Emp["id"].ToString());
                 ControllerAddDistribute.AddEmployeeDistribute(list);
@@ -1830,7 +1830,7 @@ namespace WebServer
                 string key = page.Key.Replace("'", "''");
                 sql = sql + @" and ( (EmployeeName  like  '%" + key + @"%') or (EmployeeCode like '%" + key + @"%'
 ) or (EnglishName like '%" + key + @"%'
-) or (CardNo like '%" + page.CardNo + @"%'
+) or (CardNo like '%" + (page.CardNo == "" ? key : page.CardNo) + @"%'
 ) or (Phone  like '%" + key + @"%'
 ) or (PersonCode like '%" + WebServer.GlobalDataHandle.EmpIdentityDataHandle.Encrypt(page.Key) + @"%'
 ) or (Car like '%" + key + @"%'

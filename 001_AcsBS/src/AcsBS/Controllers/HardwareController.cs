@@ -228,7 +228,7 @@ namespace AcsBS.Controllers
                 string Excel = Request["Excel"];
                 ArrayList staticHeaders = APExternal.ToArrayList(columns);
                 Hashtable rHt = ht;
-                ArrayList list = (ArrayList)rHt["data"];
+                ArrayList list = APExternal.DataTableToListHashtable2(rHt["data"] as DataTable);
                 new DaReport().ExportExcel(Response, staticHeaders, list, Excel);
             }
         }

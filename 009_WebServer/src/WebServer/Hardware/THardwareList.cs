@@ -586,7 +586,9 @@ namespace WebServer
                     Hashtable d = new Hashtable(ht);
                     d["DoorAddress"] = i;
                     d["DoorName"] = rc.Name + "-" + (i + 1);
-                    c.hardwareType.InsertDoor(rc.ControlID, d, c);
+                    int doorId = c.hardwareType.InsertDoor(rc.ControlID, d, c);
+                    for (int t = 0; t < c.hardwareType.DoorTZNumOfController(); t++)
+                        DALHardware.InsertDoorTz(rc.ControlID, doorId, t);
                 }
                 Hashtable row = DALHardware.GetController(rc.ControlID.ToString());
                 lock (olock) AddControl(row ?? ht);
@@ -706,8 +708,9 @@ namespace WebServer
         public string SearchsPage(APPage page, object AreaSelect, bool Includedis, bool onlyEnble, bool isNoEnable)
         {
             Hashtable h = DALHardware.SearchsPage(page, APExternal.ToString(AreaSelect, ""), Includedis, onlyEnble, "", isNoEnable);
-            ArrayList a = h == null ? null : h["data"] as ArrayList;
+            ArrayList a = h == null ? null : APExternal.DataTableToArrayList(h["data"] as DataTable);
             if (a != null) foreach (Hashtable r in a) AddOnline(r);
+            if (a != null) h["data"] = a;
             return APExternal.Encode(h);
         }
 

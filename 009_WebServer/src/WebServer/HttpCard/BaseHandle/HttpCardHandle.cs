@@ -47,7 +47,7 @@ namespace WebServer.HttpCard.BaseHandle
                 Hashtable baseData = ht["baseData"] as Hashtable ?? new Hashtable();
                 mHttpControl.Serial = APExternal.ToString(baseData["Serial"], "");
                 mHttpControl.Reader = APExternal.ToInt(baseData["Reader"], 0);
-                mHttpControl.DoorIndex = APExternal.ToInt(baseData["Door"], 0);
+                mHttpControl.DoorIndex = APExternal.ToInt(baseData["Door"], 1) - 1; // 云模块门号从1起(1为门1), 权限检查用门地址
                 mHttpControl.HTMP = APExternal.ToString(baseData["HTMP"], "");
                 mHttpControl.DeviceType = APExternal.ToInt(baseData["DeviceType"], 0);
                 mHttpControl.PostType = APExternal.ToInt(baseData["PostType"], 0);
@@ -128,7 +128,7 @@ namespace WebServer.HttpCard.BaseHandle
             e.EventTime = m.EventTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
             e.CardNo = m.HttpEmployee == null ? "" : m.HttpEmployee.CardNo;
             e.Reader = m.Reader;
-            e.DoorIndex = m.DoorIndex;
+            e.DoorIndex = m.DoorIndex + 1;
             e.EventType = m.EventType;
             e.HTMP = m.HTMP ?? "";
             e.HttpEventType = APExternal.ToInt(type, 0);
