@@ -18,7 +18,7 @@ grep -q "listening on" "$sqllog" || { cat "$sqllog"; echo "0 passed, 1 failed"; 
 bin=${ACS_OBJ:+$ACS_OBJ/bin/tests/Release}; bin=${bin:-tests/bin/Release}
 cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/* "$bin/"
 sed "s/127.0.0.1,14330/127.0.0.1,$sqlport/" "$bin/tests.dll.config" > "$bin/xunit.console.exe.config"
-mkdir -p "$bin/Log"
+mkdir -p "$bin/Log" "$bin/ProjectData/EmpPhoto"
 out=$(mktemp)
 # the product's own worker threads (card-event and face-callback loops) are not background threads and keep Mono
 # alive after the run: once the runner has printed its summary, it is given a few seconds and then ended

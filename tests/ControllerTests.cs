@@ -109,5 +109,41 @@ namespace Tests
                 Assert.Equal(1, frame[10]);            // last pack
             }
         }
+        [Fact]
+        public void NewControllerDoorsGetTheirTimeZones()
+        {
+            string serial = "D" + new Random().Next(10000, 99999);
+            M.SaveHardware(new Hashtable { ["Name"] = "tz-test", ["Serial"] = serial, ["Type"] = 1, ["Enable"] = 1, ["ConnModel"] = 0 });
+            APControl c = M.GetControlBySerial(serial);
+            var doors = WebServer.DBSys.QueryDataTable("SELECT DoorID FROM TDoor WHERE ControlID=" + c.Data.ControlID);
+            Assert.Equal(2, doors.Rows.Count);
+            foreach (System.Data.DataRow d in doors.Rows)
+                Assert.Equal(c.hardwareType.DoorTZNumOfController(), WebServer.DBSys.QueryDataTable("SELECT * FROM TDoorTime WHERE DoorID=" + d["DoorID"]).Rows.Count);
+        }
+
+        [Fact]
+        public void ControllerListShowsOnline()
+        {
+            using (var d = Connect())
+            {
+                WaitOnline(d);
+                Hashtable rs = (Hashtable)APExternal.Decode(M.SearchsPage(new APPage("1", Serial, "", "", 0, 10), "", true, false, false));
+                Hashtable row = ((ArrayList)rs["data"]).Cast<Hashtable>().Single(r => APExternal.ToString(r["Serial"], "") == Serial);
+                Assert.True(APExternal.ToBoolean(row["Online"]));
+            }
+        }
+
+        [Fact]
+        public void CloudHttpCardSwipeRecordsItsDoor()
+        {
+            string serial = "H" + new Random().Next(10000, 99999), card = "77" + new Random().Next(100000, 999999);
+            M.SaveHardware(new Hashtable { ["Name"] = "http-test", ["Serial"] = serial, ["Type"] = 16, ["Enable"] = 1, ["ConnModel"] = 0 });
+            MemoryTBHandle.vControl.QueryData();                        // as HardwareController.SaveController does
+            MemoryTBHandle.VDoor.QueryData();
+            string door = WebServer.DBSys.QueryDataTable("SELECT DoorID FROM TDoor WHERE ControlID=" + M.GetControlBySerial(serial).Data.ControlID).Rows[0][0].ToString();
+            WebServer.HttpCard.BaseHandle.HttpCardHandle.PostCard(new Hashtable { ["type"] = "0", ["baseData"] = new Hashtable { ["Serial"] = serial, ["Card"] = card, ["Reader"] = "0" } });
+            Assert.True(Wait(() => WebServer.DBSys.QueryDataTable("SELECT * FROM TEvent WHERE CardNo='" + card + "'").Rows.Count > 0, 10000));
+            Assert.Equal(door, WebServer.DBSys.QueryDataTable("SELECT DoorID FROM TEvent WHERE CardNo='" + card + "'").Rows[0][0].ToString());
+        }
     }
 }

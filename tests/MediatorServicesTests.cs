@@ -1,13 +1,16 @@
-// Needs the SQL Server stand-in on 127.0.0.1,14330 with the product's SQL/Build schema, as test.sh starts it.
+// Needs the SQL Server stand-in on 127.0.0.1,14330 with the product's SQL/Build schema, as test.sh starts it
+// (and the ProjectData/EmpPhoto folder test.sh makes beside tests.dll, as start.sh does in the site).
 using System;
 using System.Collections;
+using System.Data;
+using System.IO;
 using System.Threading;
 using WebServer;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>Mediator's job, department and leave-request services (AcsSystem.APJob/APDept, AskRecess) over TJob/TDeptA/TKQEvect.</summary>
+    /// <summary>Mediator's job, department, leave-request (AcsSystem.APJob/APDept, AskRecess) and employee services over TJob/TDeptA/TKQEvect/TEmployee.</summary>
     public class MediatorServicesTests
     {
         static Mediator M()
@@ -102,6 +105,72 @@ namespace Tests
 
             M().RemoveAskRecess(id);
             Assert.Equal("", M().SearchAskRecess(id));      // no rows: APSystem.Encode gives "" for []
+        }
+        /// <summary>An employee as the EditEmp page saves it (SaveEmps, one added row); returns its TEmployee row.</summary>
+        static DataRow SaveEmp(string name, string card, string enable = "1")
+        {
+            M().SaveEmps(new ArrayList { new Hashtable { { "EmployeeID", "" }, { "EmpID", "" }, { "EmployeeCode", name }, { "EmployeeName", name },
+                { "CardNo", card }, { "Sex", "false" }, { "ACCESSID", "-1" }, { "accids", "-1" }, { "RegDate", "" }, { "EndDate", "" },
+                { "EmpEnable", enable }, { "isVisitor", "0" }, { "_state", "added" } } }, "");
+            DataTable dt = DBSys.QueryDataTable("select * from TEmployee where Deleted=0 and EmployeeCode='" + name + "'");
+            Assert.Equal(1, dt.Rows.Count);
+            return dt.Rows[0];
+        }
+
+        [Fact]
+        public void EmployeeSearchByNameFindsOnlyThatPerson()
+        {
+            string name = Unique("emp");
+            SaveEmp(name, "71" + new Random().Next(100000, 999999));
+            SaveEmp(Unique("other"), "72" + new Random().Next(100000, 999999));
+            Hashtable rs = (Hashtable)APExternal.Decode(M().SearchEmps(new APPage("1", name, "", "", 0, 100), "", "", "", ""));
+            ArrayList rows = (ArrayList)rs["data"];
+            Assert.Single(rows);
+            Assert.Equal(name, APExternal.ToString(((Hashtable)rows[0])["EmployeeName"], ""));
+        }
+
+        [Fact]
+        public void RemovedEmployeeIsCleanedAndItsReusedRowIsCached()
+        {
+            MapCountHandble.LoadData();                                 // as Application_Start does
+            DataRow gone = SaveEmp(Unique("gone"), "73" + new Random().Next(100000, 999999), "0");
+            string goneID = gone["EmployeeID"].ToString();
+            DBSys.Execute("insert into TEmpAccess(EmployeeID,AccessNID,Type) values(" + goneID + ",1,0)");
+            M().RemoveEmp(goneID);
+            Assert.Equal(0, DBSys.QueryDataTable("select * from TEmpAccess where EmployeeID=" + goneID).Rows.Count);   // after the count labels
+
+            string name = Unique("new");
+            DataRow reused = SaveEmp(name, "74" + new Random().Next(100000, 999999));   // takes a deleted row (UpdateEmpWithPhoto)
+            Hashtable cached = MemoryTBHandle.VEmployee.GetEmpDataEmployeeID(reused["EmployeeID"].ToString());
+            Assert.Equal(name, APExternal.ToString(cached?["EmployeeName"], ""));
+        }
+
+        [Fact]
+        public void EmployeePhotoSavedUnderProjectData()
+        {
+            DataRow emp = SaveEmp(Unique("pic"), "75" + new Random().Next(100000, 999999));
+            string png;
+            using (var b = new System.Drawing.Bitmap(8, 8))
+            using (var ms = new MemoryStream())
+            {
+                b.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                png = "data:image/png;base64," + Convert.ToBase64String(ms.ToArray());
+            }
+            M().SaveEmployeePhoto(png, emp["EmpID"].ToString(), "");
+            string photo = DBSys.QueryDataTable("select PhotoName from TEmployee where EmployeeID=" + emp["EmployeeID"]).Rows[0][0].ToString();
+            Assert.NotEqual("", photo);
+            Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProjectData", "EmpPhoto", photo)));
+        }
+
+        [Fact]
+        public void UpdatePeopleImportSavesThem()
+        {
+            string code = Unique("imp");
+            M();
+            BLLEmployee.ImportEmployee(new ArrayList { new Hashtable { { "EmployeeCode", code }, { "EmployeeName", code }, { "CardNo", "76" + new Random().Next(100000, 999999) } } });
+            DataTable dt = DBSys.QueryDataTable("select RegDate from TEmployee where Deleted=0 and EmployeeCode='" + code + "'");
+            Assert.Equal(1, dt.Rows.Count);
+            Assert.NotEqual(DBNull.Value, dt.Rows[0][0]);
         }
     }
 }
