@@ -268,16 +268,16 @@ namespace WebServer
         }
 
         /// <summary>
-        /// 排班对象（KQObject：1 人员，2 职务，3 部门，4 全部）的名称
+        /// 排班对象（KQObject：0 全部，2 部门，3 职务，4 人员）的名称
         /// </summary>
         public static string GetSource(string kqObject)
         {
             switch ((kqObject ?? "").Trim())
             {
-                case "1": return "人员";
-                case "2": return "职务";
-                case "3": return "部门";
-                case "4": return "全部";
+                case "0": return "全部";
+                case "2": return "部门";
+                case "3": return "职务";
+                case "4": return "人员";
                 default: return "";
             }
         }

@@ -71,12 +71,13 @@ JOIN TDoor d ON d.DoorID = tz.DoorID
 JOIN TControl c ON c.ControlID = d.ControlID
 WHERE tz.Deleted = 0 AND c.[Type] = 5
 GO
--- Door time zones that can be granted (access-item tree leaves).
+-- Door time zones granted to access groups (id is the TDoorTime ID; AccessItemsType 0 door, 3 lift time zone).
 CREATE VIEW [dbo].[VAllAccessItems] AS
-SELECT tz.ID AS id, tz.DoorID, tz.Item AS TzItem, tz.DoorTimeName AS [Name], tz.DoorTimeName, 0 AS AccessItemsType,
-  d.DoorAddress, d.DoorName, c.ControlID, c.AreaID, c.[Type], 0 AS AccessID, tz.Deleted
-FROM TDoorTime tz
-JOIN TDoor d ON d.DoorID = tz.DoorID
+SELECT tz.ID AS id, i.DoorID, i.TzItem, tz.DoorTimeName AS [Name], tz.DoorTimeName, i.[Type] AS AccessItemsType,
+  d.DoorAddress, d.DoorName, c.ControlID, c.AreaID, c.[Type], i.AccessID, tz.Deleted
+FROM TAccessItems i
+JOIN TDoorTime tz ON tz.DoorID = i.DoorID AND tz.Item = i.TzItem
+JOIN TDoor d ON d.DoorID = i.DoorID
 JOIN TControl c ON c.ControlID = d.ControlID
 GO
 -- Controllers for pull-mode command distribution.
@@ -160,7 +161,7 @@ GO
 CREATE VIEW [dbo].[VKQSystem] AS
 SELECT s.KQSystemID, s.KQObject, s.SPSelect, s.ID, s.DeptLevel, s.BeginDate, s.EndDate, s.TimeStandID, s.IndexFirst,
   ISNULL(ts.TimeStandName, '') AS TimeStandName, ISNULL(tf.FieldName, '') AS FieldName,
-  CASE s.KQObject WHEN 1 THEN dp.DeptName WHEN 2 THEN j.JobName ELSE e.EmployeeName END AS ObjectName
+  CASE s.KQObject WHEN 2 THEN dp.DeptName WHEN 3 THEN j.JobName ELSE e.EmployeeName END AS ObjectName
 FROM TKQTimeSystem s
 LEFT JOIN TKQTimeStand ts ON ts.TimeStandID = s.TimeStandID
 LEFT JOIN TKQTimeField tf ON tf.TimeStandID = s.TimeStandID AND tf.Item = s.IndexFirst
@@ -168,13 +169,14 @@ LEFT JOIN TDeptA dp ON dp.DeptID = s.ID
 LEFT JOIN TJob j ON j.JobID = s.ID
 LEFT JOIN TEmployee e ON e.EmployeeID = s.ID
 GO
--- Attendance rules with their bindings.
+-- Attendance rules (TKQPo) with their bindings; a rule without bindings keeps its own object and dates.
 CREATE VIEW [dbo].[VTKQRuleBindObject] AS
-SELECT b.TID, b.KQPoID, p.PoName, b.KQObject, b.ID, b.BeginDate, b.EndDate, p.CD_MM, p.JBCD_MM, p.JRCD_MM, p.EvCanCD, p.CDAsKG_MM,
+SELECT b.TID, p.KQPoID, p.PoName, ISNULL(b.KQObject, p.KQObject) AS KQObject, ISNULL(b.ID, p.ID) AS ID,
+  ISNULL(b.BeginDate, p.BeginDate) AS BeginDate, ISNULL(b.EndDate, p.EndDate) AS EndDate, p.CD_MM, p.JBCD_MM, p.JRCD_MM, p.EvCanCD, p.CDAsKG_MM,
   p.ZT_MM, p.JBZT_MM, p.JRZT_MM, p.EvCanZT, p.ZTAsKG_MM, p.CanKG, p.JBCanKG, p.JRCanKG, p.NotFullAsKG, p.EVCanKG, p.BeforeAsJB,
   p.AfterAsJB, p.NotWTAsJB, p.HldAsJB, p.EvAsJB, p.HldAsWorkDay
-FROM TKQRuleBindObject b
-JOIN TKQPo p ON p.KQPoID = b.KQPoID
+FROM TKQPo p
+LEFT JOIN TKQRuleBindObject b ON b.KQPoID = p.KQPoID
 GO
 -- Daily attendance results with employee, department, job and shift day.
 CREATE VIEW [dbo].[VQueryKQInfo] AS
@@ -183,7 +185,7 @@ SELECT k.*, e.EmployeeCode, e.EmployeeName, e.EnglishName, e.Sex, e.Home, e.EmpE
   ISNULL(CONVERT(varchar(8), k.FrmTime1, 108), '') + '-' + ISNULL(CONVERT(varchar(8), k.ToTime1, 108), '') AS clock1,
   ISNULL(CONVERT(varchar(8), k.FrmTime2, 108), '') + '-' + ISNULL(CONVERT(varchar(8), k.ToTime2, 108), '') AS clock2,
   ISNULL(CONVERT(varchar(8), k.FrmTime3, 108), '') + '-' + ISNULL(CONVERT(varchar(8), k.ToTime3, 108), '') AS clock3,
-  rq.UserID AS KQRecessUserID, ev.UserID AS KQEvectUserID
+  rq.UserID AS KQRecessUserID, ev.UserID AS KQEvectUserID, ts.KQObject
 FROM TKQInfo k
 JOIN TEmployee e ON e.EmployeeID = k.EmployeeID
 LEFT JOIN TDeptA dp ON dp.DeptID = e.DeptID
@@ -191,4 +193,5 @@ LEFT JOIN TJob j ON j.JobID = e.JobID
 LEFT JOIN TKQTimeField tf ON tf.TimeFieldID = k.TimeFieldID
 LEFT JOIN TKQEvect rq ON rq.GID = k.RecessGID
 LEFT JOIN TKQEvect ev ON ev.GID = k.EvectGID
+LEFT JOIN TKQTimeSystem ts ON ts.KQSystemID = k.KQSystemID
 GO

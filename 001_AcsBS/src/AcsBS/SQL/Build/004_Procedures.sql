@@ -92,7 +92,7 @@ BEGIN
   FROM TKQTimeSystem s
   LEFT JOIN TKQTimeStand ts ON ts.TimeStandID = s.TimeStandID
   WHERE s.BeginDate <= @ETime AND s.EndDate >= @STime
-    AND ((s.KQObject = @KQObject AND s.ID = @ID) OR (s.KQObject = 3 AND s.ID = @JobID) OR (s.KQObject = 2 AND s.ID = @DeptID) OR s.KQObject = 1)
+    AND ((s.KQObject = @KQObject AND s.ID = @ID) OR (s.KQObject = 3 AND s.ID = @JobID) OR (s.KQObject = 2 AND s.ID = @DeptID) OR s.KQObject = 0)
   ORDER BY s.KQObject, s.BeginDate
 
   SELECT f.TimeFieldID, f.TimeStandID, f.Item, f.FieldName, f.FrmTime1, f.ToTime1, f.FrmTime2, f.ToTime2, f.FrmTime3, f.ToTime3,
@@ -103,12 +103,12 @@ BEGIN
     CONVERT(varchar(8), f.FrmTime3, 108) + '-' + CONVERT(varchar(8), f.ToTime3, 108) AS Time3
   FROM TKQTimeField f
   WHERE f.TimeStandID IN (SELECT s.TimeStandID FROM TKQTimeSystem s WHERE s.BeginDate <= @ETime AND s.EndDate >= @STime
-    AND ((s.KQObject = @KQObject AND s.ID = @ID) OR (s.KQObject = 3 AND s.ID = @JobID) OR (s.KQObject = 2 AND s.ID = @DeptID) OR s.KQObject = 1))
+    AND ((s.KQObject = @KQObject AND s.ID = @ID) OR (s.KQObject = 3 AND s.ID = @JobID) OR (s.KQObject = 2 AND s.ID = @DeptID) OR s.KQObject = 0))
   ORDER BY f.TimeStandID, f.Item
 
   SELECT r.* FROM VTKQRuleBindObject r
   WHERE r.BeginDate <= @ETime AND r.EndDate >= @STime
-    AND ((r.KQObject = @KQObject AND r.ID = @ID) OR (r.KQObject = 3 AND r.ID = @JobID) OR (r.KQObject = 2 AND r.ID = @DeptID) OR r.KQObject = 1)
+    AND ((r.KQObject = @KQObject AND r.ID = @ID) OR (r.KQObject = 3 AND r.ID = @JobID) OR (r.KQObject = 2 AND r.ID = @DeptID) OR r.KQObject = 0)
   ORDER BY r.KQObject, r.BeginDate
 
   SELECT * FROM TKQOption
@@ -139,7 +139,7 @@ BEGIN
   FROM TKQTimeSystem s
   LEFT JOIN TKQTimeStand ts ON ts.TimeStandID = s.TimeStandID
   WHERE s.BeginDate <= @ETime AND s.EndDate >= @STime
-    AND ((s.KQObject = @KQObject AND s.ID = @ID) OR (s.KQObject = 3 AND s.ID = @JobID) OR (s.KQObject = 2 AND s.ID = @DeptID) OR s.KQObject = 1)
+    AND ((s.KQObject = @KQObject AND s.ID = @ID) OR (s.KQObject = 3 AND s.ID = @JobID) OR (s.KQObject = 2 AND s.ID = @DeptID) OR s.KQObject = 0)
   ORDER BY s.KQObject, s.BeginDate
 
   SELECT f.TimeFieldID, f.TimeStandID, f.Item, f.FieldName, f.Enable1, f.Enable2, f.Enable3,
@@ -148,12 +148,12 @@ BEGIN
     CASE WHEN f.Enable3 = 1 THEN CONVERT(varchar(8), f.FrmTime3, 108) + '-' + CONVERT(varchar(8), f.ToTime3, 108) ELSE '' END AS Time3
   FROM TKQTimeField f
   WHERE f.TimeStandID IN (SELECT s.TimeStandID FROM TKQTimeSystem s WHERE s.BeginDate <= @ETime AND s.EndDate >= @STime
-    AND ((s.KQObject = @KQObject AND s.ID = @ID) OR (s.KQObject = 3 AND s.ID = @JobID) OR (s.KQObject = 2 AND s.ID = @DeptID) OR s.KQObject = 1))
+    AND ((s.KQObject = @KQObject AND s.ID = @ID) OR (s.KQObject = 3 AND s.ID = @JobID) OR (s.KQObject = 2 AND s.ID = @DeptID) OR s.KQObject = 0))
   ORDER BY f.TimeStandID, f.Item
 
   SELECT r.* FROM VTKQRuleBindObject r
   WHERE r.BeginDate <= @ETime AND r.EndDate >= @STime
-    AND ((r.KQObject = @KQObject AND r.ID = @ID) OR (r.KQObject = 3 AND r.ID = @JobID) OR (r.KQObject = 2 AND r.ID = @DeptID) OR r.KQObject = 1)
+    AND ((r.KQObject = @KQObject AND r.ID = @ID) OR (r.KQObject = 3 AND r.ID = @JobID) OR (r.KQObject = 2 AND r.ID = @DeptID) OR r.KQObject = 0)
   ORDER BY r.KQObject, r.BeginDate
 END
 GO

@@ -17,17 +17,17 @@ namespace WebServer
             /// <summary>无此门权限(初始权限不合法)</summary>
             public const byte InvalidDoor = 55;
             /// <summary>非法卡(无此人/停用/删除)</summary>
-            public const string InvalidCardNo = "14";
+            public const string InvalidCardNo = "1";
             /// <summary>不在有效期/时段内</summary>
-            public const string InvalidTZ = "16";
+            public const string InvalidTZ = "3";
             /// <summary>进门次数已到</summary>
             public const string LimitEnterDoor = "88";
             /// <summary>出门次数已到</summary>
             public const string LimitExitDoor = "89";
             /// <summary>进门反潜回(重复进)</summary>
-            public const string EntryRepeat = "34";
+            public const string EntryRepeat = "6";
             /// <summary>出门反潜回(重复出)</summary>
-            public const string ExitRepeat = "35";
+            public const string ExitRepeat = "7";
         }
     }
 }

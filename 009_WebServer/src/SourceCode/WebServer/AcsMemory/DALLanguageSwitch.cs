@@ -19,12 +19,12 @@ namespace WebServer
         /// </summary>
         private static readonly Dictionary<int, string> EnglishEvents = new Dictionary<int, string>
         {
-            { 0, "Unknown event" }, { 1, "Valid card" }, { 2, "Password open" }, { 3, "Card and password" },
-            { 4, "Button open" }, { 5, "Remote open" }, { 10, "Not tested" }, { 11, "ESD test" },
-            { 14, "Invalid card" }, { 16, "Invalid time zone" }, { 34, "Entry anti-passback" }, { 35, "Exit anti-passback" },
-            { 55, "No access right" }, { 76, "Face open" }, { 77, "ESD test passed" }, { 87, "Test times reached" },
-            { 88, "Entry times reached" }, { 89, "Exit times reached" }, { 105, "Card attribute mismatch" },
-            { 107, "Card age mismatch" }
+            { 0, "Invalid weekday" }, { 1, "Invalid card" }, { 2, "No door right" }, { 3, "Invalid time zone" },
+            { 4, "Invalid password" }, { 5, "Remote open" }, { 6, "Entry anti-passback" }, { 7, "Exit anti-passback" },
+            { 10, "Valid exit" }, { 11, "Valid entry" }, { 14, "Password open" }, { 16, "Invalid time zone" },
+            { 34, "Invalid QR code" }, { 35, "People limit reached" }, { 55, "No access right" }, { 76, "Door not registered" },
+            { 77, "ESD test failed" }, { 87, "Test times reached" }, { 88, "Entry times reached" }, { 89, "Exit times reached" },
+            { 105, "Card attribute mismatch" }, { 107, "Card age mismatch" }
         };
 
         /// <summary>
