@@ -169,14 +169,18 @@ LEFT JOIN TDeptA dp ON dp.DeptID = s.ID
 LEFT JOIN TJob j ON j.JobID = s.ID
 LEFT JOIN TEmployee e ON e.EmployeeID = s.ID
 GO
--- Attendance rules (TKQPo) with their bindings; a rule without bindings keeps its own object and dates.
+-- Attendance rules: each saved rule (TKQPo) for its own object, and each binding of a rule to another object.
 CREATE VIEW [dbo].[VTKQRuleBindObject] AS
-SELECT b.TID, p.KQPoID, p.PoName, ISNULL(b.KQObject, p.KQObject) AS KQObject, ISNULL(b.ID, p.ID) AS ID,
-  ISNULL(b.BeginDate, p.BeginDate) AS BeginDate, ISNULL(b.EndDate, p.EndDate) AS EndDate, p.CD_MM, p.JBCD_MM, p.JRCD_MM, p.EvCanCD, p.CDAsKG_MM,
+SELECT NULL AS TID, p.KQPoID, p.PoName, p.KQObject, p.ID, p.BeginDate, p.EndDate, p.CD_MM, p.JBCD_MM, p.JRCD_MM, p.EvCanCD, p.CDAsKG_MM,
   p.ZT_MM, p.JBZT_MM, p.JRZT_MM, p.EvCanZT, p.ZTAsKG_MM, p.CanKG, p.JBCanKG, p.JRCanKG, p.NotFullAsKG, p.EVCanKG, p.BeforeAsJB,
   p.AfterAsJB, p.NotWTAsJB, p.HldAsJB, p.EvAsJB, p.HldAsWorkDay
 FROM TKQPo p
-LEFT JOIN TKQRuleBindObject b ON b.KQPoID = p.KQPoID
+UNION ALL
+SELECT b.TID, p.KQPoID, p.PoName, b.KQObject, b.ID, b.BeginDate, b.EndDate, p.CD_MM, p.JBCD_MM, p.JRCD_MM, p.EvCanCD, p.CDAsKG_MM,
+  p.ZT_MM, p.JBZT_MM, p.JRZT_MM, p.EvCanZT, p.ZTAsKG_MM, p.CanKG, p.JBCanKG, p.JRCanKG, p.NotFullAsKG, p.EVCanKG, p.BeforeAsJB,
+  p.AfterAsJB, p.NotWTAsJB, p.HldAsJB, p.EvAsJB, p.HldAsWorkDay
+FROM TKQRuleBindObject b
+JOIN TKQPo p ON p.KQPoID = b.KQPoID
 GO
 -- Daily attendance results with employee, department, job and shift day.
 CREATE VIEW [dbo].[VQueryKQInfo] AS
