@@ -1,7 +1,10 @@
 using AP_FaceDemo.Model;
+using AcsSystem;
 using System;
+using System.Collections;
 using WebServer;
 using WebServer.Face.ApFace.PullCmdHandle;
+using WebServer.FaceCallBack;
 
 namespace AP_FaceDemo
 {
@@ -11,9 +14,13 @@ namespace AP_FaceDemo
     public class HeartbeatPullCmd
     {
         /// <summary>
-        /// 设备上传识别记录(Set.Record)时的处理(json 原文)
+        /// 设备上传识别记录(Set.Record)时的处理(json 原文)：其 data 记录交给 FaceCallBackHandle(GardaBexDataHandle 解析)，同其它人脸机推送
         /// </summary>
-        public static Action<string> fcs = delegate (string json) { };
+        public static Action<string> fcs = delegate (string json)
+        {
+            FaceCallBackHandle.Start();
+            FaceCallBackHandle.AddTask(APJson.ModelToJson(APJson.JsonToModel<Hashtable>(json)["data"]), "GardaBex");
+        };
 
         /// <summary>
         /// 心跳: data.taskNo 为上一任务号, data.result 为其结果("1"成功); 返回下一任务(无任务时 taskNo 为空)

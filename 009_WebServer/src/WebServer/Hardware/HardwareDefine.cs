@@ -98,7 +98,7 @@ namespace WebServer
     }
 
     /// <summary>
-    /// 控制器型号，数值 = TControl.Type
+    /// 控制器型号，数值 = TControl.Type；名称 TAP_X 即驱动类 APX（THardwareList.CreateDriver 反射，名称不同者在其 switch 中）
     /// </summary>
     public enum TControlType : byte
     {
@@ -110,10 +110,28 @@ namespace WebServer
         TAP_Gate = 36,
         TAP_CloudC = 37,
         TAP_HqFace = 38,
+        TAP_KfFace = 39,
+        TAP_LkFace = 40,
+        TAP_PullCloud = 41,
+        TAP_HM001Face = 42,
+        TAP_ZGYZT = 43,
+        TAP_MfdFace = 44,
+        TAP_ZKFace = 45,
+        TAP_ZKFP = 46,
+        TAP_CyFace = 47,
+        TAP_DHFace = 48,
+        TAP_MHKZHG5Face = 49,
+        TAP_YCFace = 50,
+        TAP_YfFace = 51,
         TAP_CloudC2Door = 52,
         TAP_CloudC4Door = 53,
         TAP_GateESD = 54,
         TAP_MfdQR = 55,
+        TAP_ZKFaceFP = 56,
+        TAP_BaiDuAIFace = 57,
+        TAP_XjcFace = 58,
+        TAP_GardaBexFace = 59,
+        TAP_KsFace = 60,
     }
 
     /// <summary>

@@ -36,7 +36,7 @@ namespace WebServer
         }
 
         #region 驱动与连接
-        /// <summary>按型号建驱动</summary>
+        /// <summary>按型号建驱动：TAP_X 建 APX（同 ReflexFactory.GetTcpBaseData 的命名），类名不同的型号在 switch 中</summary>
         public virtual IHardwareType CreateDriver(TControlType type)
         {
             OnStatusChange change = new OnStatusChange(OnStatusChange);
@@ -44,18 +44,16 @@ namespace WebServer
             OnReadCard read = new OnReadCard(OnReadCard);
             switch (type)
             {
-                case TControlType.TAP_1Door: return new AP1Door(mediator, change, alarm, read);
-                case TControlType.TAP_2Door: return new AP2Door(mediator, change, alarm, read);
-                case TControlType.TAP_4Door: return new AP4Door(mediator, change, alarm, read);
-                case TControlType.TAP_Lift: return new APLift(mediator, change, alarm, read);
-                case TControlType.TAP_Http: return new APHttp(mediator, change, alarm, read);
                 case TControlType.TAP_Gate: return new APTcpCloudB(mediator, change, alarm, read);
                 case TControlType.TAP_CloudC: return new APTcpCloudC(mediator, change, alarm, read);
                 case TControlType.TAP_CloudC2Door: return new APTcpCloudC2Door(mediator, change, alarm, read);
                 case TControlType.TAP_CloudC4Door: return new APTcpCloudC4Door(mediator, change, alarm, read);
                 case TControlType.TAP_GateESD: return new APTcpGateESD(mediator, change, alarm, read);
-                default: return new AP1Door(mediator, change, alarm, read);
+                case TControlType.TAP_MfdQR: return new APAIOTcp(mediator, change, alarm, read);
             }
+            string[] names = (Enum.GetName(typeof(TControlType), type) ?? "").Split('_');
+            Type t = names.Length == 2 ? typeof(THardwareList).Assembly.GetType("WebServer.AP" + names[1]) : null;
+            return (IHardwareType)Activator.CreateInstance(t ?? typeof(AP1Door), mediator, change, alarm, read);
         }
 
         /// <summary>读 TControl，建控制器与驱动</summary>
