@@ -79,9 +79,40 @@ namespace WebServer
     public class SealTypeHttp : BaseSealType { }
     public class SealTypeGate : BaseSealType { }
     public class SealTypeCloudC : BaseSealType { }
-    public class SealTypeHqFace : BaseSealType { }
     public class SealTypeCloudC2Door : BaseSealType { }
     public class SealTypeCloudC4Door : BaseSealType { }
     public class SealTypeGateESD : BaseSealType { }
     public class SealTypeMfdQR : BaseSealType { }
+
+    /// <summary>
+    /// 人脸机等(FaceTypeHandle 所列型号与 HQ)：人员命令为 FaceHttpData 的 JSON(Index, Name, CardNo, Status, photo=照片名)，驱动的 AddCard(PullCmd) 解析
+    /// </summary>
+    public class SealTypeFace : BaseSealType
+    {
+        public override byte[] GetAddCardr(Hashtable Employee)
+        {
+            REmpDownload v = THardwareList.ToEmpDownload(Employee);
+            return new FaceHttpData().AddCard(v.EmployeeID, v.CardNo, v.pin, v.EmployeeName, v.photo, v.China, null, (byte)(v.EmpEnable && !v.Deleted ? 1 : 0),
+                DateTime.Now.AddHours(-1), v.EndDate, null, Employee);
+        }
+    }
+    public class SealTypeHqFace : SealTypeFace { }
+    public class SealTypeKfFace : SealTypeFace { }
+    public class SealTypeLkFace : SealTypeFace { }
+    public class SealTypeHM001Face : SealTypeFace { }
+    public class SealTypeZGYZT : SealTypeFace { }
+    public class SealTypeMfdFace : SealTypeFace { }
+    public class SealTypeZKFace : SealTypeFace { }
+    public class SealTypeZKFP : SealTypeFace { }
+    public class SealTypeCyFace : SealTypeFace { }
+    public class SealTypeDHFace : SealTypeFace { }
+    public class SealTypeMHKZHG5Face : SealTypeFace { }
+    public class SealTypeYCFace : SealTypeFace { }
+    public class SealTypeYfFace : SealTypeFace { }
+    public class SealTypeZKFaceFP : SealTypeFace { }
+    public class SealTypeBaiDuAIFace : SealTypeFace { }
+    public class SealTypeXjcFace : SealTypeFace { }
+    public class SealTypeGardaBexFace : SealTypeFace { }
+    public class SealTypeKsFace : SealTypeFace { }
+    public class SealTypePullCloud : BaseSealType { }
 }

@@ -98,7 +98,8 @@ namespace WebServer
     }
 
     /// <summary>
-    /// 控制器型号，数值 = TControl.Type；名称 TAP_X 即驱动类 APX（THardwareList.CreateDriver 反射，名称不同者在其 switch 中）
+    /// 控制器型号，数值 = TControl.Type；名称 TAP_X 即驱动类 APX（THardwareList.CreateDriver 反射，名称不同者在其 switch 中）；
+    /// 人脸机等用首版 FaceTypeHandle 所列的号(20..42)，PullCloud 用 30(ControllerAddDistribute 中与人脸机并列排除的拉取型号)
     /// </summary>
     public enum TControlType : byte
     {
@@ -107,31 +108,31 @@ namespace WebServer
         TAP_4Door = 2,
         TAP_Lift = 5,
         TAP_Http = 16,
+        TAP_KfFace = 20,
+        TAP_LkFace = 22,
+        TAP_HM001Face = 23,
+        TAP_ZGYZT = 24,
+        TAP_MfdFace = 25,
+        TAP_ZKFace = 26,
+        TAP_ZKFP = 28,
+        TAP_CyFace = 29,
+        TAP_PullCloud = 30,
+        TAP_DHFace = 31,
+        TAP_MHKZHG5Face = 32,
+        TAP_YCFace = 33,
+        TAP_YfFace = 34,
+        TAP_ZKFaceFP = 35,
         TAP_Gate = 36,
         TAP_CloudC = 37,
         TAP_HqFace = 38,
-        TAP_KfFace = 39,
-        TAP_LkFace = 40,
-        TAP_PullCloud = 41,
-        TAP_HM001Face = 42,
-        TAP_ZGYZT = 43,
-        TAP_MfdFace = 44,
-        TAP_ZKFace = 45,
-        TAP_ZKFP = 46,
-        TAP_CyFace = 47,
-        TAP_DHFace = 48,
-        TAP_MHKZHG5Face = 49,
-        TAP_YCFace = 50,
-        TAP_YfFace = 51,
+        TAP_BaiDuAIFace = 39,
+        TAP_XjcFace = 40,
+        TAP_GardaBexFace = 41,
+        TAP_KsFace = 42,
         TAP_CloudC2Door = 52,
         TAP_CloudC4Door = 53,
         TAP_GateESD = 54,
         TAP_MfdQR = 55,
-        TAP_ZKFaceFP = 56,
-        TAP_BaiDuAIFace = 57,
-        TAP_XjcFace = 58,
-        TAP_GardaBexFace = 59,
-        TAP_KsFace = 60,
     }
 
     /// <summary>
