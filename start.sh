@@ -8,7 +8,7 @@ cd "$(dirname "$0")"
 root=$(pwd)
 site=$root/001_AcsBS/src/AcsBS
 SQL_PORT=${SQL_PORT:-14330}; FCGI_PORT=${FCGI_PORT:-9528}; WEB_PORT=${WEB_PORT:-9527}
-run=${TMPDIR:-/tmp}/acsbs-run; mkdir -p "$run" "$site/Log"
+run=${TMPDIR:-/tmp}/acsbs-run; mkdir -p "$run" "$site/Log" "$site/ProjectData/EmpPhoto"   # employee photos (EmpPhoto.SaveEmpPhoto)
 
 if [ ! -f "$site/bin/AcsBS.dll" ] || [ -n "$(find 001_AcsBS/src 009_WebServer/src -name '*.cs' -newer "$site/bin/AcsBS.dll" | head -1)" ]; then
   dotnet build 001_AcsBS/AcsBS.csproj -v q -nologo || exit 1
