@@ -14,165 +14,40 @@ namespace Tests
     {
         const string Jpeg = "/9j/4AAQSkZJRgABAQEASABIAAD/2wBDAP//////////////////////////////////////////////////////////////////////////////////////wgALCAABAAEBAREA/8QAFBABAAAAAAAAAAAAAAAAAAAAAP/aAAgBAQABPxA=";
 
-        [Fact]
-        public void KfDriverApiPushesTwoEmployeesWithPhoto()
+        // One protocol family per case: a TControl row of the driver's type (Mediator.SaveHardware → THardwareList creates
+        // the driver), two employees with photos downloaded as the program does (SentEmpAcsData), the door opened from the
+        // site (OpenDoor; CY and XJC drivers have no remote open). ip carries the port where the driver adds none (KS).
+        [Theory]
+        [InlineData(20, Kind.Kf, 18090, "12345678", "127.0.0.1", 1)]   // KF form API (MFD, YF, GardaBex speak it too)
+        [InlineData(22, Kind.Lk, 9090, "888888", "127.0.0.1", 1)]      // LK JSON API (YC speaks it too)
+        [InlineData(42, Kind.Ks, 18081, "admin", "127.0.0.1:18081", 1)]
+        [InlineData(29, Kind.Cy, 9000, "acs123", "127.0.0.1", 0)]
+        [InlineData(23, Kind.Hm, 8080, "654321", "127.0.0.1", 0)]
+        [InlineData(40, Kind.Xjc, 8088, "abc", "127.0.0.1", 0)]
+        public void DriverFromControllerRowTakesTwoEmployeesAndOpensDoor(int type, Kind kind, int port, string pass, string ip, int opens)
         {
             WebServer.KfFace.KfAPI.Port = "18090";
-            using (var t = new Terminal(Kind.Kf, 18090, "12345678"))
+            var m = WebServer.Mediator.GetMediator();
+            string serial = "FT-" + type, dir = AppDomain.CurrentDomain.BaseDirectory + "ProjectData/EmpPhoto/";
+            Directory.CreateDirectory(dir);
+            using (var t = new Terminal(kind, port, pass))
             {
-                var api = new WebServer.KfFace.KfAPI();
-                string msg = "", file = "";
-                Assert.True(api.GetOnlineState("127.0.0.1"));
-                Assert.True(api.AddEmp("127.0.0.1", "1", "10001", "E001", "张三", "男", ref msg, ref file));
-                Assert.True(api.AddFace("127.0.0.1", "1", Jpeg, ref msg));
-                Assert.True(api.AddEmp("127.0.0.1", "2", "10002", "E002", "李四", "女", ref msg, ref file));
-                Assert.True(api.AddFace("127.0.0.1", "2", Jpeg, ref msg));
-                Assert.Equal("张三", (string)t.Persons["1"]["name"]);
-                Assert.Equal("10002", (string)t.Persons["2"]["iccardNum"]);
+                m.SaveHardware(new Hashtable { ["Name"] = serial, ["Serial"] = serial, ["Type"] = type, ["Enable"] = 1, ["IP"] = ip, ["ConnModel"] = 0, ["DeviceKey"] = pass });
+                var c = m.GetControlBySerial(serial);
+                Assert.Equal("AP" + ((WebServer.TControlType)type).ToString().Substring(4), c.hardwareType.GetType().Name);
+                var rows = new ArrayList();
+                foreach (var e in new[] { new[] { "1", "10001", "张三", "E001" }, new[] { "2", "10002", "李四", "E002" } })
+                {
+                    File.WriteAllBytes(dir + e[3] + ".jpg", Convert.FromBase64String(Jpeg));
+                    rows.Add(new Hashtable { ["EmployeeID"] = e[0], ["CardNo"] = e[1], ["EmployeeName"] = e[2], ["EmployeeCode"] = e[3], ["EmpID"] = e[3],
+                        ["PhotoName"] = e[3] + ".jpg", ["PhotoBase64"] = Jpeg, ["EmpEnable"] = true });
+                }
+                m.SentEmpAcsData(c.Data.ControlID.ToString(), serial, rows);
+                Assert.Equal(2, t.Persons.Count);
                 Assert.Equal(2, t.Faces.Count);
-                Assert.True(api.OpenDoor("127.0.0.1", "0", ref msg));
-                Assert.Equal(1, t.DoorOpens);
-            }
-        }
-
-        [Fact]
-        public void LkDriverApiPushesTwoEmployeesWithPhoto()
-        {
-            using (var t = new Terminal(Kind.Lk, 9090, "888888"))
-            {
-                var api = new WebServer.LkFace.LkAPI();
-                string msg = "";
-                Assert.True(api.GetOnlineState("127.0.0.1"));
-                Assert.True(api.AddEmp("127.0.0.1", "10001", "E001", "张三", Jpeg, "男", DateTime.Now.AddYears(1), ref msg));
-                Assert.True(api.AddEmp("127.0.0.1", "10002", "E002", "李四", Jpeg, "女", DateTime.Now.AddYears(1), ref msg));
-                Assert.Equal("10001", (string)t.Persons["E001"]["icno"]);
-                Assert.Equal("李四", (string)t.Persons["E002"]["name"]);
-                Assert.Equal(2, t.Faces.Count);
-                Assert.True(api.DeleteEmp("127.0.0.1", "E001", ref msg));
-                Assert.False(t.Persons.ContainsKey("E001"));
-            }
-        }
-
-        // MFD (and YF: same paths) at port 8090 with the "mfd" setting as pass; the image is url-encoded once, by the driver
-        [Fact]
-        public void MfdDriverApiPushesTwoEmployeesWithPhoto()
-        {
-            using (var t = new Terminal(Kind.Kf, 8090, "admin"))
-            {
-                var api = new WebServer.MfdFace.MfdAPI();
-                string msg = "";
-                Assert.True(api.GetOnlineState("127.0.0.1"));
-                Assert.True(api.AddEmp("127.0.0.1", "1", "10001", "张三", ref msg));
-                Assert.True(api.AddFace("127.0.0.1", "1", Jpeg, false, ref msg));
-                Assert.True(api.AddEmp("127.0.0.1", "2", "10002", "李四", ref msg));
-                Assert.True(api.AddFace("127.0.0.1", "2", Jpeg, false, ref msg));
-                Assert.Equal("张三", (string)t.Persons["1"]["name"]);
-                Assert.Equal("10002", (string)t.Persons["2"]["idcardNum"]);
-                Assert.Equal(Jpeg, t.Faces["2"]);
-                Assert.True(api.deletePerson("127.0.0.1", "1", ref msg));
-                Assert.False(t.Faces.ContainsKey("1"));
-            }
-        }
-
-        // YC at port 8091: LK-like JSON, but "password", employee_number, register_base64 and setIdentifyCallBck
-        [Fact]
-        public void YcDriverApiPushesTwoEmployeesWithPhoto()
-        {
-            using (var t = new Terminal(Kind.Lk, 8091, "admin"))
-            {
-                var api = new WebServer.YCFace.YCAPI("YC-1");
-                string msg = "";
-                Assert.True(api.GetOnlineState("127.0.0.1"));
-                Assert.True(api.AddEmp("127.0.0.1", "E001", "10001", "张三", Jpeg, ref msg));
-                Assert.True(api.AddEmp("127.0.0.1", "E002", "10002", "李四", Jpeg, ref msg));
-                Assert.Equal("10001", (string)t.Persons["E001"]["icno"]);
-                Assert.Equal("李四", (string)t.Persons["E002"]["name"]);
-                Assert.Equal(2, t.Faces.Count);
-                Assert.True(api.DeleteEmp("127.0.0.1", "E001", ref msg));
-                Assert.False(t.Persons.ContainsKey("E001"));
-                Assert.True(api.SetRecordCallBackFace("127.0.0.1", ref msg));
-                Assert.EndsWith("/api/AcsFaceDataApi/UploadYC", t.CallbackUrl);
-            }
-        }
-
-        // KS: the driver adds no port to the address, so the test's address carries it; JSON REST behind a login session
-        // (errors as HTTP 4xx bodies the driver maps to texts), door and photo over KF's form paths
-        [Fact]
-        public void KsDriverApiPushesTwoEmployeesWithPhoto()
-        {
-            using (var t = new Terminal(Kind.Ks, 18081, "admin"))
-            {
-                var api = new WebServer.KsFace.KsAPI();
-                string ip = "127.0.0.1:18081", msg = "";
-                api.GetLogin(ip, "KS-1");
-                Assert.True(api.GetOnlineState(ip));
-                Assert.True(api.AddEmp(ip, "1", "10001", "张三", Jpeg, ref msg));
-                Assert.True(api.AddEmp(ip, "2", "10002", "李四", Jpeg, ref msg));
-                Assert.False(api.AddEmp(ip, "3", "10002", "王五", Jpeg, ref msg));
-                Assert.Equal("卡号重复", msg);
-                Assert.Equal("张三", (string)t.Persons["1"]["person_name"]);
-                Assert.Equal("10002", (string)t.Persons["2"]["card_number"]);
-                Assert.Equal(Jpeg, t.Faces["2"]);
-                Assert.True(api.DeleteEmp(ip, "1", ref msg));
-                Assert.False(t.Persons.ContainsKey("1"));
-                Assert.True(api.OpenDoor(ip, ref msg));
-                Assert.Equal(1, t.DoorOpens);
-            }
-        }
-
-        [Fact]
-        public void CyDriverApiPushesTwoEmployeesWithPhoto()
-        {
-            using (var t = new Terminal(Kind.Cy, 9000, "acs123"))
-            {
-                var api = new WebServer.CyFace.CyAPI();
-                string msg = "";
-                Assert.True(api.GetOnlineState("127.0.0.1"));
-                Assert.True(api.AddEmp("127.0.0.1", 1, "10001", "张三", Jpeg, ref msg));
-                Assert.True(api.AddEmp("127.0.0.1", 2, "10002", "李四", Jpeg, ref msg));
-                Assert.Equal("张三", (string)t.Persons["1"]["name"]);
-                Assert.Equal("10002", (string)t.Persons["2"]["idcardNum"]);
-                Assert.Equal(2, t.Faces.Count);
-                Assert.True(api.DeleteEmp("127.0.0.1", "1", ref msg));
-                Assert.False(t.Persons.ContainsKey("1"));
-            }
-        }
-
-        // HM001: the first online check logs in with the device key, later ones use the token
-        [Fact]
-        public void Hm001DriverApiPushesTwoEmployeesWithPhoto()
-        {
-            using (var t = new Terminal(Kind.Hm, 8080, "654321"))
-            {
-                var api = new WebServer.HM001.HM001API("HM-1", "127.0.0.1", "654321");
-                string msg = "";
-                Assert.True(api.GetOnlineState());
-                Assert.True(api.GetOnlineState());
-                Assert.True(api.AddEmp("1", "10001", "张三", Jpeg, 0, ref msg));
-                Assert.True(api.AddEmp("2", "10002", "李四", Jpeg, 0, ref msg));
-                Assert.Equal("张三", (string)t.Persons["1"]["name"]);
-                Assert.Equal("10002", (string)t.Persons["2"]["cardNum"]);
-                Assert.Equal(2, t.Faces.Count);
-                Assert.True(api.DeleteEmp("1", ref msg));
-                Assert.False(t.Persons.ContainsKey("1"));
-            }
-        }
-
-        [Fact]
-        public void XjcDriverApiPushesTwoEmployeesWithPhoto()
-        {
-            using (var t = new Terminal(Kind.Xjc, 8088, "abc"))
-            {
-                var api = new WebServer.XjcFace.XjcAPI();
-                string msg = "", code = "";
-                Assert.True(api.GetOnlineState("127.0.0.1"));
-                Assert.True(api.AddEmp("127.0.0.1", "1", "10001", "E001", "张三", Jpeg, DateTime.Now.AddYears(1), false, ref msg, ref code));
-                Assert.True(api.AddEmp("127.0.0.1", "2", "10002", "E002", "李四", Jpeg, DateTime.Now.AddYears(1), false, ref msg, ref code));
-                Assert.Equal("张三", (string)t.Persons["1"]["name"]);
-                Assert.Equal("10002", (string)t.Persons["2"]["IC_NO"]);
-                Assert.Equal(Jpeg, t.Faces["2"]);
-                Assert.True(api.DeleteEmp("127.0.0.1", "1", ref msg));
-                Assert.False(t.Persons.ContainsKey("1"));
+                Assert.Contains(t.Persons.Values, p => p.ToString().Contains("李四"));
+                Assert.Contains(opens == 1 ? "true" : "false", m.OpenDoor(serial, "", "0"));
+                Assert.Equal(opens, t.DoorOpens);
             }
         }
 

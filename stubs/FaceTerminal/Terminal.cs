@@ -217,7 +217,7 @@ namespace FaceTerminal
                     if (rq.HttpMethod == "POST" && Persons.ContainsKey(id)) return KsErr(ref status, 400, 34, "person exists");
                     if (rq.HttpMethod == "PUT" && !Persons.ContainsKey(id)) return KsErr(ref status, 404, -2141716476, "no such person");
                     foreach (var p in Persons)
-                        if (p.Key != id && (string)p.Value["card_number"] == (string)j["card_number"]) return KsErr(ref status, 400, 35, "card exists");
+                        if (p.Key != id && (string)j["card_number"] != "" && (string)p.Value["card_number"] == (string)j["card_number"]) return KsErr(ref status, 400, 35, "card exists");
                     Persons[id] = j;
                     Faces[id] = (string)j["face_list"][0]["data"];
                     return JsonConvert.SerializeObject(new { id = id });

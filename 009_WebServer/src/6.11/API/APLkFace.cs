@@ -291,7 +291,7 @@ namespace WebServer
                         return true;
                     }
 
-                    string photofile = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData\\EmpPhoto\\" + filename;
+                    string photofile = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "ProjectData/EmpPhoto/" + filename;
                     if (!File.Exists(photofile))
                     {
                         string s = APExternal.SetShowString(DateTime.Now, FaceLan.lan_CardNo + "：" + vEmp.CardNo + FaceLan.lan_EmpName + "：" + vEmp.EmployeeName, FaceLan.tip2);

@@ -82,6 +82,7 @@ namespace WebServer
             APControlStatus status = new APControlStatus(data.Serial, data.Enable);
             APControl control = new APControl(data, status, mediator);
             control.hardwareType = CreateDriver(data.ModeType);
+            ControllerLog.SetLog("THardwareList " + data.Serial + " type " + (int)data.ModeType + ": " + control.hardwareType.GetType().Name);
             control.hardwareType.SetOEMCode(OEMCode);
             try
             {
