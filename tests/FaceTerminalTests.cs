@@ -16,7 +16,8 @@ namespace Tests
 
         // One protocol family per case: a TControl row of the driver's type (Mediator.SaveHardware → THardwareList creates
         // the driver), two employees with photos downloaded as the program does (SentEmpAcsData), the door opened from the
-        // site (OpenDoor; CY and XJC drivers have no remote open). ip carries the port where the driver adds none (KS).
+        // site (OpenDoor; CY, HM001 and XJC drivers have no remote open). ip carries the port where the driver adds none (KS).
+        // The face heartbeat (FaceHeartbeatTask, its period shortened) brings the terminal online first (HM001 logs in there).
         [Theory]
         [InlineData(20, Kind.Kf, 18090, "12345678", "127.0.0.1", 1)]   // KF form API (MFD, YF, GardaBex speak it too)
         [InlineData(22, Kind.Lk, 9090, "888888", "127.0.0.1", 1)]      // LK JSON API (YC speaks it too)
@@ -27,6 +28,7 @@ namespace Tests
         public void DriverFromControllerRowTakesTwoEmployeesAndOpensDoor(int type, Kind kind, int port, string pass, string ip, int opens)
         {
             WebServer.KfFace.KfAPI.Port = "18090";
+            WebServer.Controller.FaceHeartbeatTask.Sleep = 300;
             var m = WebServer.Mediator.GetMediator();
             string serial = "FT-" + type, dir = AppDomain.CurrentDomain.BaseDirectory + "ProjectData/EmpPhoto/";
             Directory.CreateDirectory(dir);
@@ -35,6 +37,8 @@ namespace Tests
                 m.SaveHardware(new Hashtable { ["Name"] = serial, ["Serial"] = serial, ["Type"] = type, ["Enable"] = 1, ["IP"] = ip, ["ConnModel"] = 0, ["DeviceKey"] = pass });
                 var c = m.GetControlBySerial(serial);
                 Assert.Equal("AP" + ((WebServer.TControlType)type).ToString().Substring(4), c.hardwareType.GetType().Name);
+                for (int i = 0; i < 650 && !c.Status.Online; i++) System.Threading.Thread.Sleep(100);
+                Assert.True(c.Status.Online);
                 var rows = new ArrayList();
                 foreach (var e in new[] { new[] { "1", "10001", "张三", "E001" }, new[] { "2", "10002", "李四", "E002" } })
                 {
