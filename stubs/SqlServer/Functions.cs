@@ -27,6 +27,15 @@ public static class Values
     }
     public static string FmtDate(DateTime d) => d.ToString(DateFmt, CultureInfo.InvariantCulture);
 
+    /// <summary>Collation TSQLDATE of datetime columns: text compared as dates ('' is 1900-01-01), as SQL Server compares a datetime with a string.</summary>
+    public static int DateCompare(string a, string b)
+    {
+        if (a == b || (a.Length == 23 && b.Length == 23 && a[10] == ' ' && b[10] == ' ')) return string.CompareOrdinal(a, b);
+        DateTime? x = a.Trim() == "" ? new DateTime(1900, 1, 1) : ParseDate(a), y = b.Trim() == "" ? new DateTime(1900, 1, 1) : ParseDate(b);
+        if (x != null && y != null) return x.Value.CompareTo(y.Value);
+        return x != null ? -1 : y != null ? 1 : string.CompareOrdinal(a, b);
+    }
+
     /// <summary>Text form of a value as SQL Server's conversion to nvarchar gives it.</summary>
     public static string ToText(object v) => v switch
     {
@@ -76,6 +85,7 @@ public static class Fn
 
     public static void Register(SqliteConnection c, Session sess)
     {
+        c.CreateCollation("TSQLDATE", Values.DateCompare);
         c.CreateFunction("tsql_add", (object a, object b) => Add(N(a), N(b)), true);
         c.CreateFunction("tsql_convert", (string t, object v, object style) => Convert(t, N(v), N(style)), true);
         c.CreateFunction("tsql_dateadd", (string p, object n, object d) => DateAdd(p, N(n), N(d)), true);
@@ -268,9 +278,9 @@ public static class Fn
                 if (v is long) return v;
                 if (v is double d) return (long)Math.Truncate(d);
                 if (v is byte[] b) { long r = 0; foreach (var x in b) r = (r << 8) | x; return r; }
-                { var s = Str(v).Trim(); if (long.TryParse(s, out var l)) return l; if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d) && s.Contains('.') == false) return (long)d;
+                { var s = Str(v).Trim(); if (long.TryParse(s, out var l)) return l; if (s == "") return 0L; if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d) && s.Contains('.') == false) return (long)d;
                   throw new TdsException(245, $"Conversion failed when converting the varchar value '{s}' to data type int."); }
-            case "bit": return Values.TryNum(v, out var bd) ? (bd != 0 ? 1L : 0L) : Str(v).Equals("true", StringComparison.OrdinalIgnoreCase) ? 1L : Str(v).Equals("false", StringComparison.OrdinalIgnoreCase) ? 0L : throw new TdsException(245, $"Conversion failed when converting the varchar value '{Str(v)}' to data type bit.");
+            case "bit": return Str(v).Trim() == "" ? 0L : Values.TryNum(v, out var bd) ? (bd != 0 ? 1L : 0L) : Str(v).Equals("true", StringComparison.OrdinalIgnoreCase) ? 1L : Str(v).Equals("false", StringComparison.OrdinalIgnoreCase) ? 0L : throw new TdsException(245, $"Conversion failed when converting the varchar value '{Str(v)}' to data type bit.");
             case "float": case "real":
                 if (Values.TryNum(v, out var fd)) return fd; throw new TdsException(8114, "Error converting data type varchar to float.");
             case "decimal": case "numeric": case "money": case "smallmoney":
@@ -281,10 +291,10 @@ public static class Fn
                 }
             case "datetime": case "smalldatetime": case "datetime2": case "datetimeoffset":
                 {
-                    var dt = Values.ParseDate(v) ?? throw new TdsException(241, "Conversion failed when converting date and/or time from character string.");
+                    var dt = Str(v).Trim() == "" ? new DateTime(1900, 1, 1) : Values.ParseDate(v) ?? throw new TdsException(241, "Conversion failed when converting date and/or time from character string.");
                     return Values.FmtDate(dt);
                 }
-            case "date": { var dt = Values.ParseDate(v) ?? throw new TdsException(241, "Conversion failed when converting date and/or time from character string."); return dt.ToString("yyyy-MM-dd"); }
+            case "date": { var dt = Str(v).Trim() == "" ? new DateTime(1900, 1, 1) : Values.ParseDate(v) ?? throw new TdsException(241, "Conversion failed when converting date and/or time from character string."); return dt.ToString("yyyy-MM-dd"); }
             case "time": { var dt = Values.ParseDate(v) ?? throw new TdsException(241, "Conversion failed when converting date and/or time from character string."); return dt.ToString("HH:mm:ss"); }
             case "uniqueidentifier": return Guid.TryParse(Str(v), out var g) ? g.ToString().ToUpperInvariant() : throw new TdsException(8169, "Conversion failed when converting from a character string to uniqueidentifier.");
             case "varbinary": case "binary": case "image": return v is byte[] ? v : v is string vs ? Encoding.Unicode.GetBytes(vs) : BitConverter.GetBytes(System.Convert.ToInt64(v)).Reverse().ToArray();

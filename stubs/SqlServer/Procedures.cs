@@ -885,6 +885,7 @@ public class Session
                     var (sql, seed, name) = Tr.CreateTable(t, false);
                     RunDdl(sql, f);
                     if (seed > 1) RunDdl($"INSERT INTO sqlite_sequence(name, seq) VALUES ('{name.Replace("'", "''")}', {seed - 1})", f);
+                    if (!name.StartsWith("#")) StoreTriggers(name, true);
                 }
                 else AlterTable(t, f);
                 break;
@@ -993,16 +994,37 @@ public class Session
                 coldef = coldef.Replace(" NOT NULL", coldef.Contains("DEFAULT") ? " NOT NULL" : "");
                 RunDdl($"ALTER TABLE {Tr.Q(tbl)} ADD COLUMN {coldef}", f);
             }
-            return;
+            StoreTriggers(tbl, true); return;
         }
         if (t[j].Is("DROP"))
         {
             j++; if (j < t.Count && t[j].Is("CONSTRAINT")) return;
             if (j < t.Count && t[j].Is("COLUMN")) j++;
+            StoreTriggers(tbl, false);
             foreach (var item in TSql.SplitTop(t.Skip(j).ToList())) RunDdl($"ALTER TABLE {Tr.Q(tbl)} DROP COLUMN {Tr.Q(item[0].S)}", f);
-            return;
+            StoreTriggers(tbl, true); return;
         }
         // ALTER COLUMN, SET (...), NOCHECK CONSTRAINT ...: accepted, no effect (SQLite keeps values of any type)
+    }
+
+    /// <summary>Triggers that convert what insert, update and bulk copy store in int, bit and date columns to the column's type,
+    /// as SQL Server does ('' into datetime is 1900-01-01, 'true' into bit is 1, dates in one form).</summary>
+    void StoreTriggers(string tbl, bool create)
+    {
+        foreach (var ev in new[] { "INSERT", "UPDATE" }) Run(Db, $"DROP TRIGGER IF EXISTS {Tr.Q("__stub_" + ev + "_" + tbl)}");
+        if (!create || tbl.StartsWith("#")) return;
+        var cols = new List<(string name, string type)>();
+        using (var c = Db.CreateCommand())
+        {
+            c.CommandText = "SELECT name, type FROM pragma_table_info($n)"; c.Parameters.AddWithValue("$n", tbl);
+            using var r = c.ExecuteReader();
+            while (r.Read()) if (Tr.StoreType(r.GetString(1)) is string st) cols.Add((Tr.Q(r.GetString(0)), st));
+        }
+        if (cols.Count == 0) return;
+        var when = string.Join(" OR ", cols.Select(x => $"NEW.{x.name} IS NOT tsql_convert('{x.type}', NEW.{x.name}, NULL) COLLATE BINARY"));
+        var set = string.Join(", ", cols.Select(x => $"{x.name} = tsql_convert('{x.type}', {x.name}, NULL)"));
+        foreach (var ev in new[] { "INSERT", "UPDATE" })
+            Run(Db, $"CREATE TRIGGER {Tr.Q("__stub_" + ev + "_" + tbl)} AFTER {ev} ON {Tr.Q(tbl)} FOR EACH ROW WHEN {when} BEGIN UPDATE {Tr.Q(tbl)} SET {set} WHERE rowid = NEW.rowid; END");
     }
 
     void SetDefault(string tbl, string col, string dflt, Frame f)

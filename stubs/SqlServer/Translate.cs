@@ -359,6 +359,8 @@ public static class Tr
         if (t.StartsWith("dbo.")) t = t.Substring(4);
         return t.Replace("(", "_").Replace(",", "_").Replace(")", "");
     }
+    /// <summary>The T-SQL type a stored value is converted to for a column of this declared type (int, bit, date types), or null.</summary>
+    public static string StoreType(string decl) { var b = decl.ToLowerInvariant().Split('_')[0]; return b is "int" or "bigint" or "smallint" or "tinyint" or "bit" or "datetime" or "smalldatetime" or "datetime2" or "date" ? b : null; }
     public static bool IsTextType(string decl) { var b = decl.Split('_')[0]; return b is "nvarchar" or "varchar" or "char" or "nchar" or "text" or "ntext" or "sysname" or "xml" or "uniqueidentifier"; }
 
     /// <summary>Translates CREATE TABLE (tokens after Names) to SQLite; returns the SQL and identity seed (or 0).</summary>
@@ -418,6 +420,7 @@ public static class Tr
             if (uniq) sb.Append(" UNIQUE");
             if (dflt != null) sb.Append(" DEFAULT (" + dflt + ")");
             if (IsTextType(decl)) sb.Append(" COLLATE NOCASE");
+            else if (StoreType(decl)?.StartsWith("date") == true) sb.Append(" COLLATE TSQLDATE");
             cols.Add(sb.ToString());
         }
         if (pkCols.Count > 0)
