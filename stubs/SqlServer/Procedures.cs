@@ -401,7 +401,8 @@ public class Session
         return catalog.TryGetValue(table, out var x) && x.cols.Values.Any(v => v == "IDENTITY");
     }
 
-    /// <summary>Column type hints from the T-SQL select list (CONVERT/CAST targets, COUNT, SCOPE_IDENTITY, typed variables).</summary>
+    /// <summary>Column type hints from the T-SQL select list (CONVERT/CAST targets, COUNT, SCOPE_IDENTITY, typed variables);
+    /// "=name" for a plain column, whose result name is as written in the select list, as SQL Server gives it.</summary>
     string[] Hints(List<Tok> t, Frame f)
     {
         int i = 1; if (t.Count > i && t[i].IsAny("DISTINCT", "ALL")) i++;
@@ -415,7 +416,8 @@ public class Session
             var it = items[k]; if (it.Count == 0) continue;
             if (it.Any(x => x.IsOp("*")) && it.Count <= 3) return null;
             var h = it[0];
-            if (h.T == TT.Var) res[k] = h.S == "@__identity" ? "decimal_38_0" : f.Vars.TryGetValue(h.S, out var v) ? Tr.DeclType(v.Type ?? "") : h.S is "@__rowcount" or "@__trancount" or "@__error" or "@__spid" ? "int" : null;
+            if (it[^1].T is TT.Word or TT.QIdent && (it.Count == 1 || (it.Count == 3 && it[1].IsOp(".")))) res[k] = "=" + it[^1].S;
+            else if (h.T == TT.Var) res[k] = h.S == "@__identity" ? "decimal_38_0" : f.Vars.TryGetValue(h.S, out var v) ? Tr.DeclType(v.Type ?? "") : h.S is "@__rowcount" or "@__trancount" or "@__error" or "@__spid" ? "int" : null;
             else if (h.T == TT.Word && it.Count > 1 && it[1].IsOp("("))
             {
                 var n = h.S.ToUpperInvariant();
@@ -551,6 +553,7 @@ public class Session
         for (int i = 0; i < n; i++)
         {
             string h = hints != null && hints.Length == n ? hints[i] : null;
+            if (h != null && h.StartsWith('=')) { if (h.Substring(1).Equals(names[i], StringComparison.OrdinalIgnoreCase)) names[i] = h.Substring(1); h = null; }
             var isExpr = Regex.IsMatch(names[i], @"[()'+*/=|@]|^-?\d") ;
             var ct = Choose(decl[i], h, rows, i, isExpr);
             for (int k = 0; k < rows.Count; k++)
