@@ -53,6 +53,29 @@ namespace Tests
         }
 
         [Fact]
+        public void StoredAndComparedValuesFollowTheColumnType()
+        {
+            string t = table + "_Typed";
+            db.Execute("create table " + t + " (ID int identity(1,1) primary key, Day datetime, Flag bit, Note nvarchar(20))", null);
+            DataTable dt = new DataTable();
+            dt.Columns.Add("Day", typeof(DateTime));
+            dt.Columns.Add("Flag", typeof(bool));
+            dt.Columns.Add("Note", typeof(string));
+            dt.Rows.Add(new DateTime(2026, 12, 8), false, "");
+            Assert.True(db.SqlBulkCopyByDatatable(t, dt));
+            db.Execute("insert into " + t + "(Day, Flag, Note) values(@Day, @Flag, '7')", new Hashtable { { "Day", "" }, { "Flag", "false" } });
+            db.Execute("update " + t + " set Flag=@Flag where Day=@Day", new Hashtable { { "Day", "2026-12-08" }, { "Flag", "true" } });
+
+            ArrayList rows = db.Select("select Day, CONVERT(INT, Flag) as F from " + t + " where Day=@Day or Day=''", new Hashtable { { "Day", "2026-12-08 00:00:00" } });
+            Assert.Equal(2, rows.Count);
+            Assert.Equal(new DateTime(2026, 12, 8), ((Hashtable)rows[0])["Day"]);
+            Assert.Equal(1, ((Hashtable)rows[0])["F"]);
+            Assert.Equal(new DateTime(1900, 1, 1), ((Hashtable)rows[1])["Day"]);
+            Assert.Equal(0, ((Hashtable)rows[1])["F"]);
+            Assert.Equal(7L, Convert.ToInt64(((Hashtable)Assert.Single(db.Select("select MAX(CAST(Note AS BIGINT)) as N from " + t, null)))["N"]));
+        }
+
+        [Fact]
         public void BadStatementIsLoggedAndGivesEmptyResult()
         {
             ArrayList rows = db.Select("select * from TNoSuchTable", null);
