@@ -401,7 +401,8 @@ public class Session
         return catalog.TryGetValue(table, out var x) && x.cols.Values.Any(v => v == "IDENTITY");
     }
 
-    /// <summary>Column type hints from the T-SQL select list (CONVERT/CAST targets, COUNT, SCOPE_IDENTITY, typed variables).</summary>
+    /// <summary>Column type hints from the T-SQL select list (CONVERT/CAST targets, COUNT, SCOPE_IDENTITY, typed variables);
+    /// "=name" for a plain column, whose result name is as written in the select list, as SQL Server gives it.</summary>
     string[] Hints(List<Tok> t, Frame f)
     {
         int i = 1; if (t.Count > i && t[i].IsAny("DISTINCT", "ALL")) i++;
@@ -415,7 +416,8 @@ public class Session
             var it = items[k]; if (it.Count == 0) continue;
             if (it.Any(x => x.IsOp("*")) && it.Count <= 3) return null;
             var h = it[0];
-            if (h.T == TT.Var) res[k] = h.S == "@__identity" ? "decimal_38_0" : f.Vars.TryGetValue(h.S, out var v) ? Tr.DeclType(v.Type ?? "") : h.S is "@__rowcount" or "@__trancount" or "@__error" or "@__spid" ? "int" : null;
+            if (it[^1].T is TT.Word or TT.QIdent && (it.Count == 1 || (it.Count == 3 && it[1].IsOp(".")))) res[k] = "=" + it[^1].S;
+            else if (h.T == TT.Var) res[k] = h.S == "@__identity" ? "decimal_38_0" : f.Vars.TryGetValue(h.S, out var v) ? Tr.DeclType(v.Type ?? "") : h.S is "@__rowcount" or "@__trancount" or "@__error" or "@__spid" ? "int" : null;
             else if (h.T == TT.Word && it.Count > 1 && it[1].IsOp("("))
             {
                 var n = h.S.ToUpperInvariant();
@@ -551,6 +553,7 @@ public class Session
         for (int i = 0; i < n; i++)
         {
             string h = hints != null && hints.Length == n ? hints[i] : null;
+            if (h != null && h.StartsWith('=')) { if (h.Substring(1).Equals(names[i], StringComparison.OrdinalIgnoreCase)) names[i] = h.Substring(1); h = null; }
             var isExpr = Regex.IsMatch(names[i], @"[()'+*/=|@]|^-?\d") ;
             var ct = Choose(decl[i], h, rows, i, isExpr);
             for (int k = 0; k < rows.Count; k++)
@@ -885,6 +888,7 @@ public class Session
                     var (sql, seed, name) = Tr.CreateTable(t, false);
                     RunDdl(sql, f);
                     if (seed > 1) RunDdl($"INSERT INTO sqlite_sequence(name, seq) VALUES ('{name.Replace("'", "''")}', {seed - 1})", f);
+                    if (!name.StartsWith("#")) StoreTriggers(name, true);
                 }
                 else AlterTable(t, f);
                 break;
@@ -993,16 +997,37 @@ public class Session
                 coldef = coldef.Replace(" NOT NULL", coldef.Contains("DEFAULT") ? " NOT NULL" : "");
                 RunDdl($"ALTER TABLE {Tr.Q(tbl)} ADD COLUMN {coldef}", f);
             }
-            return;
+            StoreTriggers(tbl, true); return;
         }
         if (t[j].Is("DROP"))
         {
             j++; if (j < t.Count && t[j].Is("CONSTRAINT")) return;
             if (j < t.Count && t[j].Is("COLUMN")) j++;
+            StoreTriggers(tbl, false);
             foreach (var item in TSql.SplitTop(t.Skip(j).ToList())) RunDdl($"ALTER TABLE {Tr.Q(tbl)} DROP COLUMN {Tr.Q(item[0].S)}", f);
-            return;
+            StoreTriggers(tbl, true); return;
         }
         // ALTER COLUMN, SET (...), NOCHECK CONSTRAINT ...: accepted, no effect (SQLite keeps values of any type)
+    }
+
+    /// <summary>Triggers that convert what insert, update and bulk copy store in int, bit and date columns to the column's type,
+    /// as SQL Server does ('' into datetime is 1900-01-01, 'true' into bit is 1, dates in one form).</summary>
+    void StoreTriggers(string tbl, bool create)
+    {
+        foreach (var ev in new[] { "INSERT", "UPDATE" }) Run(Db, $"DROP TRIGGER IF EXISTS {Tr.Q("__stub_" + ev + "_" + tbl)}");
+        if (!create || tbl.StartsWith("#")) return;
+        var cols = new List<(string name, string type)>();
+        using (var c = Db.CreateCommand())
+        {
+            c.CommandText = "SELECT name, type FROM pragma_table_info($n)"; c.Parameters.AddWithValue("$n", tbl);
+            using var r = c.ExecuteReader();
+            while (r.Read()) if (Tr.StoreType(r.GetString(1)) is string st) cols.Add((Tr.Q(r.GetString(0)), st));
+        }
+        if (cols.Count == 0) return;
+        var when = string.Join(" OR ", cols.Select(x => $"NEW.{x.name} IS NOT tsql_convert('{x.type}', NEW.{x.name}, NULL) COLLATE BINARY"));
+        var set = string.Join(", ", cols.Select(x => $"{x.name} = tsql_convert('{x.type}', {x.name}, NULL)"));
+        foreach (var ev in new[] { "INSERT", "UPDATE" })
+            Run(Db, $"CREATE TRIGGER {Tr.Q("__stub_" + ev + "_" + tbl)} AFTER {ev} ON {Tr.Q(tbl)} FOR EACH ROW WHEN {when} BEGIN UPDATE {Tr.Q(tbl)} SET {set} WHERE rowid = NEW.rowid; END");
     }
 
     void SetDefault(string tbl, string col, string dflt, Frame f)
