@@ -36,6 +36,7 @@ namespace Tests
                 l.Start();
                 Port = ((IPEndPoint)l.LocalEndpoint).Port;
                 l.Stop();
+                WebServer.Mediator.GetMediator();   // its THardwareList starts the configured listener: done before, not during, this class
                 Assert.True(WebServer.APTcpClient.Start("127.0.0.1", Port, OnReceive));
                 Assert.True(Wait(() => { try { using (new TcpClient("127.0.0.1", Port)) return true; } catch (SocketException) { return false; } }));
             }
