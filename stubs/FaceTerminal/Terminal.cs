@@ -13,7 +13,12 @@
 //   Kind.Hm  (HM001API at port 8080, form with token, reply contains "success"): device/login (password = pass, reply
 //            {Code:200,Data:{Token}}), device/getDevDateTime, user/postUser (userdata JSON), user/deleteUser, user/deleteAll.
 //   Kind.Xjc (XjcAPI at port 8088, form with key = pass, reply {status:0,msg:"成功"}): getTime, setPerson, removePerson.
-// What it was sent is kept (Persons by id, Faces by id, DoorOpens, CallbackUrl) so a run can read it back.
+//   Kind.Dh  (Dahua CGI of DHFaceApi, address "ip[:port]", query-string parameters, text replies): magicBox.cgi getSerialNo,
+//            recordFinder.cgi find, recordUpdater.cgi insert|remove (AccessControlCard, RecNo), FaceInfoManager.cgi add.
+//   Kind.G5  (HKZH_G5API at port HKZHG5Port, JSON, reply {code:0,msg}): api/login (password = pass, data.jtoken), then
+//            ?jtoken=: api/persons/set|delete (list of {i,n,c,f}), api/door/open.
+// What it was sent is kept (Persons by id, Faces by id, DoorOpens, CallbackUrl) so a run can read it back; as a program
+// (`mono FaceTerminal.exe <kind> <port> <pass>`) it prints a line per request with what it then holds.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -27,7 +32,7 @@ using Newtonsoft.Json.Linq;
 
 namespace FaceTerminal
 {
-    public enum Kind { Kf, Lk, Ks, Cy, Hm, Xjc }
+    public enum Kind { Kf, Lk, Ks, Cy, Hm, Xjc, Dh, G5 }
 
     public class Terminal : IDisposable
     {
@@ -39,6 +44,8 @@ namespace FaceTerminal
         public int DoorOpens;
         public string CallbackUrl = "";
         public DateTime Clock = DateTime.Now;
+        /// <summary>Called with the path of each request once it is answered.</summary>
+        public Action<string> Answered;
         private readonly HttpListener listener = new HttpListener();
 
         public Terminal(Kind kind, int port, string pass)
@@ -71,6 +78,8 @@ namespace FaceTerminal
                         case Kind.Cy: reply = Cy(path, JObject.Parse(body)); break;
                         case Kind.Hm: reply = Hm(path, HttpUtility.ParseQueryString(body)); break;
                         case Kind.Xjc: reply = Xjc(path, HttpUtility.ParseQueryString(body)); break;
+                        case Kind.Dh: reply = Dh(path, ctx.Request.QueryString, body); break;
+                        case Kind.G5: reply = G5(path, ctx.Request.QueryString["jtoken"], body); break;
                         default: reply = Kf(path, HttpUtility.ParseQueryString(body)); break;
                     }
                 }
@@ -82,8 +91,10 @@ namespace FaceTerminal
                 ctx.Response.StatusCode = status;
                 byte[] bs = Encoding.UTF8.GetBytes(reply);
                 ctx.Response.ContentType = "application/json";
+                ctx.Response.ContentLength64 = bs.Length;
                 ctx.Response.OutputStream.Write(bs, 0, bs.Length);
                 ctx.Response.Close();
+                if (Answered != null) Answered(path);
             }
         }
 
@@ -322,6 +333,90 @@ namespace FaceTerminal
                     return Persons.TryRemove(f["id"] ?? "", out x) ? XjcRet(true, "") : XjcRet(false, "no such person");
             }
             return XjcRet(false, "unknown path " + path);
+        }
+
+        private int recNo;
+
+        private string Dh(string path, System.Collections.Specialized.NameValueCollection q, string body)
+        {
+            string id = q["UserID"] ?? q["condition.UserID"], found = "";
+            JObject x; string fx; int n = 0;
+            switch (path + "?" + q["action"])
+            {
+                case "cgi-bin/magicBox.cgi?getSerialNo":
+                    return "sn=DH-" + Port + "\r\n";
+                case "cgi-bin/recordFinder.cgi?find":
+                    if (Persons.TryGetValue(id ?? "", out x))
+                        foreach (var kv in x) found += "records[0]." + kv.Key + "=" + kv.Value + "\r\n";
+                    n = found == "" ? 0 : 1;
+                    return "totalCount=" + n + "\r\nfound=" + n + "\r\n" + found;
+                case "cgi-bin/recordUpdater.cgi?remove":
+                    foreach (var p in Persons)
+                        if ((string)p.Value["RecNo"] == q["recno"])
+                        {
+                            Persons.TryRemove(p.Key, out x);
+                            Faces.TryRemove(p.Key, out fx);
+                            return "OK\r\n";
+                        }
+                    return "Error\r\nBad Request!\r\n";
+                case "cgi-bin/recordUpdater.cgi?insert":
+                    if (string.IsNullOrEmpty(id) || Persons.ContainsKey(id)) return "Error\r\nBad Request!\r\n";
+                    JObject r = new JObject();
+                    foreach (string k in q.AllKeys) if (k != "action" && k != "name") r[k] = q[k];
+                    r["RecNo"] = Interlocked.Increment(ref recNo).ToString();
+                    Persons[id] = r;
+                    return "RecNo=" + r["RecNo"] + "\r\n";
+                case "cgi-bin/FaceInfoManager.cgi?add":
+                    JObject j = JObject.Parse(body);
+                    id = (string)j["UserID"];
+                    if (!Persons.ContainsKey(id ?? "")) return "Error\r\nBad Request!\r\n";
+                    string pic = (string)j["Info"]["PhotoData"][0];
+                    Convert.FromBase64String(pic);
+                    Faces[id] = pic;
+                    return "OK\r\n";
+            }
+            return "Error\r\nBad Request!\r\n";
+        }
+
+        private static string G5Ret(int code, string msg)
+        {
+            return JsonConvert.SerializeObject(new { code = code, msg = msg });
+        }
+
+        private string G5(string path, string token, string body)
+        {
+            JObject j = body == "" ? new JObject() : JObject.Parse(body);
+            if (path == "api/login")
+            {
+                if ((string)j["username"] != "admin" || (string)j["password"] != Pass) return G5Ret(1, "password error");
+                session = Guid.NewGuid().ToString("N");
+                return JsonConvert.SerializeObject(new { code = 0, msg = "", data = new { jtoken = session } });
+            }
+            if (session == "" || token != session) return G5Ret(401, "token error");
+            JObject x; string fx;
+            switch (path)
+            {
+                case "api/persons/set":
+                    foreach (JObject p in j["list"])
+                    {
+                        Convert.FromBase64String((string)p["f"]);
+                        Faces[(string)p["i"]] = (string)p["f"];
+                        p.Remove("f");
+                        Persons[(string)p["i"]] = p;
+                    }
+                    return G5Ret(0, "");
+                case "api/persons/delete":
+                    foreach (JObject p in j["list"])
+                    {
+                        Faces.TryRemove((string)p["i"], out fx);
+                        Persons.TryRemove((string)p["i"], out x);
+                    }
+                    return G5Ret(0, "");
+                case "api/door/open":
+                    Interlocked.Increment(ref DoorOpens);
+                    return G5Ret(0, "");
+            }
+            return G5Ret(404, "unknown path " + path);
         }
 
         public void Dispose()

@@ -1,7 +1,9 @@
 // Stand-in for zkemkeeper (ZKTeco Standalone SDK, a Windows COM object speaking to the terminal on TCP 4370), with the
-// members that 009's ZK drivers call (APZKFace, APZKFaceFP, APZKFP). It acts as the terminals: ZKDevices.Add(ip) puts
-// one "on the network"; Connect_Net to an address not added fails as a missing device does (error -307 is a connect
-// failure in the SDK: here -1). Users, cards, templates and face photos sent are kept per terminal for read-back.
+// members that 009's ZK drivers call (APZKFace, APZKFaceFP, APZKFP). It acts as the terminals: one is "on the network"
+// at each address in the environment variable ZK_DEVICES (comma-separated; unset: 127.0.0.1), and ZKDevices.Add(ip) puts
+// one more; Connect_Net to an address not there fails as a missing device does (error -307 is a connect failure in the
+// SDK: here -1). Users, cards, templates and face photos sent are kept per terminal for read-back, and each one received
+// is appended as a line to the file named by ZKTECO_LOG, or else Log/ZKTeco.txt beside the app (its base directory).
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -36,6 +38,25 @@ namespace zkemkeeper
     public static class ZKDevices
     {
         public static readonly ConcurrentDictionary<string, ZKDevice> ByIP = new ConcurrentDictionary<string, ZKDevice>();
+
+        static ZKDevices()
+        {
+            foreach (string ip in (Environment.GetEnvironmentVariable("ZK_DEVICES") ?? "127.0.0.1").Split(','))
+                if (ip.Trim() != "") Add(ip.Trim());
+        }
+
+        /// <summary>Appends what a terminal received to the log file (ZKTECO_LOG, else Log/ZKTeco.txt).</summary>
+        public static void Log(ZKDevice d, string what)
+        {
+            string path = Environment.GetEnvironmentVariable("ZKTECO_LOG");
+            if (string.IsNullOrEmpty(path))
+            {
+                path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
+                Directory.CreateDirectory(path);
+                path = Path.Combine(path, "ZKTeco.txt");
+            }
+            lock (ByIP) File.AppendAllText(path, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + d.IP + " " + what + Environment.NewLine);
+        }
 
         public static ZKDevice Add(string ip, int commPassword = 0)
         {
@@ -101,6 +122,7 @@ namespace zkemkeeper
             ZKDevice d;
             if (Portl != 4370 || IPAdd == null || !ZKDevices.ByIP.TryGetValue(IPAdd, out d)) return Fail(-1);
             if (d.CommPassword != 0 && d.CommPassword != commPassword) return Fail(-14);
+            if (device != d) ZKDevices.Log(d, "Connect");
             device = d;
             lastError = 0;
             return true;
@@ -140,6 +162,7 @@ namespace zkemkeeper
             u.Enabled = Enabled;
             u.CardNumber = pendingCard;
             pendingCard = "";
+            ZKDevices.Log(device, "SetUserInfo " + dwEnrollNumber + " name=" + Name + " card=" + u.CardNumber);
             return true;
         }
 
@@ -158,6 +181,7 @@ namespace zkemkeeper
             if (!Connected()) return false;
             ZKUser u;
             if (!device.Users.TryGetValue(dwEnrollNumber ?? "", out u)) return Fail(0); // no such data: SDK returns false, code 0
+            ZKDevices.Log(device, "DeleteEnrollData " + dwEnrollNumber + " backup=" + dwBackupNumber);
             if (dwBackupNumber == 12) device.Users.TryRemove(dwEnrollNumber, out u);
             else if (dwBackupNumber == 11) u.Templates.Clear();
             else { string t; u.Templates.TryRemove(dwBackupNumber, out t); }
@@ -170,6 +194,7 @@ namespace zkemkeeper
             ZKUser u;
             if (!device.Users.TryGetValue(dwEnrollNumber ?? "", out u) || string.IsNullOrEmpty(TmpData)) return Fail(-4);
             u.Templates[dwFingerIndex] = TmpData;
+            ZKDevices.Log(device, "SetUserTmp " + dwEnrollNumber + " finger=" + dwFingerIndex);
             return true;
         }
 
@@ -183,6 +208,7 @@ namespace zkemkeeper
             ZKUser u;
             if (!device.Users.TryGetValue(id, out u)) return Fail(-4);
             u.FacePhoto = File.ReadAllBytes(AllFileName);
+            ZKDevices.Log(device, "FacePhoto " + id + " bytes=" + u.FacePhoto.Length);
             return true;
         }
     }

@@ -128,6 +128,8 @@ namespace WebServer
                         onchange(0, eventTemp, "EventHandler");
                     }
 
+                    if (online)
+                        GetAckHeartPublic();
                     Thread.Sleep(heartbeatTime);
                 }
             }

@@ -381,7 +381,7 @@ namespace WebServer
                         string msgd = APExternal.SetShowString(DateTime.Now, "卡号：" + vEmp.CardNo + " 名称：" + vEmp.EmployeeName + "，序列号：" + Controller.Serial, "ZK人脸识别机：人员无照片");
                         mmediator.ShowLog(msgd, 0);
                         Suspend = false;
-                        return false;
+                        return true;
                     }
 
                     var fileName = "verify_biophoto_9_" + customerId.ToString() + ".jpg";

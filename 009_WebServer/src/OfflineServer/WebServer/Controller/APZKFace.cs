@@ -353,7 +353,7 @@ namespace WebServer
                         string log = APExternal.SetShowString(DateTime.Now, "卡号：" + vEmp.CardNo + " 名称：" + vEmp.EmployeeName + "，序列号：" + Controller.Serial, "ZK人脸识别机：人员无照片");
                         mmediator.ShowLog(log);
                         this.Suspend = false;
-                        return false;
+                        return true;
                     }
 
                     if (!bIsConnected)
