@@ -5,6 +5,7 @@ using System.Collections;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using FaceTerminal;
 using Xunit;
 
@@ -16,7 +17,8 @@ namespace Tests
 
         // One protocol family per case: a TControl row of the driver's type (Mediator.SaveHardware → THardwareList creates
         // the driver), two employees with photos downloaded as the program does (SentEmpAcsData), the door opened from the
-        // site (OpenDoor; CY, HM001 and XJC drivers have no remote open). ip carries the port where the driver adds none (KS).
+        // site (OpenDoor; CY, HM001, XJC, DH and ZK drivers have no remote open). ip carries the port where the driver adds none (KS, DH).
+        // No kind: the ZK SDK (zkemkeeper stand-in), its terminal put on the network at ip.
         // The face heartbeat (FaceHeartbeatTask, its period shortened) brings the terminal online first (HM001 logs in there).
         [Theory]
         [InlineData(20, Kind.Kf, 18090, "12345678", "127.0.0.1", 1)]   // KF form API (MFD, YF, GardaBex speak it too)
@@ -25,14 +27,19 @@ namespace Tests
         [InlineData(29, Kind.Cy, 9000, "acs123", "127.0.0.1", 0)]
         [InlineData(23, Kind.Hm, 8080, "654321", "127.0.0.1", 0)]
         [InlineData(40, Kind.Xjc, 8088, "abc", "127.0.0.1", 0)]
-        public void DriverFromControllerRowTakesTwoEmployeesAndOpensDoor(int type, Kind kind, int port, string pass, string ip, int opens)
+        [InlineData(31, Kind.Dh, 18097, "admin", "127.0.0.1:18097", 0)]  // Dahua CGI
+        [InlineData(32, Kind.G5, 18096, "admin123", "127.0.0.1", 1)]     // Hikvision ZH G5 JSON
+        [InlineData(26, null, 0, "", "127.0.0.4", 0)]                    // ZK SDK (face; ZKFP and ZKFaceFP call it alike)
+        public void DriverFromControllerRowTakesTwoEmployeesAndOpensDoor(int type, Kind? kind, int port, string pass, string ip, int opens)
         {
             WebServer.KfFace.KfAPI.Port = "18090";
+            WebServer.HKZH_G5Face.HKZH_G5API.Port = "18096";
             WebServer.Controller.FaceHeartbeatTask.Sleep = 300;
             var m = WebServer.Mediator.GetMediator();
             string serial = "FT-" + type, dir = AppDomain.CurrentDomain.BaseDirectory + "ProjectData/EmpPhoto/";
             Directory.CreateDirectory(dir);
-            using (var t = new Terminal(kind, port, pass))
+            var zk = kind == null ? zkemkeeper.ZKDevices.Add(ip) : null;
+            using (var t = kind == null ? null : new Terminal(kind.Value, port, pass))
             {
                 m.SaveHardware(new Hashtable { ["Name"] = serial, ["Serial"] = serial, ["Type"] = type, ["Enable"] = 1, ["IP"] = ip, ["ConnModel"] = 0, ["DeviceKey"] = pass });
                 var c = m.GetControlBySerial(serial);
@@ -47,11 +54,11 @@ namespace Tests
                         ["PhotoName"] = e[3] + ".jpg", ["PhotoBase64"] = Jpeg, ["EmpEnable"] = true });
                 }
                 m.SentEmpAcsData(c.Data.ControlID.ToString(), serial, rows);
-                Assert.Equal(2, t.Persons.Count);
-                Assert.Equal(2, t.Faces.Count);
-                Assert.Contains(t.Persons.Values, p => p.ToString().Contains("李四"));
+                Assert.Equal(2, t != null ? t.Persons.Count : zk.Users.Count);
+                Assert.Equal(2, t != null ? t.Faces.Count : zk.Users.Values.Count(u => u.FacePhoto != null));
+                Assert.Contains("李四", t != null ? string.Join(",", t.Persons.Values) : string.Join(",", zk.Users.Values.Select(u => u.Name)));
                 Assert.Contains(opens == 1 ? "true" : "false", m.OpenDoor(serial, "", "0"));
-                Assert.Equal(opens, t.DoorOpens);
+                Assert.Equal(opens, t != null ? t.DoorOpens : 0);
             }
         }
 

@@ -65,7 +65,8 @@ namespace FaceTerminal
                 HttpListenerContext ctx;
                 try { ctx = listener.GetContext(); } catch (Exception) { return; }
                 string body;
-                using (StreamReader r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = r.ReadToEnd();
+                try { using (StreamReader r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = r.ReadToEnd(); }
+                catch (IOException) { continue; }   // the client went away
                 string path = ctx.Request.Url.AbsolutePath.Trim('/');
                 string reply;
                 int status = 200;
@@ -92,8 +93,8 @@ namespace FaceTerminal
                 byte[] bs = Encoding.UTF8.GetBytes(reply);
                 ctx.Response.ContentType = "application/json";
                 ctx.Response.ContentLength64 = bs.Length;
-                ctx.Response.OutputStream.Write(bs, 0, bs.Length);
-                ctx.Response.Close();
+                try { ctx.Response.OutputStream.Write(bs, 0, bs.Length); ctx.Response.Close(); }
+                catch (IOException) { }
                 if (Answered != null) Answered(path);
             }
         }
