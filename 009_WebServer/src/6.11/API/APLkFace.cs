@@ -297,7 +297,7 @@ namespace WebServer
                         string s = APExternal.SetShowString(DateTime.Now, FaceLan.lan_CardNo + "：" + vEmp.CardNo + FaceLan.lan_EmpName + "：" + vEmp.EmployeeName, FaceLan.tip2);
                         mmediator.ShowLog(s, 0);
                         Suspend = false;
-                        return false;
+                        return true;
                     }
                     filename = GetImg.GetPhotobyte64(photofile);
 
