@@ -7,7 +7,7 @@ using System.Linq;
 namespace WebServer {
     public class DALAccess {
 
-        public static string AccessType = "0,1,2,10,16,18,19,21,20,22,23,24,25,26,28,31,32,36,37,38,39,40,41,42,43,44,50,51,52,53,54,55,56,57,58";
+        public static string AccessType = "0,1,2,10,16,18,19,21,20,22,23,24,25,26,28,29,30,31,32,33,34,35,36,37,38,39,40,41,42,43,44,50,51,52,53,54,55,56,57,58";
 
         public static void DeleteAccessItemByCId(string ControlID) {
             string sql = "delete TAccessItems where DoorID in (select DoorID from TDoor \r\n                            where ControlID = @ControlID)";
