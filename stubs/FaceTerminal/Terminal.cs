@@ -2,7 +2,7 @@
 // by path in the form the 009 drivers parse:
 //   Kind.Kf  (KfAPI / MfdAPI / YfAPI at port 8090, form POST, reply {result:1,success:true,msg,data}): getDeviceKey,
 //            person/create|update|delete, face/create|update, face/deletePerson, setIdentifyCallBack, device/openDoorControl;
-//            "pass" must match.
+//            "pass" must match; a second person/create of one id: code LAN_EXP-3005.
 //   Kind.Lk  (LkAPI; YCAPI at port 8091 sends "password", employee_number, register_base64; JSON POST {pass,data},
 //            reply {result:0,message,data}): getDeviceTime, setDeviceTime, addDeviceWhiteList, deleteDeviceWhiteList,
 //            deleteDeviceAllWhiteList, setDeviceRemoteOpen, setDeviceParameter, setIdentifyCallBck, heartBeat.
@@ -13,6 +13,10 @@
 //   Kind.Hm  (HM001API at port 8080, form with token, reply contains "success"): device/login (password = pass, reply
 //            {Code:200,Data:{Token}}), device/getDevDateTime, user/postUser (userdata JSON), user/deleteUser, user/deleteAll.
 //   Kind.Xjc (XjcAPI at port 8088, form with key = pass, reply {status:0,msg:"成功"}): getTime, setPerson, removePerson.
+//   Kind.Hq  (HqAPI, http://ip:port/api/..., JSON with devCode = pass, reply {code:0,msg,data}): device/info (data = devCode),
+//            person/add|update|delete, door/open.
+//   Kind.Yzt (YZTPalmVeinAPI, palm-vein terminal at 127.0.0.1:8099, JSON {serial,...}, serial = pass, reply {code:0,msg}):
+//            palm/online, palm/addUser (its palm templates kept in Faces), palm/deleteUser, palm/deleteAll.
 // What it was sent is kept (Persons by id, Faces by id, DoorOpens, CallbackUrl) so a run can read it back.
 using System;
 using System.Collections.Concurrent;
@@ -27,7 +31,7 @@ using Newtonsoft.Json.Linq;
 
 namespace FaceTerminal
 {
-    public enum Kind { Kf, Lk, Ks, Cy, Hm, Xjc }
+    public enum Kind { Kf, Lk, Ks, Cy, Hm, Xjc, Hq, Yzt }
 
     public class Terminal : IDisposable
     {
@@ -71,6 +75,8 @@ namespace FaceTerminal
                         case Kind.Cy: reply = Cy(path, JObject.Parse(body)); break;
                         case Kind.Hm: reply = Hm(path, HttpUtility.ParseQueryString(body)); break;
                         case Kind.Xjc: reply = Xjc(path, HttpUtility.ParseQueryString(body)); break;
+                        case Kind.Hq: reply = Hq(path, JObject.Parse(body)); break;
+                        case Kind.Yzt: reply = Yzt(path, JObject.Parse(body)); break;
                         default: reply = Kf(path, HttpUtility.ParseQueryString(body)); break;
                     }
                 }
@@ -87,9 +93,9 @@ namespace FaceTerminal
             }
         }
 
-        private static string KfRet(bool ok, string msg, object data = null)
+        private static string KfRet(bool ok, string msg, object data = null, string code = "")
         {
-            return JsonConvert.SerializeObject(new { result = ok ? 1 : 0, success = ok, msg = msg, data = data });
+            return JsonConvert.SerializeObject(new { result = ok ? 1 : 0, success = ok, msg = msg, data = data, code = code });
         }
 
         private string Kf(string path, System.Collections.Specialized.NameValueCollection f)
@@ -102,7 +108,7 @@ namespace FaceTerminal
                 case "person/update":
                     JObject p = JObject.Parse(f["person"]);
                     string id = (string)p["id"];
-                    if (path == "person/create" && Persons.ContainsKey(id)) return KfRet(false, "person exists");
+                    if (path == "person/create" && Persons.ContainsKey(id)) return KfRet(false, "person exists", null, "LAN_EXP-3005");
                     if (path == "person/update" && !Persons.ContainsKey(id)) return KfRet(false, "no such person");
                     Persons[id] = p;
                     return KfRet(true, "");
@@ -322,6 +328,66 @@ namespace FaceTerminal
                     return Persons.TryRemove(f["id"] ?? "", out x) ? XjcRet(true, "") : XjcRet(false, "no such person");
             }
             return XjcRet(false, "unknown path " + path);
+        }
+
+        private static string CodeRet(bool ok, string msg, object data = null)
+        {
+            return JsonConvert.SerializeObject(new { code = ok ? 0 : 1, msg = msg, data = data });
+        }
+
+        private string Hq(string path, JObject j)
+        {
+            if ((string)j["devCode"] != Pass && path != "api/device/info") return CodeRet(false, "devCode error");
+            string id = (string)j["id"];
+            JObject x; string fx;
+            switch (path)
+            {
+                case "api/device/info":
+                    return CodeRet(true, "", int.Parse(Pass));
+                case "api/person/add":
+                case "api/person/update":
+                    if (path == "api/person/add" && Persons.ContainsKey(id)) return CodeRet(false, "person exists");
+                    if (path == "api/person/update" && !Persons.ContainsKey(id)) return CodeRet(false, "no such person");
+                    Convert.FromBase64String((string)j["photo"]);
+                    Persons[id] = j;
+                    Faces[id] = (string)j["photo"];
+                    return CodeRet(true, "");
+                case "api/person/delete":
+                    Faces.TryRemove(id, out fx);
+                    return Persons.TryRemove(id, out x) ? CodeRet(true, "") : CodeRet(false, "no such person");
+                case "api/door/open":
+                    Interlocked.Increment(ref DoorOpens);
+                    return CodeRet(true, "");
+            }
+            return CodeRet(false, "unknown path " + path);
+        }
+
+        private string Yzt(string path, JObject j)
+        {
+            if ((string)j["serial"] != Pass) return CodeRet(false, "serial error");
+            JObject x; string fx; bool all = true;
+            switch (path)
+            {
+                case "palm/online":
+                    return CodeRet(true, "");
+                case "palm/addUser":
+                    if (((JArray)j["templates"]).Count == 0) return CodeRet(false, "no template");
+                    Persons[(string)j["id"]] = j;
+                    Faces[(string)j["id"]] = j["templates"].ToString(Formatting.None);
+                    return CodeRet(true, "");
+                case "palm/deleteUser":
+                    foreach (JToken d in (JArray)j["ids"])
+                    {
+                        Faces.TryRemove((string)d, out fx);
+                        all &= Persons.TryRemove((string)d, out x);
+                    }
+                    return all ? CodeRet(true, "") : CodeRet(false, "no such user");
+                case "palm/deleteAll":
+                    Persons.Clear();
+                    Faces.Clear();
+                    return CodeRet(true, "");
+            }
+            return CodeRet(false, "unknown path " + path);
         }
 
         public void Dispose()

@@ -184,6 +184,7 @@ namespace WebServer
                 string json = System.Text.Encoding.UTF8.GetString(buff);
                 Hashtable ht = APExternal.ToHashtable(json);
                 vemp.EmployeeID = uint.Parse(ht["Index"].ToString());
+                vemp.EmpID = APExternal.ToString(MemoryTBHandle.VEmployee.GetEmpDataEmployeeID(vemp.EmployeeID.ToString())?["EmpID"], "");
                 vemp.EmployeeName = APExternal.ToString(ht["Name"], "");
                 vemp.CardNo = APExternal.ToString(ht["CardNo"], "");
                 vemp.pin = APExternal.ToString(ht["Pin"], "");
