@@ -3,9 +3,12 @@
 // 6-character serial at offset 28, sends events (card swipe 0x53), answers every other command frame with an
 // acknowledgement frame (not the platform's acknowledgements of its own events), and records every frame it received. Frames: STX 0x02, [1] address, [2] command, [3..4] 0, [5..6] data length
 // (big-endian), data from [7], XOR of all bytes before it, ETX 0x03 (as FirstHeartbeat and THardwareType check them).
+// Pull mode (IsPullCmd): a heartbeat answer (0x56) carrying a command (data [4..7] its number, low byte first, the command
+// frame from [8]) is recorded with that command frame, and the next heartbeats report the number done ([60..63], [64] = 1).
 // Later developers extend Heartbeat/Ack for controller jobs (events, card downloads, door status).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -31,6 +34,7 @@ namespace DoorController
         private System.Net.Sockets.TcpClient client;
         private NetworkStream stream;
         private volatile bool running;
+        private uint pulled;
 
         public DoorControllerStub(string serial, int heartbeatMs = 0)
         {
@@ -63,7 +67,7 @@ namespace DoorController
 
         public void SendHeartbeat()
         {
-            Send(Heartbeat(Serial, DateTime.Now, OEMCode));
+            Send(Heartbeat(Serial, DateTime.Now, OEMCode, pulled));
         }
 
         public void Send(byte[] frame)
@@ -101,11 +105,12 @@ namespace DoorController
         }
 
         /// <summary>
-        /// 心跳帧(0x56)：[8..13] 年月日时分秒，[14] 门状态，[26..27] OEM码取反，[28..33] 序列号
+        /// 心跳帧(0x56)：[8..13] 年月日时分秒，[14] 门状态，[26..27] OEM码取反，[28..33] 序列号；拉取命令号 pulled 时数据区 [60..64] 回报执行结果
         /// </summary>
-        public static byte[] Heartbeat(string serial, DateTime now, int oemCode = 23456)
+        public static byte[] Heartbeat(string serial, DateTime now, int oemCode = 23456, uint pulled = 0)
         {
-            byte[] d = new byte[29];
+            byte[] d = new byte[pulled > 0 ? 65 : 29];
+            if (pulled > 0) { d[60] = (byte)pulled; d[61] = (byte)(pulled >> 8); d[62] = (byte)(pulled >> 16); d[63] = (byte)(pulled >> 24); d[64] = 1; }
             d[1] = (byte)(now.Year - 2000); d[2] = (byte)now.Month; d[3] = (byte)now.Day;
             d[4] = (byte)now.Hour; d[5] = (byte)now.Minute; d[6] = (byte)now.Second;
             d[19] = (byte)~(oemCode >> 8); d[20] = (byte)~oemCode;
@@ -156,6 +161,12 @@ namespace DoorController
                         byte[] f = pending.GetRange(0, total).ToArray();
                         pending.RemoveRange(0, total);
                         lock (received) received.Add(f);
+                        byte[] cmd = f.Length > 17 ? f.Skip(15).Take(f.Length - 17).ToArray() : null;
+                        if (f[2] == CMD_HEART && IsValid(cmd))
+                        {
+                            pulled = (uint)(f[11] | f[12] << 8 | f[13] << 16 | f[14] << 24);
+                            lock (received) received.Add(cmd);
+                        }
                         bool own;
                         lock (this) own = sentCmds.Contains(f[2]); // 平台对本机事件的应答，不再回应
                         if (IsValid(f) && !own) Send(Ack(f));

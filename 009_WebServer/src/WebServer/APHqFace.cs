@@ -297,6 +297,7 @@ namespace WebServer
                         string msg = DateTime.Now.SetShowString(FaceLan.lan_CardNo + "：" + vEmp.CardNo + FaceLan.lan_EmpName + "：" + vEmp.EmployeeName, FaceLan.tip2);
                         mmediator.ShowLog(msg, 0);
                         Log.SetLog(msg);
+                        Suspend = false;
                         return true;
                     }
                     result = face.AddEmp(ip, id, DevCode, cardno, name, photo, ref errorMsg, Controller.Port + "");
