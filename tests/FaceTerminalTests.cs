@@ -16,7 +16,7 @@ namespace Tests
 
         // One protocol family per case: a TControl row of the driver's type (Mediator.SaveHardware → THardwareList creates
         // the driver), two employees with photos downloaded as the program does (SentEmpAcsData), the door opened from the
-        // site (OpenDoor; CY, HM001 and XJC drivers have no remote open). ip carries the port where the driver adds none (KS).
+        // site (OpenDoor; CY, HM001, XJC and YZT drivers have no remote open). ip carries the port where the driver adds none (KS).
         // The face heartbeat (FaceHeartbeatTask, its period shortened) brings the terminal online first (HM001 logs in there).
         [Theory]
         [InlineData(20, Kind.Kf, 18090, "12345678", "127.0.0.1", 1)]   // KF form API (MFD, YF, GardaBex speak it too)
@@ -25,6 +25,8 @@ namespace Tests
         [InlineData(29, Kind.Cy, 9000, "acs123", "127.0.0.1", 0)]
         [InlineData(23, Kind.Hm, 8080, "654321", "127.0.0.1", 0)]
         [InlineData(40, Kind.Xjc, 8088, "abc", "127.0.0.1", 0)]
+        [InlineData(38, Kind.Hq, 18038, "1234567", "127.0.0.1", 1)]    // HQ JSON API at the row's port
+        [InlineData(24, Kind.Yzt, 8099, "FT-24", "127.0.0.1", 0)]      // YZT palm vein: the palm templates saved for the EmpID
         public void DriverFromControllerRowTakesTwoEmployeesAndOpensDoor(int type, Kind kind, int port, string pass, string ip, int opens)
         {
             WebServer.KfFace.KfAPI.Port = "18090";
@@ -34,7 +36,7 @@ namespace Tests
             Directory.CreateDirectory(dir);
             using (var t = new Terminal(kind, port, pass))
             {
-                m.SaveHardware(new Hashtable { ["Name"] = serial, ["Serial"] = serial, ["Type"] = type, ["Enable"] = 1, ["IP"] = ip, ["ConnModel"] = 0, ["DeviceKey"] = pass });
+                m.SaveHardware(new Hashtable { ["Name"] = serial, ["Serial"] = serial, ["Type"] = type, ["Enable"] = 1, ["IP"] = ip, ["port"] = port, ["ConnModel"] = 0, ["DeviceKey"] = pass });
                 var c = m.GetControlBySerial(serial);
                 Assert.Equal("AP" + ((WebServer.TControlType)type).ToString().Substring(4), c.hardwareType.GetType().Name);
                 for (int i = 0; i < 650 && !c.Status.Online; i++) System.Threading.Thread.Sleep(100);
@@ -43,6 +45,7 @@ namespace Tests
                 foreach (var e in new[] { new[] { "1", "10001", "张三", "E001" }, new[] { "2", "10002", "李四", "E002" } })
                 {
                     File.WriteAllBytes(dir + e[3] + ".jpg", Convert.FromBase64String(Jpeg));
+                    if (kind == Kind.Yzt) WebServer.DAL.DALPalmVein.AddPalmVein(e[3], "[\"PALM-" + e[3] + "\"]");
                     rows.Add(new Hashtable { ["EmployeeID"] = e[0], ["CardNo"] = e[1], ["EmployeeName"] = e[2], ["EmployeeCode"] = e[3], ["EmpID"] = e[3],
                         ["PhotoName"] = e[3] + ".jpg", ["PhotoBase64"] = Jpeg, ["EmpEnable"] = true });
                 }

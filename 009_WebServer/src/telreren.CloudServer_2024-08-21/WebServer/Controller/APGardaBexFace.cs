@@ -48,6 +48,10 @@ namespace WebServer
         {
             return 1;
         }
+        public override byte DoorTZNumOfController()
+        {
+            return 1;
+        }
 
         public override void HeartEventHandler(string serial, byte[] buffRX, int len, string remoteip, ITcp controllerTCPChanne)
         {
