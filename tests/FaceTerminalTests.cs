@@ -17,7 +17,7 @@ namespace Tests
 
         // One protocol family per case: a TControl row of the driver's type (Mediator.SaveHardware → THardwareList creates
         // the driver), two employees with photos downloaded as the program does (SentEmpAcsData), the door opened from the
-        // site (OpenDoor; CY, HM001, XJC, DH and ZK drivers have no remote open). ip carries the port where the driver adds none (KS, DH).
+        // site (OpenDoor; CY, HM001, XJC, YZT, DH and ZK drivers have no remote open). ip carries the port where the driver adds none (KS, DH).
         // No kind: the ZK SDK (zkemkeeper stand-in), its terminal put on the network at ip.
         // The face heartbeat (FaceHeartbeatTask, its period shortened) brings the terminal online first (HM001 logs in there).
         [Theory]
@@ -30,6 +30,8 @@ namespace Tests
         [InlineData(31, Kind.Dh, 18097, "admin", "127.0.0.1:18097", 0)]  // Dahua CGI
         [InlineData(32, Kind.G5, 18096, "admin123", "127.0.0.1", 1)]     // Hikvision ZH G5 JSON
         [InlineData(26, null, 0, "", "127.0.0.4", 0)]                    // ZK SDK (face; ZKFP and ZKFaceFP call it alike)
+        [InlineData(38, Kind.Hq, 18038, "1234567", "127.0.0.1", 1)]    // HQ JSON API at the row's port
+        [InlineData(24, Kind.Yzt, 8099, "FT-24", "127.0.0.1", 0)]      // YZT palm vein: the palm templates saved for the EmpID
         public void DriverFromControllerRowTakesTwoEmployeesAndOpensDoor(int type, Kind? kind, int port, string pass, string ip, int opens)
         {
             WebServer.KfFace.KfAPI.Port = "18090";
@@ -41,7 +43,7 @@ namespace Tests
             var zk = kind == null ? zkemkeeper.ZKDevices.Add(ip) : null;
             using (var t = kind == null ? null : new Terminal(kind.Value, port, pass))
             {
-                m.SaveHardware(new Hashtable { ["Name"] = serial, ["Serial"] = serial, ["Type"] = type, ["Enable"] = 1, ["IP"] = ip, ["ConnModel"] = 0, ["DeviceKey"] = pass });
+                m.SaveHardware(new Hashtable { ["Name"] = serial, ["Serial"] = serial, ["Type"] = type, ["Enable"] = 1, ["IP"] = ip, ["port"] = port, ["ConnModel"] = 0, ["DeviceKey"] = pass });
                 var c = m.GetControlBySerial(serial);
                 Assert.Equal("AP" + ((WebServer.TControlType)type).ToString().Substring(4), c.hardwareType.GetType().Name);
                 for (int i = 0; i < 650 && !c.Status.Online; i++) System.Threading.Thread.Sleep(100);
@@ -50,6 +52,7 @@ namespace Tests
                 foreach (var e in new[] { new[] { "1", "10001", "张三", "E001" }, new[] { "2", "10002", "李四", "E002" } })
                 {
                     File.WriteAllBytes(dir + e[3] + ".jpg", Convert.FromBase64String(Jpeg));
+                    if (kind == Kind.Yzt) WebServer.DAL.DALPalmVein.AddPalmVein(e[3], "[\"PALM-" + e[3] + "\"]");
                     rows.Add(new Hashtable { ["EmployeeID"] = e[0], ["CardNo"] = e[1], ["EmployeeName"] = e[2], ["EmployeeCode"] = e[3], ["EmpID"] = e[3],
                         ["PhotoName"] = e[3] + ".jpg", ["PhotoBase64"] = Jpeg, ["EmpEnable"] = true });
                 }
