@@ -810,7 +810,7 @@ namespace WebServer
             if (photoName == "")
                 return;
             string path = HttpContext.Current.Request.PhysicalApplicationPath;
-            string strFile = path + "ProjectData\\EmpPhoto\\" + photoName;
+            string strFile = path + "ProjectData/EmpPhoto/" + photoName;
             if(System.IO.File.Exists(strFile))
             {
                 System.IO.File.Delete(strFile);
@@ -843,7 +843,7 @@ namespace WebServer
                 AddEmployeeToDeleteTable(empdata);
                 DeleteEmployeeById(EmployeeID);
                 DeletVisitor(empdata["EmpID"].ToString());
-                GlobalData.empPhoto.DeleteEmpIDPhotoFile(empdata["EmpID"].ToString());
+                GlobalData.empPhoto.DeletePhotoNamePhotoFile(APExternal.ToString(empdata["PhotoName"], ""));
                 DeleteEmpAccess(EmployeeID);
             }
         }
