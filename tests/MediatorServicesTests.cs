@@ -136,7 +136,11 @@ namespace Tests
             DataRow gone = SaveEmp(Unique("gone"), "73" + new Random().Next(100000, 999999), "0");
             string goneID = gone["EmployeeID"].ToString();
             DBSys.Execute("insert into TEmpAccess(EmployeeID,AccessNID,Type) values(" + goneID + ",1,0)");
+            string pic = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProjectData", "EmpPhoto", goneID + "gone.jpg");
+            File.WriteAllBytes(pic, new byte[] { 1 });
+            DBSys.Execute("update TEmployee set PhotoName='" + goneID + "gone.jpg' where EmployeeID=" + goneID);
             M().RemoveEmp(goneID);
+            Assert.False(File.Exists(pic));                            // its photo goes with it
             Assert.Equal(0, DBSys.QueryDataTable("select * from TEmpAccess where EmployeeID=" + goneID).Rows.Count);   // after the count labels
 
             string name = Unique("new");
