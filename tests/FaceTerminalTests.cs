@@ -13,7 +13,8 @@ namespace Tests
 {
     public class FaceTerminalTests
     {
-        const string Jpeg = "/9j/4AAQSkZJRgABAQEASABIAAD/2wBDAP//////////////////////////////////////////////////////////////////////////////////////wgALCAABAAEBAREA/8QAFBABAAAAAAAAAAAAAAAAAAAAAP/aAAgBAQABPxA=";
+        // a JPEG whose Base64 has "+" (a form value that is not URL-encoded loses it)
+        const string Jpeg = "/9j/4AAQSkZJRgABAQEASABIAAD/2wBDAP//+++/////////////////////////////////////////////////////////////////////////////////wgALCAABAAEBAREA/8QAFBABAAAAAAAAAAAAAAAAAAAAAP/aAAgBAQABPxA=";
 
         // One protocol family per case: a TControl row of the driver's type (Mediator.SaveHardware → THardwareList creates
         // the driver), two employees with photos downloaded as the program does (SentEmpAcsData), the door opened from the
