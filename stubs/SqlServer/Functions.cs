@@ -26,12 +26,14 @@ public static class Values
         return null;
     }
     public static string FmtDate(DateTime d) => d.ToString(DateFmt, CultureInfo.InvariantCulture);
+    /// <summary>A date as SQL Server reads text into datetime: blank text is 1900-01-01.</summary>
+    public static DateTime? ParseDateOrBlank(object v) => v is string s && s.Trim() == "" ? new DateTime(1900, 1, 1) : ParseDate(v);
 
     /// <summary>Collation TSQLDATE of datetime columns: text compared as dates ('' is 1900-01-01), as SQL Server compares a datetime with a string.</summary>
     public static int DateCompare(string a, string b)
     {
         if (a == b || (a.Length == 23 && b.Length == 23 && a[10] == ' ' && b[10] == ' ')) return string.CompareOrdinal(a, b);
-        DateTime? x = a.Trim() == "" ? new DateTime(1900, 1, 1) : ParseDate(a), y = b.Trim() == "" ? new DateTime(1900, 1, 1) : ParseDate(b);
+        DateTime? x = ParseDateOrBlank(a), y = ParseDateOrBlank(b);
         if (x != null && y != null) return x.Value.CompareTo(y.Value);
         return x != null ? -1 : y != null ? 1 : string.CompareOrdinal(a, b);
     }
@@ -291,10 +293,10 @@ public static class Fn
                 }
             case "datetime": case "smalldatetime": case "datetime2": case "datetimeoffset":
                 {
-                    var dt = Str(v).Trim() == "" ? new DateTime(1900, 1, 1) : Values.ParseDate(v) ?? throw new TdsException(241, "Conversion failed when converting date and/or time from character string.");
+                    var dt = Values.ParseDateOrBlank(v) ?? throw new TdsException(241, "Conversion failed when converting date and/or time from character string.");
                     return Values.FmtDate(dt);
                 }
-            case "date": { var dt = Str(v).Trim() == "" ? new DateTime(1900, 1, 1) : Values.ParseDate(v) ?? throw new TdsException(241, "Conversion failed when converting date and/or time from character string."); return dt.ToString("yyyy-MM-dd"); }
+            case "date": { var dt = Values.ParseDateOrBlank(v) ?? throw new TdsException(241, "Conversion failed when converting date and/or time from character string."); return dt.ToString("yyyy-MM-dd"); }
             case "time": { var dt = Values.ParseDate(v) ?? throw new TdsException(241, "Conversion failed when converting date and/or time from character string."); return dt.ToString("HH:mm:ss"); }
             case "uniqueidentifier": return Guid.TryParse(Str(v), out var g) ? g.ToString().ToUpperInvariant() : throw new TdsException(8169, "Conversion failed when converting from a character string to uniqueidentifier.");
             case "varbinary": case "binary": case "image": return v is byte[] ? v : v is string vs ? Encoding.Unicode.GetBytes(vs) : BitConverter.GetBytes(System.Convert.ToInt64(v)).Reverse().ToArray();

@@ -708,8 +708,11 @@ namespace WebServer
         {
             Hashtable h = DALHardware.SearchsPage(page, APExternal.ToString(AreaSelect, ""), Includedis, onlyEnble, "", isNoEnable);
             ArrayList a = h == null ? null : APExternal.DataTableToArrayList(h["data"] as DataTable);
-            if (a != null) foreach (Hashtable r in a) AddOnline(r);
-            if (a != null) h["data"] = a;
+            if (a != null)
+            {
+                foreach (Hashtable r in a) AddOnline(r);
+                h["data"] = a;
+            }
             return APExternal.Encode(h);
         }
 
