@@ -54,7 +54,7 @@ namespace Tests
             Assert.True(Wait(() => M.GetControlBySerial(Serial).Status.Online && d.Received.Any(f => f[2] == DoorControllerStub.CMD_HEART)));
         }
 
-        static bool Wait(Func<bool> f, int ms = 5000)
+        internal static bool Wait(Func<bool> f, int ms = 5000)
         {
             for (int i = 0; i < ms / 50; i++) { if (f()) return true; Thread.Sleep(50); }
             return f();

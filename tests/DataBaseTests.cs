@@ -90,21 +90,11 @@ namespace Tests
     /// <summary>The schema and seed rows (SQL/Build) as the product's own code reads them: event names, access items, schedules, rules.</summary>
     public class SchemaSeedTests
     {
-        static WebServer.Mediator M()
-        {
-            WebServer.Mediator m = WebServer.Mediator.GetMediator();
-            for (int i = 0; i < 300 && !m.Inited; i++) System.Threading.Thread.Sleep(100);
-            Assert.True(m.Inited);
-            return m;
-        }
+        static WebServer.Mediator M() { return MediatorServicesTests.M(); }
 
         static int Id(string sql) { return Convert.ToInt32(WebServer.DBSys.QueryDataTable(sql + "; select @@IDENTITY").Rows[0][0]); }
 
-        static bool Wait(Func<bool> f)
-        {
-            for (int i = 0; i < 100 && !f(); i++) System.Threading.Thread.Sleep(100);
-            return f();
-        }
+        static bool Wait(Func<bool> f) { return ControllerTests.Wait(f, 10000); }
 
         [Fact]
         public void UnknownCardReplyAndEventSayUnknown()

@@ -13,7 +13,7 @@ namespace Tests
     /// <summary>Mediator's job, department, leave-request (AcsSystem.APJob/APDept, AskRecess) and employee services over TJob/TDeptA/TKQEvect/TEmployee.</summary>
     public class MediatorServicesTests
     {
-        static Mediator M()
+        internal static Mediator M()
         {
             Mediator m = Mediator.GetMediator();
             for (int i = 0; i < 300 && !m.Inited; i++)
