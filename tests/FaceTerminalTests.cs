@@ -38,7 +38,7 @@ namespace Tests
             WebServer.KfFace.KfAPI.Port = "18090";
             WebServer.HKZH_G5Face.HKZH_G5API.Port = "18096";
             WebServer.Controller.FaceHeartbeatTask.Sleep = 300;
-            var m = WebServer.Mediator.GetMediator();
+            var m = MediatorServicesTests.M();   // started as the site has it before its pages are used (its start-up loads run first)
             string serial = "FT-" + type, dir = AppDomain.CurrentDomain.BaseDirectory + "ProjectData/EmpPhoto/";
             Directory.CreateDirectory(dir);
             var zk = kind == null ? zkemkeeper.ZKDevices.Add(ip) : null;
