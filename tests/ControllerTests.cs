@@ -80,14 +80,16 @@ namespace Tests
         }
 
         [Fact]
-        public void CardSwipeBecomesTEventRow()
+        public void CardSwipeOfAPersonSavedWithoutEndDateBecomesHisTEventRow()
         {
+            string card = "76" + new Random().Next(100000, 999999);
+            var emp = MediatorServicesTests.SaveEmp("swipe" + card, card);      // the stored empty end date reads back as a date
             using (var d = Connect())
             {
                 WaitOnline(d);
-                d.Send(DoorControllerStub.CardSwipe(12345, DateTime.Now, 1, 0, 1, 1, 7));
+                d.Send(DoorControllerStub.CardSwipe(uint.Parse(card), DateTime.Now, 1, 0, 1, 1, 7));
                 Assert.True(Wait(() => d.Received.Any(f => f[2] == 0x53)));      // ACK with record index
-                Assert.True(Wait(() => WebServer.DBSys.QueryDataTable("SELECT * FROM TEvent WHERE CardNo='12345'").Rows.Count > 0, 10000));
+                Assert.True(Wait(() => WebServer.DBSys.QueryDataTable("SELECT * FROM TEvent WHERE CardNo='" + card + "' AND EmployeeID=" + emp["EmployeeID"]).Rows.Count > 0, 10000));
             }
         }
 
@@ -124,6 +126,26 @@ namespace Tests
                 Assert.Equal(1, frame[10]);            // last pack
             }
         }
+        [Fact]
+        public void DownloadCardsSendsThePeopleOfAGroupWithItsDoor()
+        {
+            // a group with a door zone of T00001 (as SelectDoorTZ saves it) and two people saved in that group (as EditEmp saves them)
+            string cid = M.GetControlBySerial(Serial).Data.ControlID.ToString();
+            var tz = WebServer.DBSys.QueryDataTable("SELECT TOP 1 ID, DoorID, Item FROM TDoorTime WHERE ControlID=" + cid).Rows[0];
+            int acs = Convert.ToInt32(WebServer.DBSys.QueryDataTable("insert into TACCESS(AccessName, UpAccessID) values('dl-group', -1); select @@IDENTITY").Rows[0][0]);
+            MediatorServicesTests.M().SaveAccessAllDoorTz(new APPage("1", "", null, null, 0, 0), acs,
+                APExternal.Encode(new ArrayList { new Hashtable { ["id"] = tz["ID"], ["DoorID"] = tz["DoorID"], ["Item"] = tz["Item"], ["ControlID"] = 0 } }), "");
+            uint[] cards = { (uint)new Random().Next(100000, 499999), (uint)new Random().Next(500000, 999999) };
+            foreach (uint c in cards)
+                MediatorServicesTests.SaveEmp("dl" + c, c.ToString(), "1", acs.ToString());
+            using (var d = Connect())
+            {
+                WaitOnline(d);
+                Assert.True(M.DownloadCard(Serial));
+                Assert.True(Wait(() => cards.All(c => d.Received.Any(f => f[2] == 137 && BitConverter.ToString(f).Contains(BitConverter.ToString(BitConverter.GetBytes(c)))))));
+            }
+        }
+
         [Fact]
         public void DoorTZSaveUpdatesTheRowOfThePagesId()
         {
@@ -169,16 +191,17 @@ namespace Tests
         }
 
         [Fact]
-        public void CloudHttpCardSwipeRecordsItsDoor()
+        public void CloudHttpSwipeOfUnknownCardIsRepliedAndRecordedAtItsDoor()
         {
             string serial = "H" + new Random().Next(10000, 99999), card = "77" + new Random().Next(100000, 999999);
+            WebServer.MemoryTBHandle.EventType.QueryData();             // the event-name cache Global.asax loads at start
             M.SaveHardware(new Hashtable { ["Name"] = "http-test", ["Serial"] = serial, ["Type"] = 16, ["Enable"] = 1, ["ConnModel"] = 0 });
             MemoryTBHandle.vControl.QueryData();                        // as HardwareController.SaveController does
             MemoryTBHandle.VDoor.QueryData();
             string door = WebServer.DBSys.QueryDataTable("SELECT DoorID FROM TDoor WHERE ControlID=" + M.GetControlBySerial(serial).Data.ControlID).Rows[0][0].ToString();
-            WebServer.HttpCard.BaseHandle.HttpCardHandle.PostCard(new Hashtable { ["type"] = "0", ["baseData"] = new Hashtable { ["Serial"] = serial, ["Card"] = card, ["Reader"] = "0" } });
-            Assert.True(Wait(() => WebServer.DBSys.QueryDataTable("SELECT * FROM TEvent WHERE CardNo='" + card + "'").Rows.Count > 0, 10000));
-            Assert.Equal(door, WebServer.DBSys.QueryDataTable("SELECT DoorID FROM TEvent WHERE CardNo='" + card + "'").Rows[0][0].ToString());
+            string reply = WebServer.HttpCard.BaseHandle.HttpCardHandle.PostCard(new Hashtable { ["type"] = "0", ["baseData"] = new Hashtable { ["Serial"] = serial, ["Card"] = card, ["Reader"] = "0" } });
+            Assert.Equal("非法卡", ((Hashtable)APExternal.Decode(reply))["Note"]);
+            Assert.True(Wait(() => WebServer.DBSys.QueryDataTable("SELECT * FROM VEventEmpOn WHERE CardNo='" + card + "' AND EventType=1 AND [Event]=N'非法卡' AND DoorID=" + door).Rows.Count == 1, 10000));
         }
     }
 }

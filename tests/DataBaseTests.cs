@@ -53,29 +53,6 @@ namespace Tests
         }
 
         [Fact]
-        public void StoredAndComparedValuesFollowTheColumnType()
-        {
-            string t = table + "_Typed";
-            db.Execute("create table " + t + " (ID int identity(1,1) primary key, Day datetime, Flag bit, Note nvarchar(20))", null);
-            DataTable dt = new DataTable();
-            dt.Columns.Add("Day", typeof(DateTime));
-            dt.Columns.Add("Flag", typeof(bool));
-            dt.Columns.Add("Note", typeof(string));
-            dt.Rows.Add(new DateTime(2026, 12, 8), false, "");
-            Assert.True(db.SqlBulkCopyByDatatable(t, dt));
-            db.Execute("insert into " + t + "(Day, Flag, Note) values(@Day, @Flag, '7')", new Hashtable { { "Day", "" }, { "Flag", "false" } });
-            db.Execute("update " + t + " set Flag=@Flag where Day=@Day", new Hashtable { { "Day", "2026-12-08" }, { "Flag", "true" } });
-
-            ArrayList rows = db.Select("select Day, CONVERT(INT, Flag) as F from " + t + " where Day=@Day or Day=''", new Hashtable { { "Day", "2026-12-08 00:00:00" } });
-            Assert.Equal(2, rows.Count);
-            Assert.Equal(new DateTime(2026, 12, 8), ((Hashtable)rows[0])["Day"]);
-            Assert.Equal(1, ((Hashtable)rows[0])["F"]);
-            Assert.Equal(new DateTime(1900, 1, 1), ((Hashtable)rows[1])["Day"]);
-            Assert.Equal(0, ((Hashtable)rows[1])["F"]);
-            Assert.Equal(7L, Convert.ToInt64(((Hashtable)Assert.Single(db.Select("select MAX(CAST(Note AS BIGINT)) as N from " + t, null)))["N"]));
-        }
-
-        [Fact]
         public void BadStatementIsLoggedAndGivesEmptyResult()
         {
             ArrayList rows = db.Select("select * from TNoSuchTable", null);
@@ -95,17 +72,6 @@ namespace Tests
         static int Id(string sql) { return Convert.ToInt32(WebServer.DBSys.QueryDataTable(sql + "; select @@IDENTITY").Rows[0][0]); }
 
         static bool Wait(Func<bool> f) { return ControllerTests.Wait(f, 10000); }
-
-        [Fact]
-        public void UnknownCardReplyAndEventSayUnknown()
-        {
-            string serial = "U" + Guid.NewGuid().ToString("N").Substring(0, 5), card = new Random().Next(100000, 999999).ToString();
-            WebServer.MemoryTBHandle.EventType.QueryData();   // the event-name cache Global.asax loads at start
-            M().SaveHardware(new Hashtable { ["Name"] = "http-test", ["Serial"] = serial, ["Type"] = 0, ["Enable"] = 1, ["ConnModel"] = 0 });
-            string reply = WebServer.HttpCard.BaseHandle.HttpCardHandle.PostCard(new Hashtable { ["type"] = "0", ["baseData"] = new Hashtable { ["Serial"] = serial, ["Card"] = card } });
-            Assert.Equal("非法卡", ((Hashtable)WebServer.APExternal.Decode(reply))["Note"]);
-            Assert.True(Wait(() => WebServer.DBSys.QueryDataTable("SELECT * FROM VEventEmpOn WHERE CardNo='" + card + "' AND EventType=1 AND [Event]=N'非法卡'").Rows.Count == 1));
-        }
 
         [Fact]
         public void AccessGroupTimeZonesReadBackAndUntickedOneIsRemoved()

@@ -106,11 +106,11 @@ namespace Tests
             M().RemoveAskRecess(id);
             Assert.Equal("", M().SearchAskRecess(id));      // no rows: APSystem.Encode gives "" for []
         }
-        /// <summary>An employee as the EditEmp page saves it (SaveEmps, one added row); returns its TEmployee row.</summary>
-        static DataRow SaveEmp(string name, string card, string enable = "1")
+        /// <summary>An employee as the EditEmp page saves it (SaveEmps, one added row, no end date); returns its TEmployee row.</summary>
+        internal static DataRow SaveEmp(string name, string card, string enable = "1", string access = "-1")
         {
             M().SaveEmps(new ArrayList { new Hashtable { { "EmployeeID", "" }, { "EmpID", "" }, { "EmployeeCode", name }, { "EmployeeName", name },
-                { "CardNo", card }, { "Sex", "false" }, { "ACCESSID", "-1" }, { "accids", "-1" }, { "RegDate", "" }, { "EndDate", "" },
+                { "CardNo", card }, { "Sex", "false" }, { "ACCESSID", access }, { "accids", "-1" }, { "RegDate", "" }, { "EndDate", "" },
                 { "EmpEnable", enable }, { "isVisitor", "0" }, { "_state", "added" } } }, "");
             DataTable dt = DBSys.QueryDataTable("select * from TEmployee where Deleted=0 and EmployeeCode='" + name + "'");
             Assert.Equal(1, dt.Rows.Count);

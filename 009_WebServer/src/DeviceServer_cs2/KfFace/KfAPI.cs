@@ -99,7 +99,7 @@ namespace WebServer.KfFace
             Dictionary<string, string> data = new Dictionary<string, string>();
             data["personId"] = id;
             data["faceId"] = id;
-            data["imgBase64"] = System.Web.HttpUtility.UrlEncode(photoBase64);   // form value, encoded as MfdAPI does
+            data["imgBase64"] = System.Web.HttpUtility.UrlEncode(photoBase64);   // 表单值, 同 MfdAPI 做 URL 编码
             return Ok(Post(IP, "face/create", data, ref msg));
         }
 

@@ -1,4 +1,4 @@
-using AcsSystem;
+﻿using AcsSystem;
 using AcsTcp;
 using System;
 using System.Collections;
@@ -505,7 +505,9 @@ namespace WebServer
         {
             APControl c = GetHardwareBySerial(serial);
             if (c == null) return false;
-            DataTable dt = DBSys.QueryDataTable("SELECT * FROM VEmployee WHERE ISNULL(Deleted,0)=0 AND EmployeeID IN (SELECT EmployeeID FROM TEmpAccess WHERE ControlID=" + c.Data.ControlID + ")");
+            // 本控制器的门：人员直接有门权限，或经权限组（TEmployee.ACCESSID / TEmpAccess.AccessNID）有门
+            string doors = "SELECT DoorID FROM TDoor WHERE ControlID=" + c.Data.ControlID, groups = "SELECT AccessID FROM TAccessItems WHERE DoorID IN (" + doors + ")";
+            DataTable dt = DBSys.QueryDataTable("SELECT * FROM VEmployee WHERE ISNULL(Deleted,0)=0 AND (ACCESSID IN (" + groups + ") OR EmployeeID IN (SELECT EmployeeID FROM TEmpAccess WHERE ControlID=" + c.Data.ControlID + " OR DoorID IN (" + doors + ") OR AccessNID IN (" + groups + ")))");
             ArrayList rows = new ArrayList();
             foreach (DataRow r in dt.Rows)
             {

@@ -36,12 +36,11 @@ namespace AcsBS.BLL.BLLImportExcel
         {
             ArrayList cols = new ArrayList();
             cols.Add(ExcelExportBase.Column("序列号", "Serial"));
-            cols.Add(ExcelExportBase.Column("名称", "ControlName"));
-            cols.Add(ExcelExportBase.Column("类型", "TypeName"));
+            cols.Add(ExcelExportBase.Column("名称", "Name"));
+            cols.Add(ExcelExportBase.Column("类型", "Type"));
             cols.Add(ExcelExportBase.Column("区域", "AreaName"));
             cols.Add(ExcelExportBase.Column("IP", "IP"));
-            cols.Add(ExcelExportBase.Column("端口", "Port"));
-            cols.Add(ExcelExportBase.Column("门数", "DoorNum"));
+            cols.Add(ExcelExportBase.Column("端口", "port"));
             cols.Add(ExcelExportBase.Column("启用", "Enable", "True:是,False:否,1:是,0:否"));
             ExcelExportBase.Export(response, cols, list, title);
         }
