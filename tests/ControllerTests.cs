@@ -132,7 +132,7 @@ namespace Tests
             // a group with a door zone of T00001 (as SelectDoorTZ saves it) and two people saved in that group (as EditEmp saves them)
             string cid = M.GetControlBySerial(Serial).Data.ControlID.ToString();
             var tz = WebServer.DBSys.QueryDataTable("SELECT TOP 1 ID, DoorID, Item FROM TDoorTime WHERE ControlID=" + cid).Rows[0];
-            int acs = Convert.ToInt32(WebServer.DBSys.QueryDataTable("insert into TACCESS(AccessName, UpAccessID) values('dl-group', -1); select @@IDENTITY").Rows[0][0]);
+            int acs = SchemaSeedTests.Id("insert into TACCESS(AccessName, UpAccessID) values('dl-group', -1)");
             MediatorServicesTests.M().SaveAccessAllDoorTz(new APPage("1", "", null, null, 0, 0), acs,
                 APExternal.Encode(new ArrayList { new Hashtable { ["id"] = tz["ID"], ["DoorID"] = tz["DoorID"], ["Item"] = tz["Item"], ["ControlID"] = 0 } }), "");
             uint[] cards = { (uint)new Random().Next(100000, 499999), (uint)new Random().Next(500000, 999999) };

@@ -69,7 +69,7 @@ namespace Tests
     {
         static WebServer.Mediator M() { return MediatorServicesTests.M(); }
 
-        static int Id(string sql) { return Convert.ToInt32(WebServer.DBSys.QueryDataTable(sql + "; select @@IDENTITY").Rows[0][0]); }
+        internal static int Id(string sql) { return Convert.ToInt32(WebServer.DBSys.QueryDataTable(sql + "; select @@IDENTITY").Rows[0][0]); }
 
         static bool Wait(Func<bool> f) { return ControllerTests.Wait(f, 10000); }
 

@@ -1,4 +1,4 @@
-﻿using AcsSystem;
+using AcsSystem;
 using AcsTcp;
 using System;
 using System.Collections;
@@ -508,15 +508,8 @@ namespace WebServer
             // 本控制器的门：人员直接有门权限，或经权限组（TEmployee.ACCESSID / TEmpAccess.AccessNID）有门
             string doors = "SELECT DoorID FROM TDoor WHERE ControlID=" + c.Data.ControlID, groups = "SELECT AccessID FROM TAccessItems WHERE DoorID IN (" + doors + ")";
             DataTable dt = DBSys.QueryDataTable("SELECT * FROM VEmployee WHERE ISNULL(Deleted,0)=0 AND (ACCESSID IN (" + groups + ") OR EmployeeID IN (SELECT EmployeeID FROM TEmpAccess WHERE ControlID=" + c.Data.ControlID + " OR DoorID IN (" + doors + ") OR AccessNID IN (" + groups + ")))");
-            ArrayList rows = new ArrayList();
-            foreach (DataRow r in dt.Rows)
-            {
-                Hashtable ht = new Hashtable();
-                foreach (DataColumn col in dt.Columns) ht[col.ColumnName] = r[col] == DBNull.Value ? null : r[col];
-                rows.Add(ht);
-            }
             c.hardwareType.ClearAllCards(serial);
-            SendEmpToControl(c.Data.ControlID.ToString(), serial, rows);
+            SendEmpToControl(c.Data.ControlID.ToString(), serial, APExternal.DataTableToArrayList(dt));
             return true;
         }
 
