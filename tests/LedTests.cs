@@ -41,9 +41,14 @@ namespace Tests
             string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "LEDSender.txt");
             string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
             string a = "欢迎光临 " + tag, b = "Door 2 open " + tag;
+            string all = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "AllSendLedLog.txt");
+            int before = Lines(all).Length;
             var led = new LEDHandle("127.0.0.1", 5005, 2);
             try
             {
+                // the handle's start-up pass fills TaskList on the pool (and logs SendAll:); hand the objects on after it
+                for (int i = 0; i < 100 && !Lines(all).Skip(before).Any(l => l.TrimEnd('\r').EndsWith("SendAll:")); i++)
+                    System.Threading.Thread.Sleep(50);
                 led.AddTaskList(new List<MSendData>
                 {
                     new MSendData { id = "1", index = 0, strValue = a, LaName = "L1" },
@@ -62,6 +67,13 @@ namespace Tests
             {
                 led.StopSendTask();
             }
+        }
+
+        static string[] Lines(string path)
+        {
+            if (!File.Exists(path)) return new string[0];
+            using (var r = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete), Encoding.UTF8))
+                return r.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
         }
     }
 }
