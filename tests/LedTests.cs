@@ -57,7 +57,7 @@ namespace Tests
                 // LEDHandle may hand the full send to its resend thread: wait for the line
                 string line = null;
                 for (int i = 0; i < 100 && line == null; i++, System.Threading.Thread.Sleep(50))
-                    line = File.Exists(log) ? File.ReadAllLines(log, Encoding.UTF8).FirstOrDefault(l => l.Contains(a)) : null;
+                    line = Lines(log).FirstOrDefault(l => l.Contains(a));
                 Assert.NotNull(line);
                 Assert.Contains("SendToScreen host=127.0.0.1 rmtPort=6666 locPort=5005", line);
                 Assert.Contains("Text:" + a, line);
