@@ -22,7 +22,9 @@ mkdir -p "$bin/Log" "$bin/ProjectData/EmpPhoto"
 out=$(mktemp)
 # the product's own worker threads (card-event and face-callback loops) are not background threads and keep Mono
 # alive after the run: once the runner has printed its summary, it is given a few seconds and then ended
-(cd "$bin" && exec mono xunit.console.exe tests.dll -noshadow -noappdomain -parallel none "$@") > "$out" 2>&1 &
+# the product keeps dozens of loops on pool threads and waits on Task.Run(...).Result for each query (NorleVo.TDataBase);
+# from Mono's default pool of one thread per CPU it starves for ~25 s after start-up, longer than the tests' waits
+(cd "$bin" && MONO_THREADS_PER_CPU=50 exec mono xunit.console.exe tests.dll -noshadow -noappdomain -parallel none "$@") > "$out" 2>&1 &
 runner=$!
 tail -f --pid=$runner "$out" &
 for i in $(seq 1 3600); do
