@@ -1014,7 +1014,7 @@ namespace AcsBS.Controllers
                 {
                 }
             }
-            else
+            else if (FolderName.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && FolderName != ".." && FolderName != ".")
             {
                 _path = AppDomain.CurrentDomain.BaseDirectory + "/UploadModel/" + FolderName + "/UploadModel.xml";
             }
