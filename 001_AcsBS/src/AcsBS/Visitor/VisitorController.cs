@@ -252,7 +252,7 @@ namespace AcsBS.Controllers
                 return;
             ArrayList list = DALVisitor.Query(); ;
 
-            if (list.Count>1)
+            if (list.Count>0)
             {
                  Response.Write(APExternal.Encode(list));
                 
