@@ -558,18 +558,19 @@ namespace AcsBS.Controllers
                 string otype= APExternal.ToString(Request["otype"],"0");//0导入、1添加门禁、2删除门禁
                 int intCover = APExternal.ToBooleanValueInt(IsCover);
                 int IsVisitor = APExternal.ToBooleanValueInt(Request["IsVisitor"]);
+                ArrayList impData = new ArrayList(ImpCache);
                 Task.Factory.StartNew(() =>
                 {
                     switch (otype)
                     {
                         case "0":
-                            BLLEmployee.ImportEmployee(ImpCache, intCover, IsVisitor);//导入人员
+                            BLLEmployee.ImportEmployee(impData, intCover, IsVisitor);//导入人员
                             break;
                         case "1":
-                            BLLEmployee.ImportEmployeeAddAcs(ImpCache);//导入人员，添加门禁
+                            BLLEmployee.ImportEmployeeAddAcs(impData);//导入人员，添加门禁
                             break;
                         case "2":
-                            BLLEmployee.ImportEmployeeDeleteAcs(ImpCache);//导入人员，删除门禁
+                            BLLEmployee.ImportEmployeeDeleteAcs(impData);//导入人员，删除门禁
                             break;
                     }
                     MemoryTBHandle.VEmployee.QueryDataImportEmployee();
