@@ -143,6 +143,7 @@ namespace AcsBS
                         {
                             int length = strs[1].Length;
                             Data = new byte[length];
+                            Encoding.ASCII.GetBytes(strs[1], 0, length, Data, 0);
                         }
                     }
                     datas = strs[0];
@@ -158,6 +159,7 @@ namespace AcsBS
                         {
                             int length = strs1[1].Length;
                             Data = new byte[length];
+                            Encoding.ASCII.GetBytes(strs1[1], 0, length, Data, 0);
                         }
                     }
                     datas = strs1[0];
@@ -173,6 +175,7 @@ namespace AcsBS
                         {
                             int length = strs2[1].Length;
                             Data = new byte[length];
+                            Encoding.ASCII.GetBytes(strs2[1], 0, length, Data, 0);
                         }
                     }
                     datas = strs2[0];
@@ -291,6 +294,7 @@ namespace AcsBS
                     rec["Value"] = APExternal.ToString(Request["Value"]);
                     rec["ValueType"] = APExternal.ToString(Request["ValueType"]);
                 }
+                type = APExternal.ToString(rec["type"]);
                 Hashtable _list = new Hashtable();
                 _list["type"] = type;
                 _list["rec"] = rec;
@@ -539,6 +543,7 @@ namespace AcsBS
                         {
                             int length = strs[1].Length;
                             Data = new byte[length];
+                            Encoding.ASCII.GetBytes(strs[1], 0, length, Data, 0);
                         }
                     }
                     jsonData = strs[0];
@@ -552,6 +557,7 @@ namespace AcsBS
                         {
                             int length = strs1[1].Length;
                             Data = new byte[length];
+                            Encoding.ASCII.GetBytes(strs1[1], 0, length, Data, 0);
                         }
                     }
                     jsonData = strs1[0];
@@ -565,6 +571,7 @@ namespace AcsBS
                         {
                             int length = strs2[1].Length;
                             Data = new byte[length];
+                            Encoding.ASCII.GetBytes(strs2[1], 0, length, Data, 0);
                         }
                     }
                     jsonData = strs2[0];
@@ -664,6 +671,7 @@ namespace AcsBS
                     rec["Value"] = APExternal.ToString(Request["Value"]);
                     rec["ValueType"] = APExternal.ToString(Request["ValueType"]);
                 }
+                type = APExternal.ToString(rec["type"]);
                 Hashtable _list = new Hashtable();
                 _list["type"] = type;
                 _list["baseData"] = rec;
