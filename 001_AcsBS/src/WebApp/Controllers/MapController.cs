@@ -395,6 +395,8 @@ namespace AcsBS.Controllers
 
         public void SaveMapSlider()
         {
+            if (CheckMapEditAcs() == false)
+            { Response.Write("-1"); return; }
             this.Response.Write(ServiceInterface.GetService().SaveMapSlider(GetMapID(), Request.PhysicalApplicationPath, Request.Files["Fdata"], Request["id"]));
         }
         public void SaveMapAlarmPhoto()
@@ -665,7 +667,7 @@ namespace AcsBS.Controllers
         {
             if (LoginUserID != "1")
             {
-                if (CheckMapDeleteAcs() == false)
+                if (APExternal.ToString(MemoryTBHandle.mapAcsCache.GetAcs(LoginUserID, APExternal.ToString(Request["id"], ""))["DeleteAcs"], "") != "1")
                 {
                     Response.Write("-1"); return;
                 }
