@@ -1016,7 +1016,8 @@ namespace NorleVo
                     int verison = Convert.ToInt32(GetLastVerision());
 
                     //文件版本号要高于数据库当前版本号才进行更新操作
-                    if (Convert.ToInt32(fn) > verison)
+                    int fileVer;
+                    if (int.TryParse(fn, out fileVer) && fileVer > verison)
                     {
                         update_num++;
                         SendClient(EventType + fn + "...", "0");
@@ -1175,12 +1176,12 @@ namespace NorleVo
 
                 if (dbtype == "1")
                 {
-                    cnnStr = string.Format("-U {0} -P {1} {2} -S {3} -i {4}",
+                    cnnStr = string.Format("-b -U {0} -P {1} {2} -S {3} -i {4}",
                         QuoteArg(usr), QuoteArg(psw), dbnametext, TheDataSource, sqlfile);
                 }
                 else
                 {
-                    cnnStr = string.Format("-E -S {0} {1} -i {2}",
+                    cnnStr = string.Format("-b -E -S {0} {1} -i {2}",
                         TheDataSource, dbnametext, sqlfile);
                 }
 
@@ -1189,9 +1190,10 @@ namespace NorleVo
                 p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 p.Start();
                 p.WaitForExit();
+                int exitCode = p.ExitCode;
                 p.Close();
 
-                re = true;
+                re = exitCode == 0;
 
 
                 Logger.Instance.Debug("ExecsqlScript " + lastError);
