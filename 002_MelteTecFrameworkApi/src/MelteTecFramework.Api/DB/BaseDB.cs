@@ -196,6 +196,7 @@ namespace NorleVo
             foreach (Match m in mc)
             {
                 string key = m.Value;
+                if (cmd.Parameters.Contains(key)) continue;
                 object value = args[key];
                 if (value == null)
                     value = args[key.Substring(1)];
