@@ -33,7 +33,7 @@ namespace NorleVo
             catch
             {
 
-                return null;
+                throw;
             }
         }
 
