@@ -15,6 +15,7 @@ namespace NorleVo
     {
         //Database connection strings
         private static String connectionString = ConfigurationManager.ConnectionStrings["SQL"].ToString();
+        [ThreadStatic]
         private static SqlConnection connection = null;
         private static String dbType = "SqlServer";
 
@@ -58,9 +59,9 @@ namespace NorleVo
             if (SQLHelper.connection.State == ConnectionState.Open)
             {
                 SQLHelper.connection.Close();
-                SQLHelper.connection.Dispose();
-                SQLHelper.connection = null;
             }
+            SQLHelper.connection.Dispose();
+            SQLHelper.connection = null;
         }
         /// <summary>
         /// 判断是否可以连接
@@ -71,10 +72,11 @@ namespace NorleVo
         {
             try
             {
-                bool res = false;
+                bool res = true;
                 err = connectionString;
                 SqlConnection cont = new SqlConnection(connectionString);
                 cont.Open();
+                cont.Close();
                 return res;
             }
 
@@ -84,10 +86,11 @@ namespace NorleVo
                 try
                 {
                     connectionString = ConfigurationManager.ConnectionStrings["SQL2"].ToString();
-                    bool res1 = false;
+                    bool res1 = true;
                     err = connectionString;
                     SqlConnection cont1 = new SqlConnection(connectionString);
                     cont1.Open();
+                    cont1.Close();
                     return res1;
                 }
                 catch
@@ -641,7 +644,10 @@ namespace NorleVo
                     {
                         val = DBNull.Value;
                     }
-                    cmd.Parameters.Add(new SqlParameter(key, val));
+                    if (!cmd.Parameters.Contains(key))
+                    {
+                        cmd.Parameters.Add(new SqlParameter(key, val));
+                    }
                 }
                 cmd.CommandText = sql;
             }
@@ -656,7 +662,7 @@ namespace NorleVo
                 cmd.Connection = conn;
                 try
                 {
-                    string[] arrstr = System.Text.RegularExpressions.Regex.Split(sql.Trim(), "\r\n\\s*go", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    string[] arrstr = System.Text.RegularExpressions.Regex.Split(sql.Trim(), "\r\n\\s*go[ \\t]*(?=\r\n|$)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                     foreach (string s in arrstr)
                     {
                         if (s.Trim().Length > 1 && s.Trim() != "\r\n")
