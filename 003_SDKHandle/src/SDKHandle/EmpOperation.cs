@@ -127,7 +127,6 @@ namespace ACSHKFACE.SDKHandle
                     isLock = true;
 
                     countOutOK = true;
-                    Task.Factory.StartNew(SendFaceTask);
 
                     dEmpList = empList;
                     maxEmpCount = empList.Count;
@@ -183,6 +182,8 @@ namespace ACSHKFACE.SDKHandle
                     m_dwCardNum = (uint)iNum;
                     maxEmpCount = iNum;
 
+                    countOut = 0;
+                    Task.Factory.StartNew(SendFaceTask);
                     this.Add();
                     countOut = 0;
                 }
@@ -385,7 +386,6 @@ namespace ACSHKFACE.SDKHandle
             else if (iStatus == (uint)CHCNetSDK.NET_SDK_CALLBACK_STATUS_NORMAL.NET_SDK_CALLBACK_STATUS_SUCCESS)
             {
                 MessageHandble.SendMessage("卡号信息下载完成,即将开始下载人脸信息...");
-                isLock = false;
                 empOk = true;
             }
             else if (iStatus == (uint)CHCNetSDK.NET_SDK_CALLBACK_STATUS_NORMAL.NET_SDK_CALLBACK_STATUS_EXCEPTION)
@@ -832,6 +832,7 @@ namespace ACSHKFACE.SDKHandle
                 str = "下载人脸-卡号：" + cardNo + ",人脸信息写入失败 设备错误码：" + CHCNetSDK.NET_DVR_GetLastError();
                 MessageHandble.SendMessage(str);
                 this.log.SetLog(str);
+                ok = true;
             }
 
             Marshal.FreeHGlobal(struFaceCfg.pFaceBuffer);
