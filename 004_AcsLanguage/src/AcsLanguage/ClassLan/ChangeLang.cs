@@ -44,7 +44,7 @@ namespace AcsLanguage
                     if (!string.IsNullOrEmpty(entry))// 用等号来分割字符串
                     {
                         string[] strL = entry.Split('=');
-                        if (!res.ContainsKey(strL[0]))
+                        if (strL.Length > 1 && !res.ContainsKey(strL[0]))
                             res.Add(strL[0], strL[1]);
                     }
                 }
@@ -167,6 +167,8 @@ namespace AcsLanguage
             // 遍历 dicA 的键
             foreach (var key in dicA.Keys)
             {
+                if (dicA[key] == null)
+                    continue;
                 // 如果键在 dicB 中不存在，则直接复制
                 if (!dicB.ContainsKey(key))
                 {
