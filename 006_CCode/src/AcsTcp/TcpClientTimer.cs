@@ -72,6 +72,7 @@ namespace AcsTcp
                 {
                     listTts[i] -= ts;
                 }
+                tts -= ts;
             }
         }
         private static void TestingState(object o)
