@@ -82,18 +82,21 @@ namespace AcsTcp.DotNettyServer
             {
                 try
                 {
-                    if (!OnlineState.ContainsKey(serial))
+                    lock (OnlineState)
                     {
-                        var model = new MOnline()
+                        if (!OnlineState.ContainsKey(serial))
                         {
-                            Serial = serial,
-                        };
-                        OnlineState[serial] = model;
-                        mOnlinesList.Add(model);
+                            var model = new MOnline()
+                            {
+                                Serial = serial,
+                            };
+                            OnlineState[serial] = model;
+                            mOnlinesList.Add(model);
+                        }
+                        var onlineModel = OnlineState[serial] as MOnline;
+                        onlineModel.time = DateTime.Now;
+                        onlineModel.IsOnline = true;
                     }
-                    var onlineModel = OnlineState[serial] as MOnline;
-                    onlineModel.time = DateTime.Now;
-                    onlineModel.IsOnline = true;
                 }
                 catch (Exception)
                 {
