@@ -227,6 +227,8 @@ namespace AcsTcp.Server
                         {
                             clients.Remove(internalClient);
                         }
+                        //继续监听指定的端口
+                        tmpListener.BeginAcceptTcpClient(new AsyncCallback(HandleTcpClientAccepted), ar.AsyncState);
                     }
                     else
                     {
@@ -385,6 +387,7 @@ namespace AcsTcp.Server
         //Param name="ip">设备IP地址</param>
         public override void SetSerial(string ip, string serial, string uuid)
         {
+            lock (clients)
             foreach (TcpClientState i in clients)
             {
                 if (ip == i.TcpClient.Client.RemoteEndPoint.ToString())
@@ -400,6 +403,7 @@ namespace AcsTcp.Server
         //Param name="serial">设备序列号</param>
         private TcpClientState GetClient(string serial)
         {
+            lock (clients)
             foreach (TcpClientState i in clients)
             {
                 if (i.Serial == serial)
@@ -427,7 +431,7 @@ namespace AcsTcp.Server
         {
             if (!CheckClient(Serial, out var client))
             {
-                if (delay != 0)
+                if (delay != 0 || client == null)
                 {
                     return false;
                 }
