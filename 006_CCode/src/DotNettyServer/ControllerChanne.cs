@@ -90,6 +90,7 @@ namespace DotNettyServer
                     }
                     else TCPDataCallback.DataCallback(this, this.serial, data.Take(TotalLength).ToArray());
                 }
+                else ChannelCtx = null;
             }
             else
             {
