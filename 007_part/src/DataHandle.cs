@@ -60,7 +60,8 @@ namespace FaceConfig
         /// </summary>
         public static string Time(string time)
         {
-            if (Regex.IsMatch(time, @"([0-9]{1,2}:[0-9]{1,2})?(:[0-5]{0,1}[0-9]{1})") && time.Contains("-"))
+            DateTime parsed;
+            if (Regex.IsMatch(time, @"([0-9]{1,2}:[0-9]{1,2})?(:[0-5]{0,1}[0-9]{1})") && time.Contains("-") && DateTime.TryParse(time, out parsed))
             {
                 return time;
             }
