@@ -547,13 +547,13 @@ namespace TALSATOR
         }
         public void EncodeBoardParam_Width(byte[] buffer, int value)
         {
-            buffer[0] = (byte)(value >> 8);
-            buffer[1] = (byte)value;
+            buffer[0] = (byte)value;
+            buffer[1] = (byte)(value >> 8);
         }
         public void EncodeBoardParam_Height(byte[] buffer, int value)
         {
-            buffer[2] = (byte)(value >> 8);
-            buffer[3] = (byte)value;
+            buffer[2] = (byte)value;
+            buffer[3] = (byte)(value >> 8);
         }
         public void EncodeBoardParam_IP(byte[] buffer, string ip)
         {
