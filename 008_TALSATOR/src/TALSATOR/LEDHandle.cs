@@ -84,7 +84,10 @@ namespace TALSATOR
         /// </summary>
         public void Cleanup()
         {
-            TaskList.Clear();
+            lock (TaskList)
+            {
+                TaskList.Clear();
+            }
         }
         /// <summary>
         /// 关闭线程
@@ -99,8 +102,11 @@ namespace TALSATOR
         /// <param name="lm"></param>
         public void AddTaskList(List<MSendData> lm)
         {
-            newTaskList = lm;
-            SendTask();
+            lock (TaskList)
+            {
+                newTaskList = lm;
+                SendTask();
+            }
         }
         /// <summary>
         /// 单条任务发送
@@ -108,6 +114,8 @@ namespace TALSATOR
         /// <param name="m"></param>
         public void AddTask(MSendData m)
         {
+            lock (TaskList)
+            {
             bool IsSend = false;
             //判断缓存是否存在
             if (TaskList.ContainsKey(m.id))
@@ -134,6 +142,7 @@ namespace TALSATOR
                 //发送数据
                 LEDSendMethod.SnedOneObject(prIP, m);
             }
+            }
         }
         /// <summary>
         /// 固定时间发送全量数据
@@ -144,6 +153,8 @@ namespace TALSATOR
             {
                 try
                 {
+                    lock (TaskList)
+                    {
                     StringBuilder AllSendData = new StringBuilder();
                     foreach (MSendData m in newTaskList ?? new List<MSendData>())
                     {
@@ -152,6 +163,7 @@ namespace TALSATOR
                     }
                     AllSendLedLog.SetLog("SendAll:" + AllSendData.ToString());
                     LEDSendMethod.UpdteLeaf(prIP, TaskList);
+                    }
                 }
                 catch (Exception ex)
                 {
