@@ -30,7 +30,7 @@ namespace TALSATOR
             item.devType = 1;
             item.comPort = (UInt16)Convert.ToInt16(1);
             item.comSpeed = 0;
-            item.locPort = (UInt16)Convert.ToInt16(port);
+            item.locPort = Convert.ToUInt16(port);
             item.rmtHost = ip;
             item.rmtPort = 6666;
             item.dstAddr = (UInt16)Convert.ToInt16(0);
