@@ -250,7 +250,7 @@ namespace WebServer
                             this.Log.SetLog(s);
                         }
 
-                        return true;
+                        return err;
                     }
 
                     filename = vEmp.PhotoBase64;
@@ -273,7 +273,7 @@ namespace WebServer
                         mmediator.ShowLog(s, 0);
                         this.Log.SetLog(s);
                         Suspend = false;
-                        return true;
+                        return false;
                     }
                     if (filename == "")
                     {
@@ -309,7 +309,7 @@ namespace WebServer
             {
                 LJFace.FaceLog.SetLog("AddCard:" + ex.Message);
                 Suspend = false;
-                return true;
+                return false;
             }
         }
         /// <summary>
