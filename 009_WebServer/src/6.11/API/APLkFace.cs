@@ -392,6 +392,7 @@ namespace WebServer
             string ret = "";
 
             bool err = face.SetRecordCallBackFace(Data.IP, ref ret);
+            bool callbackOk = err;
 
             if (err)
             {
@@ -421,9 +422,9 @@ namespace WebServer
             s = APExternal.SetShowString(DateTime.Now, "设备IP：" + Data.IP, " 人脸识别仪：" + ret);
             mmediator.ShowLog(s, 0);
 
-            if (!Data.Enable || DevCode == "") return false;
+            if (!Data.Enable) return false;
             int restart = -1;
-            return (restart == 0) ? true : false;
+            return (callbackOk && err) ? true : (restart == 0);
         }
 
         public override bool SetDoor(RController Data, RDoor door)
