@@ -17,8 +17,8 @@ namespace WebServer
         }
         public override void GetTZ(ref RDoorTZData data)
         {
-            data.TZ1 = Convert.ToByte((data.TZ[0]));
-            data.TZ2 = Convert.ToByte((data.TZ[0] >> 8));
+            data.TZ1 = Convert.ToByte((data.TZ[0] & 0xFF));
+            data.TZ2 = Convert.ToByte(((data.TZ[0] >> 8) & 0xFF));
         }
         public override byte GetDoorNumofControl()
         {
