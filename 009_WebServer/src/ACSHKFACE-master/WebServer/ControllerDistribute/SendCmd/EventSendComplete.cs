@@ -26,7 +26,7 @@ namespace WebServer
         /// <param name="ac"></param>
         public static void AddTask(string guid, Action ac)
         {
-            eventTaskList[guid] = ac;
+            lock (eventTaskList) eventTaskList[guid] = ac;
         }
         /// <summary>
         /// 移除异步调用
@@ -34,7 +34,7 @@ namespace WebServer
         /// <param name="guid"></param>
         public static void RemoveTask(string guid)
         {
-            eventTaskList.Remove(guid);
+            lock (eventTaskList) eventTaskList.Remove(guid);
         }
 
         /// <summary>
@@ -48,7 +48,9 @@ namespace WebServer
             {
                 try
                 {
-                    foreach (var ac in eventTaskList.Values)
+                    List<Action> snapshot;
+                    lock (eventTaskList) snapshot = new List<Action>(eventTaskList.Values);
+                    foreach (var ac in snapshot)
                     {
                         ac.Invoke();
                     }
