@@ -27,6 +27,7 @@ namespace WebServer
         protected OnReadCard onreadcard;
         byte[] byteRecvEvent = new byte[4096]; 
         int breIndex = 0;
+        readonly object recvLock = new object();
         public event OnDispPassBack ondisppassback;
         public event OnReadChina onreadchina;
         protected TAbsTcpComm socket;
@@ -104,7 +105,7 @@ namespace WebServer
                 OnRecvEvent(Serial, buffRX.Skip(n).Take(len - n).ToArray(), len - n, remoteip, controllerTCPChanne);
                 return;
             }
-            lock (byteRecvEvent)
+            lock (recvLock)
             {
                 DotNettyServer.TCPDataCallback.SetCallbackTime(Serial);
 
