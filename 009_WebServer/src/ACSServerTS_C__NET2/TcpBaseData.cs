@@ -153,7 +153,7 @@ namespace WebServer
 
             TxBuf.PutBufCard(CardNo, ref DataLen, buffer);
             TxBuf.PutBufPin4(pin, ref DataLen, buffer);
-            TxBuf.PutBuf(Convert.ToByte(TZ1), ref DataLen, buffer);
+            TxBuf.PutBuf((byte)(TZ1 & 0xFF), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(TZ1 >> 8), ref DataLen, buffer);
             TxBuf.PutBufDate(enddatetime, ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(enddatetime.Hour), ref DataLen, buffer);
@@ -171,7 +171,7 @@ namespace WebServer
             TxBuf.PutBufPin4(pin, ref DataLen, buffer);
             TxBuf.PutBufString(QRCode, 9, ref DataLen, buffer);
             TxBuf.PutBufString(chinaCard, 10, ref DataLen, buffer);
-            TxBuf.PutBuf(Convert.ToByte(TZ1), ref DataLen, buffer);
+            TxBuf.PutBuf((byte)(TZ1 & 0xFF), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(TZ1 >> 8), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(Status), ref DataLen, buffer);
             TxBuf.PutBufDate(StartTime, ref DataLen, buffer);
@@ -296,7 +296,7 @@ namespace WebServer
             TxBuf.SetBufDoorAddr(Convert.ToByte(Door + 1), buffer);
             TxBuf.PutBuf(Convert.ToByte(opendoor), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(Door), ref DataLen, buffer);
-            TxBuf.PutBuf(Convert.ToByte(time), ref DataLen, buffer);
+            TxBuf.PutBuf((byte)(time & 0xFF), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(time >> 8), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(reader), ref DataLen, buffer);
 
@@ -340,7 +340,7 @@ namespace WebServer
             TxBuf.SetBufDoorAddr(Convert.ToByte(1), buffer);
             TxBuf.PutBuf(Convert.ToByte(opendoor), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(relay), ref DataLen, buffer);
-            TxBuf.PutBuf(Convert.ToByte(time), ref DataLen, buffer);
+            TxBuf.PutBuf((byte)(time & 0xFF), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(time >> 8), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(reader), ref DataLen, buffer);
 
@@ -367,7 +367,7 @@ namespace WebServer
             TxBuf.SetBufDoorAddr(Convert.ToByte(1), buffer);
             TxBuf.PutBuf(Convert.ToByte(opendoor), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(relay), ref DataLen, buffer);
-            TxBuf.PutBuf(Convert.ToByte(time), ref DataLen, buffer);
+            TxBuf.PutBuf((byte)(time & 0xFF), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(time >> 8), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(reader), ref DataLen, buffer);
 
