@@ -90,6 +90,8 @@ namespace WebServer
                 HistoryIgnoreTime item = HistoryIgnoreTimeList[serial];
                 if (item.id != id)
                 {
+                    item.id = id;
+                    item.time = time;
                     return false;
                 }
                 var ret = item.time.AddSeconds(AcsSystem.GlobalAPConfig.ACSBaseConfig.DataModel.HistoryIgnoreTime) > time;
@@ -138,9 +140,12 @@ namespace WebServer
                 TEvent.Reader = Reader;
 
                 APControl v = lr.GetControlBySerial(Serial);
-                if (IsHistoryIgnoreTime(Serial, APExternal.ToInt(emp["EmployeeID"], 0), date))
+                lock (HistoryIgnoreTimeList)
                 {
-                    return;
+                    if (IsHistoryIgnoreTime(Serial, APExternal.ToInt(emp["EmployeeID"], 0), date))
+                    {
+                        return;
+                    }
                 }
 
                 REvent Revent = new REvent();
@@ -313,7 +318,7 @@ namespace WebServer
                         object ox = null;
                         try
                         {
-                            ox = qu.Dequeue();
+                            lock (qu) ox = qu.Dequeue();
                         }
                         catch (Exception ex)
                         {
@@ -360,7 +365,7 @@ namespace WebServer
                 map["data"] = data;
                 map["EventIndex"] = EventIndex;
                 map["json"] = json;
-                qu.Enqueue(map);
+                lock (qu) qu.Enqueue(map);
             }
             catch (Exception ex)
             {
@@ -384,7 +389,7 @@ namespace WebServer
             ArrayList Tzs;
             Hashtable re = new Hashtable();
             re = GetCardEvent(re, "0", "0", "", "", "1", "0", 0);
-            int InAndOut = APExternal.ToInt(emp["InAndOut"], 1);
+            int InAndOut = emp == null ? 1 : APExternal.ToInt(emp["InAndOut"], 1);
             AcsOK = false;
             // //根据物理地址与门号查询VDoor的门ID
             Hashtable vDoorInfo = MemoryTBHandle.VDoor.GetCacheVDoor(ControlID, Door);
@@ -476,9 +481,9 @@ namespace WebServer
                     if (AcsResult == 1)//拥有权限
                     {
                         if ((Reader & 1) == 1)
-                            CanAcs = UserVariant.EnterDoor;
-                        if ((Reader & 1) == 0)
                             CanAcs = UserVariant.ExitDoor;
+                        if ((Reader & 1) == 0)
+                            CanAcs = UserVariant.EnterDoor;
                         AcsOK = true;
                         //更新CardTimesNow
                         if (CanUseChinaTimes)
@@ -895,9 +900,9 @@ namespace WebServer
                     if (AcsResult == 1)//拥有权限
                     {
                         if ((Reader & 1) == 1)
-                            CanAcs = UserVariant.EnterDoor;
-                        else
                             CanAcs = UserVariant.ExitDoor;
+                        else
+                            CanAcs = UserVariant.EnterDoor;
                         AcsOK = true;
                         if (CanUseChinaTimes)
                             if (((1 << Reader) & CardTimesInOut) > 0)
