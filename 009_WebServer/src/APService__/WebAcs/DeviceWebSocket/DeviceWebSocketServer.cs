@@ -64,7 +64,10 @@ namespace DeviceWebSocket
         {
             try
             {
-                dicSession.Remove(GetSessionID(session.Path));
+                lock (dicSession)
+                {
+                    dicSession.Remove(GetSessionID(session.Path));
+                }
             }
             catch (Exception e) { }
         }
@@ -76,7 +79,10 @@ namespace DeviceWebSocket
         {
             try
             {
-                dicSession[GetSessionID(session.Path)] = session;
+                lock (dicSession)
+                {
+                    dicSession[GetSessionID(session.Path)] = session;
+                }
             }
             catch (Exception e) { }
         }
