@@ -179,6 +179,7 @@ namespace WebServer
 
                 // 返回Http响应状态
                 System.Net.HttpStatusCode statusCode = response.StatusCode;
+                response.Close();
 
                 return statusCode.ToString() == "OK";
             }
