@@ -144,6 +144,8 @@ namespace WebServer.ExternalData
                     {
                         dr = MemoryTBHandle.VEmployee.GetEmployeeByCode("EmployeeID", empid, true);
                     }
+                    lock (empList)
+                    {
                     if (dr.Count > 0)
                     {
                         int empID = APExternal.ToInt(dr["EmployeeID"], 0);
@@ -175,6 +177,7 @@ namespace WebServer.ExternalData
                             countEmpNumber = allEmpList.Values.Count;
                             countOutEmpNumber++;
                         }
+                    }
                     }
                 });
             }
@@ -329,6 +332,8 @@ namespace WebServer.ExternalData
                     var inEmpGroup = empGroup_job.Where(t => APExternal.ToInt(t["InAndOut"], 1) == 0);
                     item.InCount = inEmpGroup.Count();
                 }
+                lock (empList)
+                {
                 empList.Clear();
                 foreach (Hashtable r in isInGroup)
                 {
@@ -340,6 +345,7 @@ namespace WebServer.ExternalData
                 foreach (Hashtable r in empinfo)
                 {
                     allEmpList.Add(int.Parse(r["EmployeeID"].ToString()), SetInEmpNameModel(r));
+                }
                 }
             }
             catch (Exception ex)
@@ -416,6 +422,8 @@ namespace WebServer.ExternalData
                 DateTime dtDatetime = APExternal.ToDate(eventModel["Datetime"], DateTime.Now);
                 Hashtable cardInfo = APExternal.ToHashtable(eventModel["Emp"]);
                 int intEmployeeID = APExternal.ToInt(cardInfo["EmployeeID"], 0);
+                lock (empList)
+                {
                 if (allEmpList.ContainsKey(intEmployeeID))
                 {
                     InEmpNameModel inEmp = allEmpList[intEmployeeID];
@@ -482,6 +490,7 @@ namespace WebServer.ExternalData
                     int time = APExternal.ToInt(dtDatetime.ToString("HH"), 0);
                     timeCount[time + 1]++;
                 }
+                }
 
 
             }
@@ -502,14 +511,18 @@ namespace WebServer.ExternalData
             itemArray["timeCount"] = timeCount;
             itemArray["MonitoringObjects"] = AcsSystem.GlobalAPConfig.UI.DataModel.MonitoringObjects;
             //实时状态信息列表（最近20条）
-            var emplistGroup = empList.Values.ToList();
+            List<InEmpNameModel> emplistGroup;
+            lock (empList)
+            {
+                emplistGroup = empList.Values.ToList();
+            }
             for (int i = 0; i < emplistGroup.Count; i++)
             {
                 if (i >= 20)
                 {
                     break;
                 }
-                countArray.Add(emplistGroup[empList.Count - (i + 1)]);
+                countArray.Add(emplistGroup[emplistGroup.Count - (i + 1)]);
             }
             itemArray["empList"] = countArray;
 
