@@ -190,14 +190,14 @@ ACSBlacklist ab JOIN TEmployee t ON t.EmpID = ab.EmpID AND (t.EmployeeCode LIKE 
                 }
             }
 
-            int num = pageIndex * totalPager;
+            int num = totalPager;
             int b = (pageIndex - 1) * totalPager;
 
             String sql = @"SELECT * INTO #t1 FROM AcsInOutRecord1 WHERE ResultTime BETWEEN '" + stime + "' AND '" + ettime + @"'" + doorSql + @" 
  AND EmpID IN(SELECT empid FROM TEmployee WHERE EmployeeName LIKE '%'+@Key+'%')  order by ResultTime DESC SELECT COUNT(*) AS num FROM #t1 
-SELECT TOP " + num.ToString() + " * INTO #t2 FROM #t1 WHERE ID NOT IN(SELECT TOP " + b.ToString() + @" ID FROM #t1)
+SELECT TOP " + num.ToString() + " * INTO #t2 FROM #t1 WHERE ID NOT IN(SELECT TOP " + b.ToString() + @" ID FROM #t1 ORDER BY ResultTime DESC, ID DESC) ORDER BY ResultTime DESC, ID DESC
 SELECT t.EmpID, #t2.STime, #t2.ETime,ISNULL(#t2.JudgeResult,0) AS JudgeResult, #t2.ID,t.EmployeeName, t.EmployeeCode, CONVERT(INT,t.Sex) AS Sex, t.Phone, t.Home,ta.DeptName
-  FROM #t2 LEFT JOIN TEmployee t ON t.EmpID=#t2.empid LEFT JOIN TDeptA ta ON ta.DeptID = t.DeptID 
+  FROM #t2 LEFT JOIN TEmployee t ON t.EmpID=#t2.empid LEFT JOIN TDeptA ta ON ta.DeptID = t.DeptID ORDER BY #t2.ResultTime DESC, #t2.ID DESC
 DROP TABLE #t1
 DROP TABLE #t2";
 
