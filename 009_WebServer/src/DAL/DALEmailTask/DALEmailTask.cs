@@ -92,7 +92,7 @@ namespace WebServer.DAL.DALEmailTask
 						               };
             prams[0].Value = time;
             prams[1].Value = ID;
-            int res = DBSys.ExecuteParameter(sql,prams)? 0 : 1;
+            int res = DBSys.ExecuteParameter(sql,prams)? 1 : 0;
             return res;
         }
     }
