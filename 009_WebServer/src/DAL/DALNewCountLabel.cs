@@ -13,7 +13,7 @@ namespace WebServer.DAL
         public DataSet GetAllNewCountLabel(string MapType = "NewCountLabel")
         {
             String sql = "SELECT * FROM TUserMap tm WHERE tm.MapType=@MapType";
-            sql += " SELECT tct.MapObjID, tct.EmpID, tct.EventStamp, tct.EventTime, tct.SysTime,tct.Field, tct.[Name] FROM TMapCountTemp tct WHERE tct.MapObjID IN (SELECT tct.MapObjID FROM TUserMap tm WHERE tm.MapType=@MapType)";
+            sql += " SELECT tct.MapObjID, tct.EmpID, tct.EventStamp, tct.EventTime, tct.SysTime,tct.Field, tct.[Name] FROM TMapCountTemp tct WHERE tct.MapObjID IN (SELECT tm.id FROM TUserMap tm WHERE tm.MapType=@MapType)";
 
             SqlParameter[] parameters = new SqlParameter[1];
             parameters[0] = new SqlParameter("@MapType", SqlDbType.NVarChar);
