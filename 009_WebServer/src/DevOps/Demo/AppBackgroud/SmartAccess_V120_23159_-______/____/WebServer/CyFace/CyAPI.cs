@@ -31,8 +31,8 @@ namespace WebServer.CyFace
                 Hashtable htt = new Hashtable();
                 htt["personId"] = id.ToString();
                 htt["name"] = name;
-                htt["sDate"] = new TimeSpan(DateTime.Now.Ticks).TotalSeconds.ToString("0");
-                htt["eDate"] = new TimeSpan(DateTime.Now.AddYears(99).Ticks).TotalSeconds.ToString("0");
+                htt["sDate"] = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds.ToString("0");
+                htt["eDate"] = (DateTime.UtcNow.AddYears(99) - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds.ToString("0");
                 htt["timeFlag"] = "16777215";
                 htt["idcardNum"] = idCardNum;
                 htt["imgbase64"] = imgBase64;
