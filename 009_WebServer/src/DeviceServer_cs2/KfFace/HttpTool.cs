@@ -15,7 +15,7 @@ namespace WebServer.KfFace
                 string result = "";
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
                 req.Method = "POST";
-                req.ContentType = "application/json";
+                req.ContentType = "application/x-www-form-urlencoded";
                 StringBuilder builder = new StringBuilder();
                 if (dic != null)
                 {

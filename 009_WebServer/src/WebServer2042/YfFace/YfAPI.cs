@@ -187,7 +187,7 @@ namespace WebServer.YfFace
                 dic.Add("pass", pass);
                 dic.Add("personId", id);
                 dic.Add("faceId", id);
-                dic.Add("imgBase64", YfAPI.Encode(imgBase64));
+                dic.Add("imgBase64", imgBase64);
 
                 string res = HttpTool.Post(GetUrl(IP, "face/create"), dic);
                 Log.SetLog("ID=" + id + "," + res);
@@ -216,7 +216,7 @@ namespace WebServer.YfFace
                 dic.Add("pass", pass);
                 dic.Add("personId", id);
                 dic.Add("faceId", id);
-                dic.Add("imgBase64", YfAPI.Encode(imgBase64));
+                dic.Add("imgBase64", imgBase64);
 
                 string res = HttpTool.Post(GetUrl(IP, "face/update"), dic);
                 Log.SetLog("ID=" + id + "," + res);
