@@ -76,9 +76,9 @@ namespace WebServer.KsFace
     public class KsAPI
     {
         private ACSFaceLog acs;
-        static string session_id = "";
-        static string challenge = "";
-        static string salt = "";
+        string session_id = "";
+        string challenge = "";
+        string salt = "";
         string pass = System.Configuration.ConfigurationManager.ConnectionStrings["mfd"].ToString();
         Dictionary<string, string> errorDic = new Dictionary<string, string>();
         public KsAPI()
