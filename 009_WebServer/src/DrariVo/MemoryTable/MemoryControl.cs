@@ -34,8 +34,6 @@ namespace WebServer.MemoryTable
             {
             try
                 {
-                AllControlList.Clear();
-                AllPullControlList.Clear();
 
                 string sql = " SELECT c.ControlID, c.NetID, c.Code, c.[Name],c.IsReader,\r\n" +
                 "           c.[Address], c.Serial, c.[Type], c.[Enable],\r\n" +
@@ -58,6 +56,7 @@ namespace WebServer.MemoryTable
                     return;
                 lock (AllControlList)
                     {
+                    AllControlList.Clear();
                     DictionariesCache.Add(ref AllControlList, DictionaryName, dt, 0);
                     AllList = AllControlList.Where(t => t.Key.Contains("ControlID")).Select(t => t.Value).ToList();
                     }
@@ -65,12 +64,25 @@ namespace WebServer.MemoryTable
                 if (rows.Count() > 0)
                     {
                     PullData = rows.CopyToDataTable();
-                    DictionariesCache.Add(ref AllPullControlList, DictionaryName, PullData, 0);
+                    lock (AllPullControlList)
+                        {
+                        AllPullControlList.Clear();
+                        DictionariesCache.Add(ref AllPullControlList, DictionaryName, PullData, 0);
+                        }
                     lock (AllPullList)
                         {
                         lock (AllPullControlList) AllPullList = AllPullControlList.Where(t => t.Key.Contains("ControlID")).Select(t => t.Value).ToList();
 
                         lock (AllPullFaceList) AllPullFaceList = AllPullList.Where(t => FaceTypeHandle.IsFaceController(APExternal.ToInt(t["Type"], 0))).ToList();
+                        }
+                    }
+                else
+                    {
+                    lock (AllPullControlList) AllPullControlList.Clear();
+                    lock (AllPullList)
+                        {
+                        AllPullList = new List<Hashtable>();
+                        lock (AllPullFaceList) AllPullFaceList = new List<Hashtable>();
                         }
                     }
                 }
