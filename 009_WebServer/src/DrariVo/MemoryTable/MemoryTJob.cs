@@ -20,7 +20,7 @@ namespace WebServer.MemoryTable
             Task.Factory.StartNew(() =>
             {
                 string sql = "select  * from TJob";
-                DataTable data = DBSys.QueryDataTable(sql);
+                data = DBSys.QueryDataTable(sql);
                 CacheLog.SetLog("MemoryTJob:加载数量-" + data.Rows.Count);
                 Data.Clear();
                 DictionariesCache.Add(ref Data, DictionaryName, data, 0);
