@@ -33,11 +33,13 @@ namespace WebServer
     public class HttpAcsFilter
     {
         public static AcsFilterBase acsFilterBase;
+        static bool loadFailed;
         public static void Load()
         {
             try
             {
           
+                loadFailed = false;
                 string className = AcsSystem.GlobalAPConfig.HttpAcsFilter.DataModel.ClassName;
                 if (className != "")
                 {
@@ -46,6 +48,7 @@ namespace WebServer
             }
             catch
             {
+                loadFailed = true;
             }
         }
         /// <summary>
@@ -76,6 +79,8 @@ namespace WebServer
         /// <returns></returns>
         public static bool IsPassAcs(Hashtable data)
         {
+            if (loadFailed)
+                return false;
             if (acsFilterBase != null)
                 return acsFilterBase.IsPassAcs(data);
             return true;
