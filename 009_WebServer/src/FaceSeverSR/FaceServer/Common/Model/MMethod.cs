@@ -19,6 +19,9 @@ namespace AP_FaceDemo.Model
             //获取基础配置信息
             GetBaseConfig = "Get.BaseConfig";
 
+            //设置系统时间
+            SetSystemTime = "Set.SystemTime";
+
             //设置秘钥
             SetSecretKey = "Set.SecretKey";
 
