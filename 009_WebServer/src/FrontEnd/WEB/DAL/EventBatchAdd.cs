@@ -57,6 +57,8 @@ namespace WebServer.DAL
             {
                 try
                 {
+                    lock (dt)
+                    {
                     if (QuEventList.Count > 0)
                     {
                         dt.Rows.Clear();
@@ -84,6 +86,7 @@ namespace WebServer.DAL
                             }
                         }
                         DBSys.SqlBulkCopyByDatatable(tableName, dt);
+                    }
                     }
                 }
                 catch (Exception ex)
