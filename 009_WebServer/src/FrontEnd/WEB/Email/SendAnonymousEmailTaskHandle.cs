@@ -25,9 +25,17 @@ namespace WebServer.Email
             {
                 try
                 {
-                    if (TaskList.Count > 0)
+                    SendEmailTaskHandle.TaskModel task = null;
+                    lock (TaskList)
                     {
-                        Send(TaskList.Dequeue());
+                        if (TaskList.Count > 0)
+                        {
+                            task = TaskList.Dequeue();
+                        }
+                    }
+                    if (task != null)
+                    {
+                        Send(task);
                     }
                     else
                     {
@@ -108,7 +116,10 @@ namespace WebServer.Email
         /// </summary>
         public static void AddTask(SendEmailTaskHandle.TaskModel m)
         {
-            TaskList.Enqueue(m);
+            lock (TaskList)
+            {
+                TaskList.Enqueue(m);
+            }
         }
     }
 }
