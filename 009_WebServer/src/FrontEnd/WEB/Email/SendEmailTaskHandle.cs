@@ -23,9 +23,17 @@ namespace WebServer.Email
             {
                 try
                 {
-                    if (TaskList.Count > 0)
+                    TaskModel task = null;
+                    lock (TaskList)
                     {
-                        Send(TaskList.Dequeue());
+                        if (TaskList.Count > 0)
+                        {
+                            task = TaskList.Dequeue();
+                        }
+                    }
+                    if (task != null)
+                    {
+                        Send(task);
                     }
                     else
                     {
@@ -90,7 +98,10 @@ namespace WebServer.Email
         /// </summary>
         public static void AddTask(TaskModel m)
         {
-            TaskList.Enqueue(m);
+            lock (TaskList)
+            {
+                TaskList.Enqueue(m);
+            }
         }
 
         /// <summary>
