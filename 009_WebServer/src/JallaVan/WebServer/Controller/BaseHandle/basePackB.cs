@@ -129,18 +129,18 @@ namespace WebServer
             SetBufCommand(0x61);
             SetBufDoorAddr(Convert.ToByte(door.DoorAddress + 1));
 
-            PutBuf(Convert.ToByte(door.OpenTime));
+            PutBuf(Convert.ToByte((door.OpenTime) & 0xFF));
             PutBuf(Convert.ToByte((door.OpenTime) >> 8));
             PutBuf(Convert.ToByte(door.CloseOutTime));//持续时间结束发生关锁动作时间
 
             PutBuf(Convert.ToByte(door.DoorAlerm2Long));//BYTE  read2LongAlarm
             PutBuf(Convert.ToByte(door.AlarmMast));//BYTE alarm_select
-            PutBuf(Convert.ToByte(door.AlarmTime));
+            PutBuf(Convert.ToByte((door.AlarmTime) & 0xFF));
             PutBuf(Convert.ToByte((door.AlarmTime) >> 8));
 
-            PutBuf(Convert.ToByte(door.fireTime));
+            PutBuf(Convert.ToByte((door.fireTime) & 0xFF));
             PutBuf(Convert.ToByte((door.fireTime) >> 8));
-            PutBuf(Convert.ToByte(door.ControlAlarmTime));
+            PutBuf(Convert.ToByte((door.ControlAlarmTime) & 0xFF));
             PutBuf(Convert.ToByte((door.ControlAlarmTime) >> 8));
 
             PutBuf(TcpDataAlgorithm.PutBufPin4(door.DuressPIN), 0);
