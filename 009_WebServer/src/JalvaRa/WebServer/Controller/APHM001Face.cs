@@ -114,6 +114,8 @@ namespace WebServer
 
         private void OnlineCheck()
         {
+            while (!Exit)
+            {
             try
             {
                 int n = 10;
@@ -157,7 +159,7 @@ namespace WebServer
             catch (Exception ex)
             {
                 System.Threading.Thread.Sleep(10000);
-                OnlineCheck();
+            }
             }
         }
 
@@ -182,7 +184,7 @@ namespace WebServer
                     Status = flag ? APExternal.ToByte(1) : APExternal.ToByte(0);
                     if (!flag)
                     {
-                        break;
+                        continue;
                     }
                 }
                 else
@@ -315,7 +317,7 @@ namespace WebServer
                             mmediator.ShowLog(strShowlog1, 0);
                             this.Log.SetLog(strShowlog1);
                         }
-                        return true;
+                        return bret;
                     }
                     strPhotoBase64 = vEmp.PhotoBase64;
 
@@ -359,7 +361,7 @@ namespace WebServer
             {
                 FaceLog.SetLog("AddCard:" + ex.Message);
                 Suspend = false;
-                return true;
+                return false;
             }
 
         }
