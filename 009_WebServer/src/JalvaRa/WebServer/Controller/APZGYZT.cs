@@ -143,7 +143,7 @@ namespace WebServer
                     Status = flag ? APExternal.ToByte(1) : APExternal.ToByte(0);
                     if (!flag)
                     {
-                        break;
+                        continue;
                     }
                 }
                 else
@@ -273,7 +273,7 @@ namespace WebServer
                             mmediator.ShowLog(strShowlog1, 0);
                             this.Log.SetLog(strShowlog1);
                         }
-                        return true;
+                        return bret;
                     }
 
 
