@@ -44,6 +44,8 @@ namespace WebServer
             {
                 try
                 {
+                    lock (this.m_data.Items)
+                    {
                     List<string> empids = (from g in m_data.Items.Values.GroupBy(x => x.EmpID).Where(g => g.Count() > 1) select g.Key).ToList();
                     if (empids.Count() > 0)
                     {
@@ -60,10 +62,11 @@ namespace WebServer
                                 }
                                 this.m_data.Items.Remove(d.MapObjID + "_" + d.EventStamp);
                             }
-                            this.m_data.Value = this.m_data.Items.Count;
+                            this.m_data.Value = this.m_data.Items.Count + APExternal.ToInt(APExternal.ToHashtable(this.m_data.MapString)["BeginValue"], 0);
                             this.m_data.Result = this.m_data.Value.ToString();
                         }
                         EditEmplistSQL.TestingMapCountProcess(this.m_data.id);
+                    }
                     }
                 }
                 catch (Exception)
@@ -456,7 +459,7 @@ namespace WebServer
 
         void DeleteBoundaryEmp(ref RMapObject m_data, string empid)
         {
-            lock (m_data)
+            lock (m_data.Items)
             {
                 IEnumerable<RMapTempObj> ds = m_data.Items.Values.Where<RMapTempObj>(t => t.EmpID == empid);
                 if (ds.Count() > 0)
