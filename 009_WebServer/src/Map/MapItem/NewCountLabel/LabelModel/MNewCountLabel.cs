@@ -81,7 +81,10 @@ namespace WebServer.Map.MapItem.NewCountLabel.Model
         }
         public void DeleteMapCountEmpID(string empid)
         {
-            EmpIDList.Remove(empid);
+            lock (EmpIDList)
+            {
+                EmpIDList.Remove(empid);
+            }
         }
 
         /// <summary>
