@@ -565,7 +565,7 @@ namespace WebServer.Map.MapItem.NewCountLabel
                 //删除临时表数据
                 EditEmplistSQL.DeleteTMapCountTemp(empid, mapobjids);
 
-                if (Data.Reader == CountReader)
+                if (AddTemp.Rows.Count > 0)
                     EditEmplistSQL.BatchAddTMapCountTemp(AddTemp);
             }
             catch (Exception ex)
@@ -591,9 +591,6 @@ namespace WebServer.Map.MapItem.NewCountLabel
 
                 foreach (var MapObj in vCountLabelList)
                 {
-                    //判断是否只统计出 或者进
-                    if (MapObj.MapString.DvReCard == "1" && Data.Reader != CountReader)
-                        continue;
                     switch (MapObj.MapString.Field)
                     {
                         case "in":
@@ -609,6 +606,9 @@ namespace WebServer.Map.MapItem.NewCountLabel
                             this.CountReader = 0;
                             break;
                     }
+                    //判断是否只统计出 或者进
+                    if (MapObj.MapString.DvReCard == "1" && Data.Reader != CountReader && this.CountReader != 2)
+                        continue;
                     if (Data.Reader == CountReader || this.CountReader == 2)
                     {
 
@@ -632,7 +632,7 @@ namespace WebServer.Map.MapItem.NewCountLabel
                     }
                 }
 
-                if (Data.Reader == CountReader || this.CountReader == 2)
+                if (AddTemp.Rows.Count > 0)
                     EditEmplistSQL.BatchAddTMapCountTemp(AddTemp);
             }
             catch (Exception ex)
