@@ -336,6 +336,8 @@ namespace WebServer
         /// <summary>
         /// 上传文件存到 Upload/Map/ 下,返回相对路径
         /// </summary>
+        private static readonly string[] ServerExts = { ".aspx", ".asp", ".ashx", ".asmx", ".asax", ".ascx", ".axd", ".asa", ".cdx", ".cer", ".config", ".cshtml", ".vbhtml", ".svc", ".soap", ".rem", ".shtml", ".shtm", ".stm", ".php", ".jsp", ".exe", ".dll", ".bat", ".cmd", ".com", ".ps1", ".vbs" };
+
         private static string SaveUpload(string FilePath, object FData)
         {
             string name = "";
@@ -352,7 +354,9 @@ namespace WebServer
             }
             if (stream == null)
                 return "";
-            string ext = Path.GetExtension(name);
+            string ext = Path.GetExtension(name).Trim();
+            if (ServerExts.Contains(ext, StringComparer.OrdinalIgnoreCase))
+                return "";
             string rel = "Upload/Map/" + Guid.NewGuid().ToString("N") + ext;
             string full = Path.Combine(FilePath ?? "", rel);
             Directory.CreateDirectory(Path.GetDirectoryName(full));
