@@ -160,7 +160,7 @@ namespace WebServer.Map
                 var removeItem = taskDeleteList[guid] as System.Collections.ArrayList;
                 if (removeItem == null)
                 {
-                    return;
+                    removeItem = new System.Collections.ArrayList();
                 }
 
                 if (removeItem.Count > 0)
@@ -184,6 +184,7 @@ namespace WebServer.Map
                         WebServerLog.SetLog("EditEmplistSQL.Save:删除失败" + sql);
                     }
                 }
+                taskDeleteList.Remove(guid);
 
                 #endregion
 
@@ -229,6 +230,7 @@ namespace WebServer.Map
                         }
                     }
                 }
+                taskUpdateList.Remove(guid);
 
 
                 #endregion
