@@ -105,7 +105,7 @@ namespace WebServer.Map
         {
             try
             {
-                string sql = string.Format(" DELETE FROM TMapCountTemp WHERE EventStamp IN (SELECT TOP 1 TMapCountTemp.EventStamp FROM TMapCountTemp where EmpID='{0}' and MapObjID='{1}' ORDER BY TMapCountTemp.EventTime ASC)", SqlText(EmpID), SqlText(MapObjID));
+                string sql = string.Format(" DELETE FROM TMapCountTemp WHERE MapObjID='{1}' AND EventStamp IN (SELECT TOP 1 TMapCountTemp.EventStamp FROM TMapCountTemp where EmpID='{0}' and MapObjID='{1}' ORDER BY TMapCountTemp.EventTime ASC)", SqlText(EmpID), SqlText(MapObjID));
 
                 if (guid != null)
                 {
@@ -158,6 +158,7 @@ namespace WebServer.Map
                 lock (BJtaskList)
                 {
                     List<string> schedule = BJtaskList[guid] as List<string>;
+                    BJtaskList.Remove(guid);
                     if (schedule == null)
                     {
                         schedule = new List<string>();
@@ -208,6 +209,7 @@ namespace WebServer.Map
                 lock (taskList)
                 {
                     List<string> schedule = taskList[guid] as List<string>;
+                    taskList.Remove(guid);
                     if (schedule == null)
                     {
                         schedule = new List<string>();
