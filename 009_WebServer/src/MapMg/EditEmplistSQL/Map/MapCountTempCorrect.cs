@@ -15,20 +15,24 @@ namespace WebServer.Map.MapItem
         static Dictionary<string, RMapObject> list = new Dictionary<string, RMapObject>();
         public static void AddTask(RMapObject ro)
         {
-            #region 生命周期
-            if (!isSatrt)
+            lock (list)
             {
-                isSatrt = true;
-                Task.Factory.StartNew(CorrectTask);
+                #region 生命周期
+                if (!isSatrt)
+                {
+                    isSatrt = true;
+                    Task.Factory.StartNew(CorrectTask);
+                }
+                #endregion
+                list[ro.id] = ro;
             }
-            #endregion
-            list[ro.id] = ro;
         }
 
         public static void DeleteTask(string id)
         {
-            if (list.ContainsKey(id))
-                list.Remove(id);
+            lock (list)
+                if (list.ContainsKey(id))
+                    list.Remove(id);
         }
 
         private static void CorrectTask()
@@ -44,7 +48,10 @@ namespace WebServer.Map.MapItem
         {
             var dt = EditEmplistSQL.GetMapCount();
             if (dt == null) { return; }
-            foreach (var ro in list.Values)
+            RMapObject[] items;
+            lock (list)
+                items = list.Values.ToArray();
+            foreach (var ro in items)
             {
                 try
                 {
