@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using WebServer;
 using Xunit;
@@ -115,6 +116,19 @@ namespace Tests
             DataTable dt = DBSys.QueryDataTable("select * from TEmployee where Deleted=0 and EmployeeCode='" + name + "'");
             Assert.Equal(1, dt.Rows.Count);
             return dt.Rows[0];
+        }
+
+        /// <summary>The SelectAcs page saves two access groups for two people, the first of whom already has one of them: both get both.</summary>
+        [Fact]
+        public void TwoGroupsSavedForTwoPeopleReachBoth()
+        {
+            int a = SchemaSeedTests.Id("insert into TACCESS(AccessName) values('" + Unique("ga") + "')"), b = SchemaSeedTests.Id("insert into TACCESS(AccessName) values('" + Unique("gb") + "')");
+            string first = SaveEmp(Unique("acs"), "76" + new Random().Next(100000, 999999), "1", a.ToString())["EmployeeID"].ToString();
+            string second = SaveEmp(Unique("acs"), "77" + new Random().Next(100000, 999999))["EmployeeID"].ToString();
+            M().SaveEmpAcs(APExternal.Encode(new Hashtable { ["empIDList"] = new ArrayList { new Hashtable { ["id"] = first }, new Hashtable { ["id"] = second } },
+                ["arrAcsID"] = a + "," + b, ["isCover"] = "1" }));
+            foreach (string id in new[] { first, second })
+                Assert.Equal(new[] { a, b }, DBSys.QueryDataTable("select AccessNID from TEmpAccess where EmployeeID=" + id + " order by AccessNID").Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[0])));
         }
 
         [Fact]

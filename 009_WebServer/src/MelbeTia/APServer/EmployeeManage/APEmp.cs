@@ -512,12 +512,14 @@ namespace WebServer
                     int employeeID = APExternal.ToInt(emp["id"], 0);
                     var curOne = MemoryTBHandle.VEmployee.GetEmpDataEmployeeID(employeeID.ToString());
                     int empAcsid = -1;//当前人员所关联的权限组
+                    bool empAcsAdded = false;
                     if (curOne != null)
                     {
                         empAcsid = APExternal.ToInt(curOne["ACCESSID"], -1);
                         if (empAcsid != -1 && !acsID.Contains(empAcsid))
                         {
                             acsID.Add(empAcsid);
+                            empAcsAdded = true;
                         }
                     }
                     DALAccess.UpdateEmpAcs(employeeID, -1); ;
@@ -550,7 +552,7 @@ namespace WebServer
                         dtr["Type"] = 0;//选择的是门禁
                         dtEmpAccess.Rows.Add(dtr);
                     }
-                    if (empAcsid != -1)
+                    if (empAcsAdded)
                     {
                         acsID.RemoveAll(t => t == empAcsid);
                     }
@@ -1170,7 +1172,7 @@ namespace WebServer
                     }
                     if ((i + 1) % size == 0 || (i + 1) == RowCount)
                     {
-                        BatchInsert(dt1, ref rows, i, size, index, ref aract, RowCount);
+                        BatchInsert(dt1, ref rows, i + 1, size, index, ref aract, RowCount);
                     }
                 }
                 Hashtable h = new Hashtable();
@@ -1193,11 +1195,15 @@ namespace WebServer
         private void BatchInsert(ArrayList d1, ref ArrayList rows, int count, int size, int index, ref ArrayList result, int total)
         {
             int batret = 1;
-            int crow = 0;
+            int crow = count - (count % size == 0 ? size : count % size);
             try
             {
                 foreach (Hashtable at in d1)
                 {
+                    while (crow < count && APExternal.ToString(((Hashtable)rows[crow])["Result"], "") == Language.Current.Str_Fail)
+                    {
+                        crow++;
+                    }
                     if (APExternal.ToBoolean(at["error"]))
                     {
                         Hashtable r = (Hashtable)rows[crow];
