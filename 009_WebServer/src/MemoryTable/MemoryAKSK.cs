@@ -31,7 +31,7 @@ namespace WebServer.MemoryTable
                 var hs = DictionariesCache.GetData(Data, "ID", id, true);
                 if (hs != null)
                 {
-                    return hs["AK"].ToString() + "," + hs["AK"].ToString();
+                    return hs["AK"].ToString() + "," + hs["SK"].ToString();
                 }
             }
             catch { }
