@@ -127,7 +127,22 @@ namespace WebServer.MemoryTable
         {
             if (string.IsNullOrEmpty(EmpID) && newData != null)
             {
-                Update(APExternal.ToString(newData["EmployeeID"], ""), newData);
+                string id = APExternal.ToString(newData["EmployeeID"], "");
+                lock (sync)
+                {
+                    Hashtable row = FindRow("EmployeeID", id);
+                    if (row != null)
+                    {
+                        foreach (DictionaryEntry de in newData)
+                        {
+                            string key = APExternal.ToString(de.Key, "").TrimStart('@');
+                            if (row.ContainsKey(key))
+                                row[key] = de.Value;
+                        }
+                        ReIndex(row);
+                    }
+                }
+                LoadOne("EmployeeID", id);
                 return;
             }
             LoadOne("EmpID", EmpID);
