@@ -50,7 +50,7 @@ namespace WebServer.HttpCard.Acs
                 }
                 DataTable dt = ds.Tables[0];
                 DataTable dt1 = ds.Tables[1];
-                DataList.Clear();
+                List<MTimeSystem> LoadingList = new List<MTimeSystem>();
                 foreach (DataRow dr in dt.Rows)
                 {
                     DateTime BeginDate = APExternal.ToDate(dr["BeginDate"], DateTime.Now);
@@ -65,15 +65,16 @@ namespace WebServer.HttpCard.Acs
                         continue;
                     int index =GetIndexFirst(BeginDate, IndexFirst, System.DateTime.Now, queryData);
                     DataRow itemDr = itemRows.ToList()[index - 1];
-                    SetDataList(itemDr, KQObject, ID);
+                    SetDataList(itemDr, KQObject, ID, LoadingList);
                 }
+                DataList = LoadingList;
                 UpdateTime=System.DateTime.Now.ToString(AcsTime.TimeShortFormat);
             }
             catch (Exception ex)
             {
             }
         }
-        private static void SetDataList(DataRow tsDr, int KQObject, int ID)
+        private static void SetDataList(DataRow tsDr, int KQObject, int ID, List<MTimeSystem> LoadingList)
         {
             for (int i = 1; i <= 3; i++)
             {
@@ -92,7 +93,7 @@ namespace WebServer.HttpCard.Acs
                     mt.ObjectID = ID;
                     mt.STime = STime;
                     mt.ETime = ETime;
-                    DataList.Add(mt);
+                    LoadingList.Add(mt);
                 }
             }
         }
@@ -112,7 +113,7 @@ namespace WebServer.HttpCard.Acs
             int val = sp.Days;//天数
             if (val == 0 || val == queryData || val%queryData==0)//最小值，最大值
             {
-                index = indexFirst;
+                index = queryData;
             }
             else if (val > 0)//结束日期大于当前
             {
