@@ -11,7 +11,7 @@ namespace WebServer.HttpCard.Acs
         public override bool MaxCardTimesVerification(MHttpEmployee mEmp, int Reader)
         {
             int inBit = 1;
-            if ((inBit << Reader & GlobalAPConfig.Http.DataModel.CardTimesInOut) > 0)
+            if ((inBit << Reader & APExternal.ToInt(GlobalAPConfig.ChinaCard.DataModel.ChinaTimesInOut,0)) > 0)
             {
                 bool CardTimes = mEmp.isVisitor == 1 || GlobalAPConfig.ChinaCard.DataModel.UseCardTimes;//=1 是访客，访客默认使用，不管参数
                 if (CardTimes)
