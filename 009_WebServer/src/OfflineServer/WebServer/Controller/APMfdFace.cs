@@ -256,7 +256,7 @@ namespace WebServer
                         mmediator.ShowLog(log);
                         Log.SetLog(log);
                         this.Suspend = false;
-                        return true;
+                        return false;
                     }
                     if (photo == "")
                     {
