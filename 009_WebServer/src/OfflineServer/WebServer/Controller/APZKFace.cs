@@ -165,7 +165,8 @@ namespace WebServer
             }
             catch (Exception ex)
             {
-                OnlineCheck(null);
+                Thread.Sleep(heartbeatTime);
+                ThreadPool.QueueUserWorkItem(OnlineCheck);
             }
         }
 
