@@ -55,7 +55,7 @@ namespace WebServer
                 {
 
                     addDatas["KQSystemID"] = jsondata["KQSystemID"];
-                    strSql = "UPDATE TKQTimeSystem SET KQObject = @KQObject,DeptLevel = @DeptLevel,ID = @ID,BeginDate = @BeginDate,EndDate = @EndDate,TimeStandID = @TimeStandID,IndexFirst = @IndexFirst,SPSelect = @SPSelect WHERE KQSystemID=@KQSystemID";
+                    strSql = "UPDATE TKQTimeSystem SET KQObject = @KQObject,ID = @ID,BeginDate = @BeginDate,EndDate = @EndDate,TimeStandID = @TimeStandID,IndexFirst = @IndexFirst,SPSelect = @SPSelect WHERE KQSystemID=@KQSystemID";
 
                 }
                 else
