@@ -121,7 +121,7 @@ namespace WebServer
             byte[] bufferTx = cardsBuffer ?? new byte[BufferCardsTXLen];
             baseHandle.PutBufCard(CardNo, ref DataLen, bufferTx);
             baseHandle.PutBufPin4(pin, ref DataLen, bufferTx);
-            baseHandle.PutBuf(Convert.ToByte(TZ1), ref DataLen, bufferTx);
+            baseHandle.PutBuf(Convert.ToByte(TZ1 & 0xff), ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(TZ1 >> 8), ref DataLen, bufferTx);
             baseHandle.PutBufDate(enddatetime, ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(enddatetime.Hour), ref DataLen, bufferTx);
@@ -137,7 +137,7 @@ namespace WebServer
             baseHandle.PutBufPin4(pin, ref DataLen, bufferCards);
             baseHandle.PutBufString(QRCode, 9, ref DataLen, bufferCards);
             baseHandle.PutBufString(chinaCard, 10, ref DataLen, bufferCards);
-            baseHandle.PutBuf(Convert.ToByte(TZ1), ref DataLen, bufferCards);
+            baseHandle.PutBuf(Convert.ToByte(TZ1 & 0xff), ref DataLen, bufferCards);
             baseHandle.PutBuf(Convert.ToByte(TZ1 >> 8), ref DataLen, bufferCards);
             baseHandle.PutBuf(Convert.ToByte(Status), ref DataLen, bufferCards);
             baseHandle.PutBufDate(StartTime, ref DataLen, bufferCards);
@@ -255,7 +255,7 @@ namespace WebServer
             baseHandle.SetBufDoorAddr(Convert.ToByte(Door + 1), bufferTx);
             baseHandle.PutBuf(Convert.ToByte(opendoor), ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(Door), ref DataLen, bufferTx);
-            baseHandle.PutBuf(Convert.ToByte(time), ref DataLen, bufferTx);
+            baseHandle.PutBuf(Convert.ToByte(time & 0xff), ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(time >> 8), ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(reader), ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(delay), ref DataLen, bufferTx);
@@ -296,7 +296,7 @@ namespace WebServer
             baseHandle.SetBufDoorAddr(Convert.ToByte(1), bufferTx);
             baseHandle.PutBuf(Convert.ToByte(opendoor), ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(relay), ref DataLen, bufferTx);
-            baseHandle.PutBuf(Convert.ToByte(time), ref DataLen, bufferTx);
+            baseHandle.PutBuf(Convert.ToByte(time & 0xff), ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(time >> 8), ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(reader), ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(delay), ref DataLen, bufferTx);
@@ -321,7 +321,7 @@ namespace WebServer
             baseHandle.SetBufDoorAddr(Convert.ToByte(1), bufferTx);
             baseHandle.PutBuf(Convert.ToByte(opendoor), ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(relay), ref DataLen, bufferTx);
-            baseHandle.PutBuf(Convert.ToByte(time), ref DataLen, bufferTx);
+            baseHandle.PutBuf(Convert.ToByte(time & 0xff), ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(time >> 8), ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(reader), ref DataLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(delay), ref DataLen, bufferTx);
