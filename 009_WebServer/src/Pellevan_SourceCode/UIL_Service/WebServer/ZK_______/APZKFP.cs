@@ -210,7 +210,7 @@ namespace WebServer
                     Thread.Sleep(heartbeatTime);
                 }
             }
-            catch (Exception) { OnlineCheck(null); }
+            catch (Exception) { Thread.Sleep(heartbeatTime); ThreadPool.QueueUserWorkItem(OnlineCheck); }
         }
         // 公共接口读取
         private void GetAckHeartPublic()
@@ -399,7 +399,7 @@ namespace WebServer
                         bIsConnected = false;
                         mmediator.ShowLog(show, 0);
                         Suspend = false;
-                        return true;
+                        return false;
                     }
                     if (listht == null || listht.Count == 0)
                     {
@@ -424,7 +424,7 @@ namespace WebServer
                     if (!bIsSetSuccess)
                     {
                         Suspend = false;
-                        return true;
+                        return false;
                     }
                     Thread.Sleep(10);
                     int idelay = APExternal.ToInt(delay, 0);
