@@ -37,9 +37,11 @@ namespace UploadEvent
                         }
                     }
 
+                    List<DataRow> skippedRows = new List<DataRow>();
                     foreach (DataRow dr in dt.Rows)
                     {
                         ht = new Hashtable();
+                        bool skipRow = false;
                         foreach (Parameter parameter in xmlModel.Parameter)
                         {
                             if (parameter.IsBatch == "1")
@@ -54,8 +56,8 @@ namespace UploadEvent
                                         if (dr[parameter.Value].ToString() == "")
                                         {
                                             UploadLog.SetLog("卡号:" + dr["CardNo"].ToString() + "无身份证号");
-                                            System.Threading.Thread.Sleep(5000);
-                                            return;
+                                            skipRow = true;
+                                            break;
                                         }
                                          ht[parameter.Key] = AesEncryption.Encrypt(dr[parameter.Value].ToString(), req.appsecret, System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7);
                                     }
@@ -67,8 +69,19 @@ namespace UploadEvent
 
                             }
                         }
+                        if (skipRow)
+                        {
+                            skippedRows.Add(dr);
+                            continue;
+                        }
                         array.Add(ht);
                     }
+                    foreach (DataRow skipped in skippedRows)
+                    {
+                        dt.Rows.Remove(skipped);
+                    }
+                    if (array.Count == 0)
+                        return;
 
                     req.data = JSON.ModelToJson(array);
                 }
