@@ -352,7 +352,10 @@ namespace NetSDK
             string strVer = "";
             foreach (byte b in szDevSerialNo)
             {
-                strVer += b.ToString("D");
+                if (b != '\0')
+                {
+                    strVer += ((char)b).ToString();
+                }
             }
             return strVer;
         }
