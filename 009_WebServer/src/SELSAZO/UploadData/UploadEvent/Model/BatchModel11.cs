@@ -48,8 +48,8 @@ namespace UploadEvent
                                     if (string.IsNullOrEmpty(controlNameAndType))
                                         continue;
                                     string[] strs = controlNameAndType.Split('{');
-                                    if (strs.Length == 0)
-                                        return;
+                                    if (strs.Length < 2)
+                                        continue;
                                     string orgName = strs[0].ToString(); //机构名称
                                     string orgType = strs[1].ToString().Replace("}", ""); //机构类型
                                     ht["orgName"] = orgName;
