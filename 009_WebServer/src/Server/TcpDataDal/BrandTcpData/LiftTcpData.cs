@@ -17,9 +17,9 @@ namespace WebServer
 			}
 
 			TcpHandle.PutBuf(Convert.ToByte(Data.AlarmMast), ref m_TXDataLen, txdatatemp);
-			TcpHandle.PutBuf(Convert.ToByte(Data.FloorDelay), ref m_TXDataLen, txdatatemp);
+			TcpHandle.PutBuf(Convert.ToByte((Data.FloorDelay) & 0xff), ref m_TXDataLen, txdatatemp);
 			TcpHandle.PutBuf(Convert.ToByte((Data.FloorDelay)>>8), ref m_TXDataLen, txdatatemp);
-			TcpHandle.PutBuf(Convert.ToByte(Data.OpenTime), ref m_TXDataLen, txdatatemp);
+			TcpHandle.PutBuf(Convert.ToByte((Data.OpenTime) & 0xff), ref m_TXDataLen, txdatatemp);
 			TcpHandle.PutBuf(Convert.ToByte((Data.OpenTime)>>8), ref m_TXDataLen, txdatatemp);
 			TcpHandle.PutBufPin2X(Data.DuressPIN, ref m_TXDataLen, txdatatemp);
 			TcpHandle.PutBuf(Convert.ToByte(Data.Group), ref m_TXDataLen, txdatatemp);
@@ -82,7 +82,7 @@ namespace WebServer
 			UInt32 m_TXDataLen = 0;
 			TcpHandle.SetBufCommand(97, ref m_TXDataLen, txdatatemp);
 			TcpHandle.SetBufDoorAddr(Convert.ToByte(door.DoorAddress + 1), txdatatemp);
-			TcpHandle.PutBuf(Convert.ToByte(ldj.OpenTime), ref m_TXDataLen, txdatatemp);
+			TcpHandle.PutBuf(Convert.ToByte(ldj.OpenTime & 0xff), ref m_TXDataLen, txdatatemp);
 			TcpHandle.PutBuf(Convert.ToByte((ldj.OpenTime >> (8)) & 0xff), ref m_TXDataLen, txdatatemp);
 			TcpHandle.PutBuf(Convert.ToByte(ldj.TalkbackOpenTime), ref m_TXDataLen, txdatatemp);
 			TcpHandle.PutBuf(Convert.ToByte((ldj.TalkbackOpenTime >> (8)) & 0xff), ref m_TXDataLen, txdatatemp);
