@@ -32,7 +32,7 @@ namespace WebServer
 			TcpHandle.PutBuf0(2, ref m_TXDataLen, txdatatemp);
 			if (pp.isEndDate)
 			{
-				TcpHandle.PutTimeTcpESD(EnddTime, ref m_TXDataLen, txdatatemp, APExternal.ToInt(data["ESDMode"], 0));
+				TcpHandle.PutTimeTcpESD(EnddTime, ref m_TXDataLen, txdatatemp, data != null ? APExternal.ToInt(data["ESDMode"], 0) : 0);
 			}
 			else
 			{
