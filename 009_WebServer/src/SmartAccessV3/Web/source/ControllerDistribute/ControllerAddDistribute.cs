@@ -424,7 +424,7 @@ namespace WebServer.ControllerDistribute
                             string ControllerID = APExternal.ToString(dr["ControlID"], "");
                             if (!IsPullCmd(ControllerID))
                             {
-                                return;
+                                continue;
                             }
                             Hashtable hashtable = MemoryTBHandle.vControl.GetControlIDControl(ControllerID, true);
                             if (hashtable != null)
