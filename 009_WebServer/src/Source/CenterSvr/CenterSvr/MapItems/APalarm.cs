@@ -82,7 +82,7 @@ namespace WebServer
 
             if (cs != "")
             {
-                map["Image"] = cs;
+                map["Image"] = rec["Image"];
                 mrec["MapString"] = APExternal.Encode(map);
             }
 
