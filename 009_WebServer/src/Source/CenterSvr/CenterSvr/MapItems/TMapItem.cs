@@ -321,7 +321,7 @@ namespace WebServer
                 Hashtable rec = (Hashtable)recs[i];
                 string owner = APExternal.ToString(rec["UserID"], "");
                 string shareUser = APExternal.ToString(rec["ShareUser"], "");
-                if (owner == userid || shareUser.Contains(userid))
+                if (owner == userid || DBUtil.checkIdinShare(userid, shareUser))
                     result.Add(FillObj(rec, MapType));
             }
             return result;
