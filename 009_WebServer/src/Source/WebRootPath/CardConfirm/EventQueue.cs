@@ -9,7 +9,10 @@ namespace WebServer.CardConfirm
         public static List<Hashtable> qu = new List<Hashtable>();
         public static void Add(Hashtable data)
         {
-            qu.Add(data);
+            lock (qu)
+            {
+                qu.Add(data);
+            }
         }
         public static Hashtable Get()
         {
