@@ -229,9 +229,9 @@ namespace WebServer
             Hashtable pms = new Hashtable();
             pms["id"] = id;
             System.Data.DataSet rs =DBSys.Query(sql,pms);
-            if (rs == null) return new Hashtable();
+            if (rs == null || rs.Tables.Count == 0 || rs.Tables[0].Rows.Count == 0) return new Hashtable();
             Hashtable mapInfo = APExternal.Decode(APExternal.ToString(rs.Tables[0].Rows[0][0], "")) as Hashtable;
-            string field = APExternal.ToString(mapInfo["Field"], "");
+            string field = mapInfo == null ? "" : APExternal.ToString(mapInfo["Field"], "");
             if (field == "") {
                 field = "all";
             }
