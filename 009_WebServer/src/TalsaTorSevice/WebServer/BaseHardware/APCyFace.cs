@@ -125,7 +125,9 @@ namespace WebServer
             }
             catch (Exception)
             {
-                OnlineCheck(null);
+                System.Threading.Thread.Sleep(heartbeatTime);
+                if (!Exit)
+                    System.Threading.ThreadPool.QueueUserWorkItem(OnlineCheck);
             }
         }
         /// <summary>
@@ -268,7 +270,7 @@ namespace WebServer
                         string dayt = APExternal.SetShowString(DateTime.Now, FaceLan.lan_CardNo + "：" + vEmp.CardNo + FaceLan.lan_EmpName + "：" + vEmp.EmployeeName, FaceLan.tip3 + "：" + errmsg);
                         mmediator.ShowLog(dayt, 0);
                         Suspend = false;
-                        return true;
+                        return false;
                     }
 
                     if (!bret)
@@ -289,7 +291,7 @@ namespace WebServer
             {
                 FaceLog.SetLog("AddCard:" + ex.Message);
                 Suspend = false;
-                return true;
+                return false;
             }
         }
         string ToHexString(string cardno)
