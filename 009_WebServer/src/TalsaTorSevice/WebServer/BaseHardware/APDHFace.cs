@@ -276,7 +276,8 @@ namespace WebServer
                             string datd = APExternal.SetShowString(DateTime.Now, FaceLan.lan_CardNo + "：" + vEmp.CardNo + FaceLan.lan_EmpName + "：" + vEmp.EmployeeName, errmsg);
                             mmediator.ShowLog(datd, 0);
                             DownloadFaceLog.SetLog(datd);
-                            return true;
+                            Suspend = false;
+                            return false;
                         }
                     }
                     if (vEmp.Deleted || !vEmp.EmpEnable)
@@ -299,7 +300,7 @@ namespace WebServer
                         mmediator.ShowLog(dayt, 0);
                         DownloadFaceLog.SetLog(dayt);
                         Suspend = false;
-                        return true;
+                        return false;
                     }
 
                     if (bret)
@@ -310,7 +311,7 @@ namespace WebServer
                     if (!bret)
                     {
                         Suspend = false;
-                        return true;
+                        return false;
                     }
                     System.Threading.Thread.Sleep(10);
                     int vdelay = APExternal.ToInt(delay, 0);
@@ -325,7 +326,7 @@ namespace WebServer
             {
                 FaceLog.SetLog("AddCard:" + ex.Message);
                 Suspend = false;
-                return true;
+                return false;
             }
         }
         string ToHexString(string cardno)
