@@ -68,6 +68,7 @@ namespace UploadEvent
                      }
 
                  });
+                ret = "true";
             }
             else
             {
