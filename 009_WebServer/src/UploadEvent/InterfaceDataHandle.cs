@@ -180,15 +180,16 @@ namespace UploadEvent
         }
         public static void LoadSetKeyList()
         {
-            KeyList.Clear();
+            var newList = new Hashtable();
             var dt = DAUpload.QueryInterfaceConfig();
             if (dt != null)
             {
                 foreach (DataRow item in dt.Rows)
                 {
-                    KeyList[item["Ikey"].ToString()] = (int)(1);
+                    newList[item["Ikey"].ToString()] = (int)(1);
                 }
             }
+            KeyList = newList;
         }
         public static string CheckDog()
         {
