@@ -193,6 +193,10 @@ namespace UploadEvent
                 {
                     if (m.PhotoName.Length> 20)
                     {
+                        if (string.IsNullOrEmpty(m.EmpID))
+                        {
+                            m.EmpID = Guid.NewGuid().ToString();
+                        }
                         byte[] picByte = Convert.FromBase64String(m.PhotoName);
                         m.PhotoName = SaveEmpPhotoBytes(picByte, m.EmpID);
                     }
@@ -311,7 +315,7 @@ namespace UploadEvent
         private string SaveEmpPhotoBytes(byte[] value, string name)
         {
             string attPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
-            string picName = name + ".jpg";
+            string picName = System.IO.Path.GetFileName(name) + ".jpg";
             string picPath = string .Format("{0}{1}", attPath, @"ProjectData\EmpPhoto\" + picName);
             try
             {
