@@ -283,11 +283,11 @@ namespace WebServer {
 				string[] time3 = dr["Time3"].ToString().Split('-');
 				string[] time4 = dr["TimeX"].ToString().Split('-');
 				OneDay = 0;
-				if (time1.Length == 2) OneDay += (int)(DateTime.Parse(date + " " + time1[1]) - DateTime.Parse(date + " " + time1[0])).TotalMinutes;
-				if (time2.Length == 2) OneDay += (int)(DateTime.Parse(date + " " + time2[1]) - DateTime.Parse(date + " " + time2[0])).TotalMinutes;
-				if (time3.Length == 2) OneDay += (int)(DateTime.Parse(date + " " + time3[1]) - DateTime.Parse(date + " " + time3[0])).TotalMinutes;
+				if (time1.Length == 2) OneDay += ((int)(DateTime.Parse(date + " " + time1[1]) - DateTime.Parse(date + " " + time1[0])).TotalMinutes + 1440) % 1440;
+				if (time2.Length == 2) OneDay += ((int)(DateTime.Parse(date + " " + time2[1]) - DateTime.Parse(date + " " + time2[0])).TotalMinutes + 1440) % 1440;
+				if (time3.Length == 2) OneDay += ((int)(DateTime.Parse(date + " " + time3[1]) - DateTime.Parse(date + " " + time3[0])).TotalMinutes + 1440) % 1440;
 				//当前班次时间段，如果只有X-X时间段也计算
-				if (time1.Length == 0 && time4.Length == 2) OneDay += (int)(DateTime.Parse(date + " " + time4[1]) - DateTime.Parse(date + " " + time4[0])).TotalMinutes;
+				if (time1.Length < 2 && time4.Length == 2) OneDay += ((int)(DateTime.Parse(date + " " + time4[1]) - DateTime.Parse(date + " " + time4[0])).TotalMinutes + 1440) % 1440;
 			}
 			TimeTypeHandle(dr, "WorkTime", model.WorkUnit, OneDay, model.WKTDecHalf);
 			TimeTypeHandle(dr, "Late", model.WorkUnit, OneDay, true);
@@ -418,7 +418,7 @@ namespace WebServer {
                         if (QJSJ != 0) {
                             late = late - QJSJ;
                             KQcc = KQcc + QJSJ;
-                            if (!ObjToBool(dr["LeaveIsWorkTime"])) {
+                            if (!ObjToBool(dr["KQccIsWorkTime"])) {
                                 upWork = upWork - QJSJ;
                             }
                         } else {
@@ -467,7 +467,7 @@ namespace WebServer {
                         if (QJSJ != 0) {
                             leaveEarly = leaveEarly - QJSJ;
                             KQcc = KQcc + QJSJ;
-                            if (!ObjToBool(dr["LeaveIsWorkTime"])) {
+                            if (!ObjToBool(dr["KQccIsWorkTime"])) {
                                 upWork = upWork - QJSJ;
                             }
                         } else {
@@ -502,7 +502,7 @@ namespace WebServer {
                     } else {
                         int lateAndEarly = (int)(DateTime.Parse(AnchorETime) - timeEnd.AddMinutes(earlyLeaveAsJBConfig)).TotalMinutes;
                         //多打卡时长计算，在配置范围内不计入多打卡时长
-                        if (lateAndEarly > 0) {
+                        if (lateAndEarly > 0 && earlyLeaveAsJBConfig != 99) {
                             overtime = overtime + lateAndEarly + earlyLeaveAsJBConfig;
                             overtimeCount = overtimeCount + 1;
                         }
@@ -521,7 +521,7 @@ namespace WebServer {
                         if (QJSJ2 != 0) {
                             KQcc = KQcc + QJSJ2;
                             upWork = 0;
-                            if (ObjToBool(dr["LeaveIsWorkTime"])) {
+                            if (ObjToBool(dr["KQccIsWorkTime"])) {
                                 upWork = QJSJ2;
                             }
                         }
@@ -758,7 +758,7 @@ namespace WebServer {
 				str[5] = GetAnchor(dtEventhsData, jtimeETime3, After3, false, timeAfterStartTime);
 			}
 
-			if (time1.Length == 0 && time4.Length == 2) {
+			if (time1.Length < 2 && time4.Length == 2) {
 				jtimeSTime4 = DateTime.Parse(date + " " + time4[0]);
 				jtimeETime4 = DateTime.Parse(date + " " + time4[1]);
 				if (jtimeSTime4 > jtimeETime4) jtimeETime4 = jtimeETime4.AddDays(1);
