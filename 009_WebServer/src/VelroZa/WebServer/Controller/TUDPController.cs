@@ -19,7 +19,7 @@ namespace UdpClass.Controller
             if (ret == true)
             {
                 bool isok = CmdClass.Controller.ClassCmd.CheckRxDataCS(oBytes, oBytes.Length, ref cmd);
-                return ret;
+                return isok;
             }
             else
                 return false;
@@ -32,7 +32,7 @@ namespace UdpClass.Controller
             if (ret == true)
             {
                 bool isok = CmdClass.Controller.ClassCmd.CheckRxDataCS(oBytes, oBytes.Length, ref cmd);
-                return ret;
+                return isok;
             }
             else
                 return false;
