@@ -212,9 +212,9 @@ namespace VideoAP
         }
         public void AviConvert(string filename)
         {
-            if (!StartConvert(filename)) return;
+            if (!StartConvert(filename + ".avi")) return;
 
-            FileStream fs = File.Create(filename + ".avi");
+            FileStream fs = File.OpenRead(filename);
             StreamReader sr = new StreamReader(fs);
 
             int pos = 0;
@@ -224,13 +224,13 @@ namespace VideoAP
 
             while (true)
             {
-                int read = sr.Read(buffer, pos, recycle);
+                int read = fs.Read(convertBuffer, 0, recycle);
                 if (read <= 0)
                 {
                     break;
                 }
 
-                while (!NetSDK.NETClient.PLAYInputData(0, convertBuffer, recycle)) System.Threading.Thread.Sleep(10);
+                while (!NetSDK.NETClient.PLAYInputData(0, convertBuffer, (uint)read)) System.Threading.Thread.Sleep(10);
                 pos += read;
             }
 
