@@ -33,7 +33,7 @@ namespace WebServer.CardEventRecord
             red.Datetime = m.EventTime;
             red.ControlID = m.ControlID.ToString();
             red.DoorID = m.DoorID.ToString();
-            red.AreaID = APExternal.ToString(m.ControlData["AreaID"], "");
+            red.AreaID = m.ControlData == null ? "" : APExternal.ToString(m.ControlData["AreaID"], "");
             red.Serial = m.Serial;
             red.ESDValues2 = m.ESDValues;
             red.EventTypeStr = MemoryTBHandle.EventType.GetCacheEventTypeString(m.EventType.ToString()) + m.Note;
