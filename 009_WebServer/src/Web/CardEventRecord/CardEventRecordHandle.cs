@@ -21,7 +21,7 @@ namespace WebServer.CardEventRecord
         /// </summary>
         static Queue<MTmpCardEvent> mTmpCardEvents = new Queue<MTmpCardEvent>();
 
-        static Dictionary<string, string> DicCardEventTime = new Dictionary<string, string>();
+        static ConcurrentDictionary<string, string> DicCardEventTime = new ConcurrentDictionary<string, string>();
 
         /// <summary>
         /// 刷卡保存日志
@@ -107,7 +107,7 @@ namespace WebServer.CardEventRecord
                 }
                 if (!result & isAddTask)
                 {
-                    mTmpCardEvents.Enqueue(m);
+                    lock (mTmpCardEvents) mTmpCardEvents.Enqueue(m);
                 }
                 else
                 {
@@ -134,10 +134,11 @@ namespace WebServer.CardEventRecord
                     {
                         while (mTmpCardEvents.Count != 0)
                         {
-                            MTmpCardEvent m = mTmpCardEvents.Dequeue();
+                            MTmpCardEvent m;
+                            lock (mTmpCardEvents) m = mTmpCardEvents.Dequeue();
                             if (m != null)
                             {
-                                bool result = Add(m);
+                                bool result = Add(m, true);
                                 if (!result)
                                 {
                                     Thread.Sleep(10000);
@@ -151,7 +152,7 @@ namespace WebServer.CardEventRecord
                 {
                     BaseLog.SetLog("TaskAddTmpCardEvent:" + ex.ToString());
                 }
-                mTmpCardEvents.TrimExcess();
+                lock (mTmpCardEvents) mTmpCardEvents.TrimExcess();
                 Thread.Sleep(1000 * 30);
             }
 
