@@ -19,7 +19,10 @@ namespace WebServer.CardEventRecord
 
         public static void Add(MTEvent m)
         {
-            list.Add(m);
+            lock (list)
+            {
+                list.Add(m);
+            }
         }
 
         static void task(object o)
@@ -39,18 +42,26 @@ namespace WebServer.CardEventRecord
 
         static void TaskHandle()
         {
-            if (list.Count > 0)
+            MTEvent m = null;
+            int count;
+            lock (list)
             {
-                MTEvent m = list[0];
+                count = list.Count;
+                if (count > 0)
+                {
+                    m = list[0];
+                    list.RemoveAt(0);
+                }
+            }
+            if (count > 0)
+            {
                 if (m == null)
                 {
-                    list.RemoveAt(0);
                     return;
                 }
                 AutoDownloadCardHandle.AutoDownloadCard(m);
                 RAcsEvent rae = CardEventMapHandle.AddMapHandle(m);
                 CardEventUIMessage.Send(m, rae);
-                list.RemoveAt(0);
             }
             else
             {
