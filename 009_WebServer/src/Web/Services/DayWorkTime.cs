@@ -190,10 +190,9 @@ namespace WebServer
             string res = "";
             foreach (DictionaryEntry de in ht)
             {
-                if (!string.IsNullOrEmpty((string)de.Value))
+                if (!string.IsNullOrEmpty(de.Value as string))
                 {
-                    res = " and (({0} )" + de.Value + ") ";
-                    res = string.Format(res, de.Key);
+                    res += string.Format(" and (({0} )" + de.Value + ") ", de.Key);
                 }
             }
             return res;
@@ -260,16 +259,17 @@ namespace WebServer
             t.Add("EmployeeID", EmpFilter);
             t.Add("ControlID", ControlFilter);
             if (areaIDs != "0")
-                t.Add("AreaID", areaIDs);
+                t.Add("AreaID", APSystem.GetSelctInStr(areaIDs));
             t.Add("DeptID", DeptFilter);
-            if (areaIDs != "0")
-                t["DeptID"] = deptIDs;
+            if (deptIDs != "0")
+                t["DeptID"] = APSystem.GetSelctInStr(deptIDs);
             t.Add("DoorID", DoorFilter);
             t.Add("JobID", JobFilter);
             if (AreaID != 0)
             {
-                t["AreaID"] = AreaID;
+                t["AreaID"] = APSystem.GetSelctInStr(AreaID.ToString());
             }
+            sql += CheckIsNullOrEmpty(t);
             sql += " and (EventType in(" + mediator.EventIsInOutStr() + ")) ";
             if (!string.IsNullOrEmpty(key))   // 用于快速查询
             {
@@ -1077,7 +1077,12 @@ namespace WebServer
                 //最后一页获取
                 if (page.Index + 1 == pagecount)
                 {
+                    int vsize = page.Size, vindex = page.Index;
+                    page.Size = total;
+                    page.Index = 0;
                     resulttsc = DALEmployee.SearchEmpsByConditionPageReport1(page, vDeptIds, null, 0, vJobIds);
+                    page.Size = vsize;
+                    page.Index = vindex;
                     DataTable vallempdt = resulttsc["data"] as DataTable;
                     GetWorkerEvent(vallempdt, vdtevent, day, vSDate, ref rows2);
                     foreach (Hashtable row in rows2)
