@@ -23,7 +23,10 @@ namespace WebServer
         /// <param name="data"></param>
         public void AddEvent(REvent data)
         {
-            this.list.Add(data);
+            lock (list)
+            {
+                this.list.Add(data);
+            }
         }
 
 
