@@ -119,6 +119,10 @@ namespace WebServer
                     oneFilter = GetMapTypeOneFilter(_EventType);
                     _Id = APExternal.ToString(oneFilter["id"], "");
                 }
+                else
+                {
+                    _Id = APExternal.ToString(oneFilter["id"], "");
+                }
 
             }
             else
