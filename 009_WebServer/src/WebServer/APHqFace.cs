@@ -159,7 +159,8 @@ namespace WebServer
             }
             catch (Exception)
             {
-                OnlineCheck(null);
+                Thread.Sleep(heartbeatTime);
+                ThreadPool.QueueUserWorkItem(OnlineCheck);
             }
         }
 
@@ -311,7 +312,7 @@ namespace WebServer
                         mmediator.ShowLog(msg, 0);
                         Log.SetLog(msg);
                         Suspend = false;
-                        return true;
+                        return false;
                     }
 
                     if (!result)
@@ -335,7 +336,7 @@ namespace WebServer
 
                 FaceLog.SetLog("AddCard:" + e.Message);
                 Suspend = false;
-                return true;
+                return false;
             }
 
         }
