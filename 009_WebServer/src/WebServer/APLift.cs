@@ -116,7 +116,7 @@ namespace WebServer
             }
             
 
-            if (Math.Abs(span.Seconds) < 20)
+            if (Math.Abs(span.TotalSeconds) < 20)
             {
                 return;
             }
