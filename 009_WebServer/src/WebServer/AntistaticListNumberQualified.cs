@@ -54,7 +54,7 @@ namespace WebServer
                                                                       where t.Field<Int32>("EmployeeID") == id && t["TestResult"].ToString() == "NG"
                                                                       select t, dataTable.Clone());
                         }
-                        dataTable3.ImportRow(dataTable4.Rows[0]);
+                        dataTable3.ImportRow(dataTable4.Rows.Count > 0 ? dataTable4.Rows[0] : dataTable.AsEnumerable().First(t => t.Field<Int32>("EmployeeID") == id));
                     }
                     List<int> list = (from x in array2
                                       where !Eid.Select(y => y).Contains(x)
