@@ -47,7 +47,7 @@ namespace WebServer
                     dr["TestNumber"] = dataTable.AsEnumerable().Count((DataRow t) => (int)t["EventID"] > 0);
                     dr["PASSNumber"] = dataTable.AsEnumerable().Count((DataRow t) => t["TestResult"].ToString() == "PASS");
                     dr["NGNumber"] = dataTable.AsEnumerable().Count((DataRow t) => t["TestResult"].ToString() == "NG");
-                    int num2 = GetInt(dr["PASSNumber"]) * 100 / GetInt(dr["TestNumber"]);
+                    int num2 = GetInt(dr["TestNumber"]) > 0 ? GetInt(dr["PASSNumber"]) * 100 / GetInt(dr["TestNumber"]) : 0;
                     dr["TestResult"] = num2.ToString() + "%";
                     num = num2;
                     dataTable2.Rows.Add(dr);
