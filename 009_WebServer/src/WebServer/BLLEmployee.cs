@@ -574,7 +574,7 @@ namespace WebServer
                             adtAccessName = AccessName.Split(',');
                             foreach (string access in adtAccessName)
                             {
-                                int accessid = APExternal.DictionaryToString<string, int>(DAccess, access, 0);
+                                int accessid = APExternal.DictionaryToString<string, int>(DAccess, access.Trim(), 0);
                                 dictAcess[accessid] = EmployeeID;
                                 NewAccessID.Add(accessid);
                             }
@@ -598,7 +598,7 @@ namespace WebServer
                         }
                         foreach (int accessid in dictAcess.Keys)
                         {
-                            if (accessid == 1)
+                            if (accessid == 1 || accessid == 0)
                                 continue;
                             var q = dtAllTEmpAccess.AsEnumerable().Where(t => t["EmployeeID"].ToString() == EmployeeID.ToString() && t["AccessNID"].ToString() == accessid.ToString());
                             if (q.Count() == 0)
