@@ -393,7 +393,7 @@ namespace WebServer
                     }
                     catch (Exception)
                     {
-
+                        throw;
 
                     }
                 }
