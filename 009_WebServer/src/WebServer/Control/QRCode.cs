@@ -33,6 +33,8 @@ namespace WebServer
                 {
                     //是联机模式，验证人员信息
                     OnLineMode(data, out OpenDoor, ref EventIndex, emp);
+                    //类型15控制器的事件已在联机验证中保存
+                    if (APExternal.ToInt(DALHardware.GetControllerbySerial(data.Serial)["Type"], 0) == 15) return;
                 }
 
                 //开门事件
@@ -89,6 +91,7 @@ namespace WebServer
                         Hashtable newEmp = SelectChinaEmp(emp, data.Code, APExternal.ToString(Controller["ControlID"], ""), data.Door.ToString(), data.Reader, 32, 33, out OpenDoor);
                         EventType = Convert.ToByte(APExternal.ToInt(newEmp["Event"], 0));
                     }
+                    data.EventType = EventType;
                     OnSaveEvent(data, ref EventIndex, null);
                 }
             }
