@@ -39,7 +39,7 @@ namespace WebServer
                 OpenDoor = emp.Count > 0;
                 data.emp = emp;
                 #endregion
-                OnLineMode(data, ref OpenDoor, ref EventIndex, emp);
+                if (!OnLineMode(data, ref OpenDoor, ref EventIndex, emp)) return;
                 if (OpenDoor && lr.EventIsNeedDown(data.EventType))
                 {
                     if (AcsSystem.GlobalAPConfig.BaseController.DataModel.IsAutoDownload == 1)
@@ -100,6 +100,7 @@ namespace WebServer
                     //逻辑判断，是否开门
                     Hashtable newEmp = SelectChinaEmp(emp, data.Code, APExternal.ToString(Controller["ControlID"], ""), data.Door.ToString(), data.Reader, 10, 11, out OpenDoor);
                     EventType = Convert.ToByte(APExternal.ToInt(newEmp["Event"], 0));
+                    data.EventType = EventType;
                     OnSaveEvent(data, ref EventIndex, null);
                     return false;
                 }
