@@ -17,9 +17,12 @@ namespace WebServer.Controller.CloudHttp
         }
         public static ArrayList GetCache(String key)
         {
-            if (DateTime.Now > time && arr.ContainsKey(key))
+            lock (arr)
             {
-                return arr[key];
+                if (DateTime.Now > time && arr.ContainsKey(key))
+                {
+                    return arr[key];
+                }
             }
             return null;
         }
@@ -33,9 +36,12 @@ namespace WebServer.Controller.CloudHttp
         }
         public static void AddCache(String key, ArrayList data)
         {
-            if (DateTime.Now > time)
+            lock (arr)
             {
-                arr[key] = data;
+                if (DateTime.Now > time)
+                {
+                    arr[key] = data;
+                }
             }
         }
     }
