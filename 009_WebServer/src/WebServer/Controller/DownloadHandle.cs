@@ -25,7 +25,7 @@ namespace WebServer.Controller
             {
                 lock (SerialList)
                 {
-                    string serial = SerialQueue.Dequeue();
+                    string serial = SerialQueue.Count > 0 ? SerialQueue.Dequeue() : "";
                     if (String.IsNullOrEmpty(serial))
                     {
                         return "";
