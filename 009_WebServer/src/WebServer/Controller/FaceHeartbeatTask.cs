@@ -17,11 +17,11 @@ namespace WebServer.Controller
         }
         public  static void AddTask(string guid, Action ac)
         {
-            heartbeatTaskList[guid] = ac;
+            lock (heartbeatTaskList) heartbeatTaskList[guid] = ac;
         }
         public static void RemoveTask(string guid)
         {
-            heartbeatTaskList.Remove(guid);
+            lock (heartbeatTaskList) heartbeatTaskList.Remove(guid);
         }
 
         private static void SendHeartbeat()
@@ -30,11 +30,13 @@ namespace WebServer.Controller
             {
                 try
                 {
-                    foreach (Action task in heartbeatTaskList.Values)
+                    List<Action> tasks;
+                    lock (heartbeatTaskList) tasks = new List<Action>(heartbeatTaskList.Values);
+                    foreach (Action task in tasks)
                     {
                       Task t=  new Task(task);
                         t.Start();
-                        t.Wait(2000);
+                        try { t.Wait(2000); } catch (Exception) { }
                     }
                 }
                 catch (Exception)
