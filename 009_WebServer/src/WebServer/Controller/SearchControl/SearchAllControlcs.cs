@@ -35,8 +35,17 @@ namespace WebServer.Controller.SearchControl
             send[8] = 0X03;
             //广播的ip和端口
             IPEndPoint iep1 = new IPEndPoint(IPAddress.Broadcast, 9000);
-            udpcSend.Send(send, send.Length, iep1);
-            udpcSend.Close();
+            try
+            {
+                udpcSend.Send(send, send.Length, iep1);
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                udpcSend.Close();
+            }
         }
         /// <summary>
         /// 停止广播
@@ -218,8 +227,8 @@ namespace WebServer.Controller.SearchControl
                     IPHostEntry IpEntry = Dns.GetHostEntry(name);
                     //拿到所有的IP地址
                     IPAddress[] addressList = Dns.GetHostEntry(Dns.GetHostName()).AddressList;
-                    //排除第一个，使用真实的IPV4地址，显示在使用tcp收到信号时的IP地址
-                    string ipadd = addressList[1].ToString();
+                    //使用真实的IPV4地址，显示在使用tcp收到信号时的IP地址
+                    string ipadd = GetLocalIp();
 
                     //收到其他控制器的IP地址，数据包长度不小于60，
                     if (remote.Address.ToString()!= ipadd&& data.Length >= 60)
