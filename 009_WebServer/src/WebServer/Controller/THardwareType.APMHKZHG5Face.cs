@@ -135,7 +135,8 @@ namespace WebServer
             }
             catch (Exception ex)
             {
-                OnlineCheck(null);
+                Thread.Sleep(heartbeatTime);
+                ThreadPool.QueueUserWorkItem(OnlineCheck, null);
             }
         }
 
