@@ -105,6 +105,8 @@ namespace WebServer
 
         private void OnlineCheck()
         {
+            while (!Exit)
+            {
             try
             {
                 int count = 10;
@@ -152,8 +154,9 @@ namespace WebServer
             }
             catch (Exception ex)
             {
+                LJFace.FaceLog.SetLog("OnlineCheck:" + ex.Message);
                 Thread.Sleep(10000);//没有连接上设备，无法发送心跳
-                OnlineCheck();
+            }
             }
         }
 
@@ -312,7 +315,7 @@ namespace WebServer
                             mmediator.ShowLog(logInfo, 0);
                             Log.SetLog(logInfo);
                         }
-                        return true;
+                        return result;
                     }
 
                     photo = vEmp.PhotoBase64;
