@@ -344,7 +344,7 @@ namespace WebServer.Controller.TcpHandle
                 if (bTmp >= 0x30 && bTmp <= 0x39)
                     builder.Append((byte)(bTmp & 0x0f));
                 else
-                    builder.Append(bTmp);
+                    builder.Append((char)bTmp);
             }
             return builder.ToString();
         }
