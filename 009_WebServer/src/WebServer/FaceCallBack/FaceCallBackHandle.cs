@@ -16,7 +16,7 @@ namespace WebServer.FaceCallBack
     {
         static Dictionary<string, DataHandle> DataHandleList = new Dictionary<string, DataHandle>();
 
-        static Queue taskList = new Queue();
+        static Queue taskList = Queue.Synchronized(new Queue());
 
         static bool IsStart = false;
 
