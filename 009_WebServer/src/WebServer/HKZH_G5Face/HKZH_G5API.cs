@@ -25,7 +25,12 @@ namespace WebServer.HKZH_G5Face
 
         private string Login(string ip)
         {
-            string ret = http.HttpJsonQuest(GetUrl(ip, "api/login"), JsonConvert.SerializeObject(new { username = "admin", password = pass }), "POST");
+            return Login(ip, null);
+        }
+
+        private string Login(string ip, string port)
+        {
+            string ret = http.HttpJsonQuest(GetUrl(ip, "api/login", port), JsonConvert.SerializeObject(new { username = "admin", password = pass }), "POST");
             MHKZHG5_LoginRet.Root root = null;
             try { root = JsonConvert.DeserializeObject<MHKZHG5_LoginRet.Root>(ret); } catch (Exception) { }
             if (root == null || root.code != 0 || root.data == null || string.IsNullOrEmpty(root.data.jtoken)) return null;
@@ -36,7 +41,7 @@ namespace WebServer.HKZH_G5Face
         private bool Call(string ip, string method, object body, ref string err, string port = null)
         {
             string token;
-            if (!tokens.TryGetValue(ip, out token)) token = Login(ip);
+            if (!tokens.TryGetValue(ip, out token)) token = Login(ip, port);
             if (token == null)
             {
                 err = "login failed";
