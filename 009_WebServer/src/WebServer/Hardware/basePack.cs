@@ -193,7 +193,9 @@ namespace WebServer
             byte[] a = Encoding.UTF8.GetBytes(name ?? "");
             byte[] buffer = new byte[16];
             int len = Math.Min(a.Length, 15);
-            Array.Copy(a, buffer, len);
+            while (len > 0 && len < a.Length && (a[len] & 0xC0) == 0x80) len--;
+            buffer[0] = Convert.ToByte(len);
+            Array.Copy(a, 0, buffer, 1, len);
             PutBuf(buffer);
         }
 
