@@ -118,6 +118,8 @@ namespace WebServer.HttpCard.BaseHandle.CardDataUnpack
             Stream responseStream = response.GetResponseStream();
             StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8);
             string content = streamReader.ReadToEnd();
+            streamReader.Close();
+            response.Close();
             return content;
         }
         /// <summary>
@@ -522,6 +524,8 @@ namespace WebServer.HttpCard.BaseHandle.CardDataUnpack
                 Stream responseStream = response.GetResponseStream();
                 StreamReader streamReader = new StreamReader(responseStream, Encoding.GetEncoding("GBK"));
                 string content = streamReader.ReadToEnd();
+                streamReader.Close();
+                response.Close();
                 return content;
 
             }
