@@ -138,6 +138,11 @@ namespace Tests
             Assert.Equal("个人", ((DataTable)info["data"]).Rows.Cast<DataRow>().Single()["FieldName"].ToString().Split(' ')[0]);
             Hashtable count = M().QueryKQInfoCount(query, code, new WebServer.APPage("1", "", null, null, 0, 10));
             Assert.Equal(15, Convert.ToInt32(((DataTable)count["data"]).Rows.Cast<DataRow>().Single()["CD"]));
+
+            // the monthly summary's leave table (type 6) shows the leave minutes, not the business-trip ones
+            WebServer.DBSys.Execute("update TKQInfo set QJ1=30, CC1=45 where EmployeeID=" + emp, new Hashtable());
+            Hashtable leave = M().QueryKQInfoSummary(query, code, "6", "1").OfType<Hashtable>().Single();
+            Assert.Equal("30", ((ArrayList)leave["row1"])[9]);
         }
     }
 }

@@ -366,7 +366,11 @@ namespace WebServer
 
                 DBSys.SqlBulkCopyByDatatable("TKQInfo", dtToTKQInfo);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                BaseLog.SetLog(ex.Message);
+                throw;
+            }
         }
         /// <summary>
         /// 接收考勤查询条件获取，用于批量计算
@@ -689,7 +693,7 @@ namespace WebServer
                 DataTable dtTKQPo = DBSys.Query(sql, null).Tables[0];
 
                 int totalcount = dt.Rows.Count;
-                if (isEmpCount)
+                if (isEmpCount && apPage != null)
                 {
                     //统计不同员工的个数
                     int[] arrayID = dt.AsEnumerable().Select(t => t.Field<int>("EmployeeID")).Distinct().ToArray();
@@ -1417,7 +1421,7 @@ namespace WebServer
                     Content = APExternal.ToString(dr["KG" + index.ToString()], "");
                     break;
                 case 6://请假时间
-                    Content = APExternal.ToString(dr["CC" + index.ToString()], "");
+                    Content = APExternal.ToString(dr["QJ" + index.ToString()], "");
                     break;
                 case 7://找差用时
                     Content = APExternal.ToString(dr["CC" + index.ToString()], "");
