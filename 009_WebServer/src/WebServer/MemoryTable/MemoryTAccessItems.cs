@@ -31,10 +31,10 @@ namespace WebServer.MemoryTable
 
         void LoadCache(ArrayList arr)
         {
-            Key_AccessID.Clear();
             Hashtable ids = new Hashtable();
             lock (Key_AccessID)
             {
+                Key_AccessID.Clear();
                 try
                 {
                     foreach (Hashtable item in arr)
@@ -70,17 +70,20 @@ namespace WebServer.MemoryTable
         /// <returns></returns>
         public ArrayList GetCacheAccessItems(string AccessID)
         {
-            if (Key_AccessID.Count == 0)
+            lock (Key_AccessID)
             {
-                TaskQueryData();
-            }
-            if (Key_AccessID.ContainsKey(AccessID))
-            {
-                var arr = Key_AccessID[AccessID];
-                return arr;
-            }
+                if (Key_AccessID.Count == 0)
+                {
+                    TaskQueryData();
+                }
+                if (Key_AccessID.ContainsKey(AccessID))
+                {
+                    var arr = Key_AccessID[AccessID];
+                    return arr;
+                }
 
-            return new ArrayList();
+                return new ArrayList();
+            }
         }
     }
 }
