@@ -42,7 +42,8 @@ namespace WebServer.MemoryTable
                     ArrayList temp = new ArrayList();
                     foreach (Hashtable item in arr)
                     {
-                        temp.Add(item);
+                        if (item["id"].ToString() == id)
+                            temp.Add(item);
                     }
                     Key_AccessID.Add(id, temp);
                 }
