@@ -147,7 +147,7 @@ namespace WebServer.MemoryTable
                     return APExternal.ToString(data["Out"]);
                 }
             }
-            return "";
+            return DoorName;
         }
 
         public Hashtable GetCacheVDoor(string ControlID, string DoorAddress)
@@ -214,7 +214,7 @@ namespace WebServer.MemoryTable
                 }
 
 
-                foreach (var item in Data.Values)
+                foreach (var item in Data.Where(t => t.Key.Contains("DoorID")).Select(t => t.Value))
                 {
                     ht.Add(item.Clone() as Hashtable);
                 }
@@ -325,7 +325,7 @@ namespace WebServer.MemoryTable
             if (Data.Count > 0)
             {
                 Hashtable hashtable;
-                foreach (var item in Data.Values)
+                foreach (var item in Data.Where(t => t.Key.Contains("DoorID")).Select(t => t.Value))
                 {
                     string DoorName = item["DoorName"].ToString();
                     string DoorID = item["DoorID"].ToString();
