@@ -47,7 +47,7 @@ namespace UploadEvent
                                     if (strs.Length == 0)
                                         return;
                                     string orgName = strs[0].ToString(); //机构名称
-                                    string orgType = strs[1].ToString().Replace("}", ""); //机构类型
+                                    string orgType = strs.Length > 1 ? strs[1].ToString().Replace("}", "") : ""; //机构类型
                                     ht["orgName"] = orgName;
                                     ht["orgType"] = orgType;
                                 }
