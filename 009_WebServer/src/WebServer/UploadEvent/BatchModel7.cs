@@ -36,7 +36,7 @@ namespace UploadEvent
                     }
                 }
                 string postData = JSON.Encode(arrayList);
-                string requestData = "";
+                string requestData = postData;
                 if (!string.IsNullOrEmpty(xmlModel.Additional))
                 {
                     requestData = xmlModel.Additional + "=" + postData;
