@@ -67,7 +67,7 @@ namespace UploadEvent
 
                 StringBuilder stringBuilder = new StringBuilder();
                 stringBuilder.AppendFormat("{0}={1}", "interRequest", "true");
-                stringBuilder.AppendFormat("&{0}={1}", "interData", json);
+                stringBuilder.AppendFormat("&{0}={1}", "interData", System.Web.HttpUtility.UrlEncode(json, Encoding.GetEncoding("GBK")));
 
                 var httpData = HttpHelper.HttpUploadFileHJ(xmlModel.Address + additional, stringBuilder.ToString());
                 if (uploadMessage.IsTest)
