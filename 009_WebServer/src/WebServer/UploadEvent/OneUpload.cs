@@ -20,7 +20,7 @@ namespace UploadEvent
                     {
                         if (par.Type != null)
                         {
-                            paramStr.Append("&"+par.Key + "=" + GetFormatType(par.Value, par.Type, dr[par.Value].ToString()));
+                            paramStr.Append("&"+par.Key + "=" + GetFormatType(par.Value, par.Type, dr[par.Value].ToString(), dr));
                         }
                         else
                         {
