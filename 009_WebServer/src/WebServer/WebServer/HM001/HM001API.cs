@@ -78,6 +78,7 @@ namespace WebServer.HM001
                 else
                 {
                     ACSFaceLog.SetLog(returnData);
+                    this.Token = "";
                     return false;
                 }
             }
