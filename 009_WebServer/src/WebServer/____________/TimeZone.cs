@@ -89,6 +89,7 @@ namespace WebServer
         public static string SaveDoorTZ(object data)
         {
             string msg = APExternal.ToString(data, "");
+            string err = "";
             ArrayList arrayList = APExternal.ToArrayList(msg);
             foreach (Hashtable x in arrayList)
             {
@@ -102,13 +103,13 @@ namespace WebServer
                         DALHardware.UpdateDoorTZ(x);
                         ControllerAddDistribute.AddControllerOpeningHours(old_row["ControlID"].ToString());
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        err = ex.Message;
                     }
                 }
             }
-            return "";
+            return err;
         }
 
         private static Hashtable GetDoorTZ(string id)
