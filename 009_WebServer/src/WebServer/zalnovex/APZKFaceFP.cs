@@ -334,7 +334,7 @@ namespace WebServer
                         {
                             mmediator.ShowLog(APExternal.SetShowString(DateTime.Now, "卡号：" + vEmp.CardNo + " 名称：" + vEmp.EmployeeName, "ZK指纹一体机：删除用户成功"), 0);
                         }
-                        return true;
+                        return result;
                     }
 
                     int privilege = 0;
@@ -350,7 +350,7 @@ namespace WebServer
                         bIsConnected = false;
                         mmediator.ShowLog(msgd, 0);
                         Suspend = false;
-                        return true;
+                        return false;
                     }
 
                     var list = MemoryTBHandle.Fingerprint.QueryOneEmpFP(int.Parse(vEmp.EmployeeID.ToString()));
