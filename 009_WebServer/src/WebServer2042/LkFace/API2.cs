@@ -101,7 +101,7 @@ namespace WebServer.LkFace
             var res = LkHttpTool.HttpJsonQuest(GetUrl(IP, "getDeviceTime"), APJson.ModelToJson(hash), "POST");
             try
             {
-                string jsonstrOld = res.Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "");
+                string jsonstrOld = res.Replace("\n", "").Replace("\t", "").Replace("\r", "");
 
                 var obj = APExternal.JsonToModel<Hashtable>(jsonstrOld);
                 if (obj == null)
