@@ -31,7 +31,7 @@ namespace UploadEvent
             string sql = "SELECT top " + PageSize.ToString() + @" EmployeeID,EmployeeCode,EmployeeName,Pin,EnglishName,CardNo,CONVERT(VARCHAR,EmpEnable) as EmpEnable,CONVERT(VARCHAR,Sex) as Sex,CONVERT(varchar(50), Birthday, 20) AS Birthday,PersonCode,Home,isVisitor,Phone,Email,TEmployee.JobID,TEmployee.DeptID,CONVERT(varchar(50), RegDate, 20) AS RegDate,CONVERT(varchar(50), EndDate, 20) AS EndDate,TEmployee.ACCESSID,CONVERT(VARCHAR,Deleted) as [Deleted],Note1,Note2,Note4,EmpID,QRCode,isnull(TDeptA.Deptcode,'') AS Deptcode,isnull(TDeptA.DeptName,'') AS DeptName,isnull(TJob.JobName,'') AS JobName,isnull(TACCESS.AccessName,'') AS AccessName,TEmployee.PhotoName FROM TEmployee 
   LEFT JOIN TDeptA ON TEmployee.DeptID=TDeptA.DeptID
   LEFT JOIN TJob ON TEmployee.JobID = TJob.JobID
-  LEFT JOIN TACCESS ON TEmployee.ACCESSID=TACCESS.ACCESSID where EmployeeID not in(select top " + ((PageNo - 1) * PageSize).ToString() + " EmployeeID FROM TEmployee where EmpID<>'' order BY TEmployee.EmployeeID ) and EmpID<>''" + strWhere + " ORDER BY TEmployee.EmployeeID"
+  LEFT JOIN TACCESS ON TEmployee.ACCESSID=TACCESS.ACCESSID where EmployeeID not in(select top " + ((PageNo - 1) * PageSize).ToString() + " EmployeeID FROM TEmployee where EmpID<>''" + strWhere + " order BY TEmployee.EmployeeID ) and EmpID<>''" + strWhere + " ORDER BY TEmployee.EmployeeID"
             + @" SELECT COUNT(EmployeeID) FROM TEmployee WHERE EmpID<>''" + strWhere;
             DataSet ds = SQLHelper.Query(sql);
             return ds;
