@@ -82,7 +82,9 @@ namespace UdpToLed
                 {
                     if (SendTxtList.Count > 0)
                     {
-                        Send(SendTxtList[0] as Hashtable);
+                        Hashtable item;
+                        lock (SendTxtList) { item = SendTxtList[0] as Hashtable; }
+                        Send(item);
                     }
                     else
                     {
@@ -116,7 +118,7 @@ namespace UdpToLed
             }
 
 
-            SendTxtList.RemoveAt(0);
+            lock (SendTxtList) { SendTxtList.RemoveAt(0); }
         }
 
 
@@ -205,7 +207,7 @@ namespace UdpToLed
                 Hashtable ht = new Hashtable();
                 ht["ID"] = id;
                 ht["Value"] = value;
-                SendTxtList.Add(ht);
+                lock (SendTxtList) { SendTxtList.Add(ht); }
             }
             catch
             {
