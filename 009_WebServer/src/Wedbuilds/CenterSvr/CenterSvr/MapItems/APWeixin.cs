@@ -133,7 +133,7 @@ namespace WebServer
             if (!enable)
                 return false;
             TAPWeiXin wx = (TAPWeiXin)m_data.APObject;
-            if (wx.Online)
+            if (!wx.Online)
                 return false;
             string msg;
            
