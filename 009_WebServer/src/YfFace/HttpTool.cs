@@ -25,7 +25,7 @@ namespace WebServer.YfFace
                     {
                         if (i > 0)
                             builder.Append("&");
-                        builder.AppendFormat("{0}={1}", item.Key, item.Value);
+                        builder.AppendFormat("{0}={1}", item.Key, WebUtility.UrlEncode(item.Value));
                         i++;
                     }
                 }
