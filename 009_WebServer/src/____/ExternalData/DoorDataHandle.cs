@@ -68,11 +68,11 @@ namespace WebServer.ExternalData
                 }
                 if (m == 1)
                 {
-                    FireData[strControlID] = a;
+                    lock (FireData) FireData[strControlID] = a;
                 }
                 else if (m == 2)
                 {
-                    AlarmData[strControlID] = a;
+                    lock (AlarmData) AlarmData[strControlID] = a;
                 }
             }
             catch (Exception ex)
@@ -84,11 +84,11 @@ namespace WebServer.ExternalData
         {
             if (isFire == 1)
             {
-                FireData.Remove(strControlID);
+                lock (FireData) FireData.Remove(strControlID);
             }
             else if (isFire == 2)
             {
-                AlarmData.Remove(strControlID);
+                lock (AlarmData) AlarmData.Remove(strControlID);
             }
         }
 
@@ -112,6 +112,8 @@ namespace WebServer.ExternalData
                         controlData.Online = apc.Status.Online ? "1" : "0";
                         try
                         {
+                            lock (FireData) lock (AlarmData)
+                            {
                             if (FireData.ContainsKey(controlData.ID))
                             {
                                 Alarm a = FireData[controlData.ID];
@@ -123,6 +125,7 @@ namespace WebServer.ExternalData
                                 Alarm a = AlarmData[controlData.ID];
                                 controlData.Alarm = 1;
                                 controlData.AlarmDate = a.EventDate.ToString(AcsSystem.AcsTime.TimeLongFormat);
+                            }
                             }
                         }
                         catch
@@ -191,7 +194,6 @@ namespace WebServer.ExternalData
                     }
                     lock (data)
                     {
-                        data.Clear();
                         data = temp;
                     }
                 }
