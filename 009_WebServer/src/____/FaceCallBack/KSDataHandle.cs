@@ -27,8 +27,8 @@ namespace WebServer.FaceCallBack
                 combox["ip"] = mKS.device_ip;
                 combox["time"] = GetDateTime(mKS.timestamp.ToString()).ToString(AcsSystem.AcsTime.TimeLongFormat);
                 combox["id"] = mKS.person_id;
-                combox["card"] = mKS.card_number.ToString();
-                combox["Serial"] = mKS.device_sn.ToString();
+                combox["card"] = mKS.card_number ?? string.Empty;
+                combox["Serial"] = mKS.device_sn ?? string.Empty;
                 return combox;
             }
             else return combox;
