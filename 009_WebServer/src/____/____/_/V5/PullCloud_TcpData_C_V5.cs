@@ -149,8 +149,8 @@ namespace WebServer
             byte[] bufferCardsTx = cardsBuffer ?? new byte[BufferCardsTXLen];
             baseHandle.PutBufCard(CardNo, ref DataLen, bufferCardsTx);//卡号 (8)
             baseHandle.PutBufPin4(pin, ref DataLen, bufferCardsTx); //pin[4] (4)
-            baseHandle.PutBuf(Convert.ToByte(TZ1), ref DataLen, bufferCardsTx);
-            baseHandle.PutBuf(Convert.ToByte(TZ1 >> 8), ref DataLen, bufferCardsTx);
+            baseHandle.PutBuf(Convert.ToByte(TZ1 & 0xff), ref DataLen, bufferCardsTx);
+            baseHandle.PutBuf(Convert.ToByte((TZ1 >> 8) & 0xff), ref DataLen, bufferCardsTx);
             baseHandle.PutBufDate(enddatetime, ref DataLen, bufferCardsTx); //enddatetime
             baseHandle.PutBuf(Convert.ToByte(enddatetime.Hour), ref DataLen, bufferCardsTx);
             baseHandle.PutBuf(Convert.ToByte(enddatetime.Minute), ref DataLen, bufferCardsTx);
@@ -173,8 +173,8 @@ namespace WebServer
             baseHandle.PutBufPin4(pin, ref DataLen, bufferCardsTx); //pin[4] (4)
             baseHandle.PutBufString(QRCode, 9, ref DataLen, bufferCardsTx); //one (9)
             baseHandle.PutBufString(chinaCard, 10, ref DataLen, bufferCardsTx);//two (10)
-            baseHandle.PutBuf(Convert.ToByte(TZ1), ref DataLen, bufferCardsTx);
-            baseHandle.PutBuf(Convert.ToByte(TZ1 >> 8), ref DataLen, bufferCardsTx);
+            baseHandle.PutBuf(Convert.ToByte(TZ1 & 0xff), ref DataLen, bufferCardsTx);
+            baseHandle.PutBuf(Convert.ToByte((TZ1 >> 8) & 0xff), ref DataLen, bufferCardsTx);
             baseHandle.PutBuf(Convert.ToByte(Status), ref DataLen, bufferCardsTx);
             baseHandle.PutBufDate(StartTime, ref DataLen, bufferCardsTx); //Type为1时，这三个字节为开始月日年；Type为0时，填0
             baseHandle.PutBuf(Convert.ToByte(StartTime.Hour), ref DataLen, bufferCardsTx);
@@ -292,8 +292,8 @@ namespace WebServer
             baseHandle.SetBufDoorAddr(Convert.ToByte(Door + 1), bufferTx);//第几个门
             baseHandle.PutBuf(Convert.ToByte(opendoor), ref WLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(Door), ref WLen, bufferTx);
-            baseHandle.PutBuf(Convert.ToByte(time), ref WLen, bufferTx);
-            baseHandle.PutBuf(Convert.ToByte(time >> 8), ref WLen, bufferTx);
+            baseHandle.PutBuf(Convert.ToByte(time & 0xff), ref WLen, bufferTx);
+            baseHandle.PutBuf(Convert.ToByte((time >> 8) & 0xff), ref WLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(reader), ref WLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(delay), ref WLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(0), ref WLen, bufferTx);
@@ -339,8 +339,8 @@ namespace WebServer
             baseHandle.SetBufDoorAddr(Convert.ToByte(1), bufferTx);
             baseHandle.PutBuf(Convert.ToByte(opendoor), ref WLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(relay), ref WLen, bufferTx);
-            baseHandle.PutBuf(Convert.ToByte(time), ref WLen, bufferTx);
-            baseHandle.PutBuf(Convert.ToByte(time >> 8), ref WLen, bufferTx);
+            baseHandle.PutBuf(Convert.ToByte(time & 0xff), ref WLen, bufferTx);
+            baseHandle.PutBuf(Convert.ToByte((time >> 8) & 0xff), ref WLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(reader), ref WLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(delay), ref WLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(0), ref WLen, bufferTx);
@@ -374,8 +374,8 @@ namespace WebServer
             baseHandle.SetBufDoorAddr(Convert.ToByte(1), bufferTx);
             baseHandle.PutBuf(Convert.ToByte(opendoor), ref WLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(relay), ref WLen, bufferTx);
-            baseHandle.PutBuf(Convert.ToByte(time), ref WLen, bufferTx);
-            baseHandle.PutBuf(Convert.ToByte(time >> 8), ref WLen, bufferTx);
+            baseHandle.PutBuf(Convert.ToByte(time & 0xff), ref WLen, bufferTx);
+            baseHandle.PutBuf(Convert.ToByte((time >> 8) & 0xff), ref WLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(reader), ref WLen, bufferTx);
             baseHandle.PutBuf(Convert.ToByte(delay), ref WLen, bufferTx);
 
