@@ -402,10 +402,10 @@ namespace WebServer
             if (!String.IsNullOrEmpty(AreaList))
             {
                 if (AreaList != "0")
-                    sql = sql + " and (TControl.AreaID in(" + AreaList + "))";
+                    sql = sql + " and (VDoor.AreaID in(" + AreaList + "))";
             }
             if (!String.IsNullOrEmpty(AreaSelect))
-                sql = sql + " and (TControl.AreaID in(" + AreaSelect + "))";
+                sql = sql + " and (VDoor.AreaID in(" + AreaSelect + "))";
             if (!Includedis)
                 sql += " and (Enable=0)";
 
