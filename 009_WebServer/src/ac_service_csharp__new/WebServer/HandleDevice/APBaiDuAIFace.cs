@@ -252,19 +252,25 @@ namespace WebServer
                     }
                     var msg = "";
                     ret = BaiDuFaceHandle.UserAdd(vEmp.PhotoBase64, vEmp.EmployeeID.ToString()) == "1";
+                    if (!ret)
+                    {
+                        string tip = APExternal.SetShowString(System.DateTime.Now, FaceLan.lan_CardNo+"：" + vEmp.CardNo + FaceLan.lan_EmpName+"：" + vEmp.EmployeeName, msg);
+                        mmediator.ShowLog(tip, 0);
+                        this.Log.SetLog(tip);
+                    }
                     int delay = APExternal.ToInt(this.delay, 0);
                     if (delay < 50) delay = 100;
                     Thread.Sleep(delay);
                     Suspend = false;
                 }
                 Suspend = false;
-                return true;
+                return ret;
             }
             catch (Exception ex)
             {
                 LJFace.FaceLog.SetLog("AddCard:" + ex.Message);
                 Suspend = false;
-                return true;
+                return false;
             }
         }
         private void AddCallback(string value, string eid)
