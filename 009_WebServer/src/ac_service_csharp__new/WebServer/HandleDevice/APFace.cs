@@ -257,7 +257,7 @@ namespace WebServer
                             mmediator.ShowLog(tip, 0);
                             this.Log.SetLog(tip);
                         }
-                        return true;
+                        return ret;
                     }
 
                     if (vEmp.PhotoBase64 == "")
@@ -288,7 +288,7 @@ namespace WebServer
                         mmediator.ShowLog(stri, 0);
                         this.Log.SetLog(stri);
                         Suspend = false;
-                        return true;
+                        return false;
                     }
                     int delay = APExternal.ToInt(this.delay, 0);
                     if (delay < 50) delay = 100;
@@ -302,7 +302,7 @@ namespace WebServer
             {
                 LJFace.FaceLog.SetLog("AddCard:" + ex.Message);
                 Suspend = false;
-                return true;
+                return false;
             }
         }
 
