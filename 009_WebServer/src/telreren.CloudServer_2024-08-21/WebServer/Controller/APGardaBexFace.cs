@@ -264,7 +264,7 @@ namespace WebServer
                         WebServer.Controller.FaceLan.lan_CardNo + "：" + vEmp.CardNo + WebServer.Controller.FaceLan.lan_EmpName + "：" + vEmp.EmployeeName, error);
                             this.mmediator.ShowLog(detail, 0);
                         }
-                        return true;
+                        return result;
                     }
 
                     photo = vEmp.PhotoBase64;
@@ -276,7 +276,7 @@ namespace WebServer
                         WebServer.Controller.FaceLan.lan_CardNo + "：" + vEmp.CardNo + WebServer.Controller.FaceLan.lan_EmpName + "：" + vEmp.EmployeeName, WebServer.Controller.FaceLan.tip3 + "：" + error);
                         this.mmediator.ShowLog(detail, 0);
                         Suspend = false;
-                        return true;
+                        return false;
                     }
                     if (photo == "")
                     {
@@ -315,7 +315,7 @@ namespace WebServer
             {
                 FaceLog.SetLog("AddCard:" + e.Message);
                 Suspend = false;
-                return true;
+                return false;
             }
         }
 
