@@ -110,6 +110,7 @@ namespace WebServer
             if (heartbeatTime <500) { heartbeatTime = 2000; }
             Log = new ACSFaceLog(data.Serial);
             Controller = data;
+            DevCode = data.Serial ?? "";
 
             if (data.Enable)
             {
