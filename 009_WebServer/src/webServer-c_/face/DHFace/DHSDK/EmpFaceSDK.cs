@@ -30,6 +30,7 @@ namespace WebServer.Face.DHFace.DHSDK
         private static Thread m_LoginThread;
         private static Dictionary<string, IntPtr> deviceListSerial = new Dictionary<string, IntPtr>();
         private static Dictionary<IntPtr, string> deviceListIntPtr = new Dictionary<IntPtr, string>();
+        static object deviceLock = new object();
         
         public static void Init()
         {
@@ -106,11 +107,14 @@ namespace WebServer.Face.DHFace.DHSDK
         /// <param name="dwUser"></param>
         private static void DisConnectCallBack(IntPtr lLoginID, IntPtr pchDVRIP, int nDVRPort, IntPtr dwUser)
         {
-            if (deviceListIntPtr.ContainsKey(lLoginID))
+            lock (deviceLock)
             {
-                string serial = deviceListIntPtr[lLoginID];
-                deviceListSerial.Remove(serial);
-                deviceListIntPtr.Remove(lLoginID);
+                if (deviceListIntPtr.ContainsKey(lLoginID))
+                {
+                    string serial = deviceListIntPtr[lLoginID];
+                    deviceListSerial.Remove(serial);
+                    deviceListIntPtr.Remove(lLoginID);
+                }
             }
         }
 
@@ -148,8 +152,11 @@ namespace WebServer.Face.DHFace.DHSDK
 
                     if (hnd != IntPtr.Zero)
                     {
-                        deviceListSerial[dEVICE_INFO.ID] = hnd;
-                        deviceListIntPtr[hnd] = dEVICE_INFO.ID;
+                        lock (deviceLock)
+                        {
+                            deviceListSerial[dEVICE_INFO.ID] = hnd;
+                            deviceListIntPtr[hnd] = dEVICE_INFO.ID;
+                        }
                     }
                 }
 
@@ -203,7 +210,10 @@ namespace WebServer.Face.DHFace.DHSDK
         /// <returns></returns>
         public static bool GetDeviceOnline(string Serial)
         {
-            return deviceListSerial.ContainsKey(Serial);
+            lock (deviceLock)
+            {
+                return deviceListSerial.ContainsKey(Serial);
+            }
         }
         /// <summary>
         /// 添加卡人员
@@ -214,13 +224,21 @@ namespace WebServer.Face.DHFace.DHSDK
         /// <returns></returns>
         public static bool AddCard(string Serial, MDHCardFace mDHCardFace, ref string retMsg)
         {
-            if (!deviceListSerial.ContainsKey(Serial))
+            IntPtr m_LoginIDByIP;
+            lock (deviceLock)
             {
-                retMsg = "设备不在线";
-                return false;
+                if (!deviceListSerial.TryGetValue(Serial, out m_LoginIDByIP))
+                {
+                    retMsg = "设备不在线";
+                    return false;
+                }
             }
 
-            IntPtr m_LoginIDByIP = deviceListSerial[Serial];
+            IntPtr pFaceInfo = IntPtr.Zero;
+            IntPtr pFacePhoto = IntPtr.Zero;
+            IntPtr pFailCode = IntPtr.Zero;
+            IntPtr pInparm = IntPtr.Zero;
+            IntPtr pOutparm = IntPtr.Zero;
             try
             {
 
@@ -258,6 +276,7 @@ namespace WebServer.Face.DHFace.DHSDK
                     {
                         retMsg = GetFailCodeMsg(OutfailCode[a].emCode);
                     }
+                    return false;
                 }
 
                 NET_ACCESS_CARD_INFO[] access_CardInfos = new NET_ACCESS_CARD_INFO[]
@@ -273,12 +292,13 @@ namespace WebServer.Face.DHFace.DHSDK
 
                 ret = NETClient.InsertOperateAccessCardService(m_LoginIDByIP, access_CardInfos, out OutfailCode, 5000);
 
-                if (!ret)
+                if (!ret && !string.IsNullOrEmpty(mDHCardFace.CardNo))
                 {
                     for (int a = 0; a < OutfailCode.Length; ++a)
                     {
                         retMsg = GetFailCodeMsg(OutfailCode[a].emCode);
                     }
+                    return false;
                 }
 
                 //下载人脸
@@ -292,7 +312,7 @@ namespace WebServer.Face.DHFace.DHSDK
                 inparm.dwSize = (uint)Marshal.SizeOf(typeof(NET_IN_ACCESS_FACE_SERVICE_INSERT));
                 inparm.nFaceInfoNum = 1;
                 inparm.pFaceInfo = IntPtr.Zero;
-                inparm.pFaceInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_ACCESS_FACE_INFO)));
+                inparm.pFaceInfo = pFaceInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_ACCESS_FACE_INFO)));
 
                 NET_ACCESS_FACE_INFO faceInfo = new NET_ACCESS_FACE_INFO();
                 faceInfo.szUserID = access_UserInfo.szUserID;
@@ -301,7 +321,7 @@ namespace WebServer.Face.DHFace.DHSDK
                 faceInfo.nOutFacePhotoLen = new int[5];
                 faceInfo.nInFacePhotoLen[0] = faceInfo.nOutFacePhotoLen[0] = bytes.Length;
                 faceInfo.pFacePhoto = new IntPtr[5];
-                faceInfo.pFacePhoto[0] = Marshal.AllocHGlobal(faceInfo.nInFacePhotoLen[0]);
+                faceInfo.pFacePhoto[0] = pFacePhoto = Marshal.AllocHGlobal(faceInfo.nInFacePhotoLen[0]);
                 Marshal.Copy(bytes, 0, faceInfo.pFacePhoto[0], faceInfo.nInFacePhotoLen[0]);
 
                 Marshal.StructureToPtr(faceInfo, inparm.pFaceInfo, true);
@@ -311,14 +331,14 @@ namespace WebServer.Face.DHFace.DHSDK
                 outparm.nMaxRetNum = 1;
 
                 outparm.pFailCode = IntPtr.Zero;
-                outparm.pFailCode = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_EM_FAILCODE)));
+                outparm.pFailCode = pFailCode = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_EM_FAILCODE)));
                 Marshal.StructureToPtr(new NET_EM_FAILCODE(), outparm.pFailCode, true);
 
-                IntPtr pInparm = IntPtr.Zero;
+                pInparm = IntPtr.Zero;
                 pInparm = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_IN_ACCESS_FACE_SERVICE_INSERT)));
                 Marshal.StructureToPtr(inparm, pInparm, true);
 
-                IntPtr pOutparm = IntPtr.Zero;
+                pOutparm = IntPtr.Zero;
                 pOutparm = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_INSERT)));
                 Marshal.StructureToPtr(outparm, pOutparm, true);
 
@@ -348,6 +368,14 @@ namespace WebServer.Face.DHFace.DHSDK
                 DownloadFaceLog.SetLog(ex.ToString());
                 return false;
             }
+            finally
+            {
+                Marshal.FreeHGlobal(pFaceInfo);
+                Marshal.FreeHGlobal(pFacePhoto);
+                Marshal.FreeHGlobal(pFailCode);
+                Marshal.FreeHGlobal(pInparm);
+                Marshal.FreeHGlobal(pOutparm);
+            }
         }
 
         /// <summary>
@@ -357,13 +385,15 @@ namespace WebServer.Face.DHFace.DHSDK
         /// <returns></returns>
         public static bool DeleteCard(string Serial, string strUserID, ref string retMsg)
         {
-            if (!deviceListSerial.ContainsKey(Serial))
+            IntPtr m_LoginIDByIP;
+            lock (deviceLock)
             {
-                retMsg = "设备不在线";
-                return false;
+                if (!deviceListSerial.TryGetValue(Serial, out m_LoginIDByIP))
+                {
+                    retMsg = "设备不在线";
+                    return false;
+                }
             }
-
-            IntPtr m_LoginIDByIP = deviceListSerial[Serial];
             try
             {
                 NET_EM_FAILCODE[] OutfailCode = new NET_EM_FAILCODE[1];
