@@ -30,7 +30,6 @@ namespace WebServer.Face.DHFace
             mycache.Add(new Uri(Url), "Digest", new NetworkCredential(username, password));
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(Url));
             request.Credentials = mycache;
-            request.Headers.Add("Authorization", "Digest" + Convert.ToBase64String(code.GetBytes(authinfo)));
             request.Method = "POST";
             request.ContentType = "application/json";
             byte[] byteData = code.GetBytes(paramData);
@@ -48,14 +47,20 @@ namespace WebServer.Face.DHFace
                 httpWebResponse = (HttpWebResponse)ex.Response;
                 faceLog.SetLog(ex.ToString());
             }
+            if (httpWebResponse == null)
+            {
+                return "";
+            }
             int nstatus = 0;
             nstatus = (int)httpWebResponse.StatusCode;
 
             Stream stream = httpWebResponse.GetResponseStream();
-            byte[] data = new byte[httpWebResponse.ContentLength];
+            byte[] data;
             try
             {
-                stream.Read(data, 0, (int)httpWebResponse.ContentLength);
+                MemoryStream ms = new MemoryStream();
+                stream.CopyTo(ms);
+                data = ms.ToArray();
                 stream.Close();
                 httpWebResponse.Close();
                 string str = System.Text.Encoding.UTF8.GetString(data, 0, data.Length).ToString();
