@@ -345,7 +345,7 @@ namespace WebServer
             {
                 LJFace.FaceLog.SetLog("AddCard:" + ex.Message);
                 Suspend = false;
-                return true;
+                return false;
             }
         }
 

@@ -353,7 +353,7 @@ namespace WebServer
             {
                 FaceLog.SetLog("AddCard:" + ex.Message);
                 Suspend = false;
-                return true;
+                return false;
             }
         }
         private void SetFaceAbnormal(int EmployeeID, bool Result)

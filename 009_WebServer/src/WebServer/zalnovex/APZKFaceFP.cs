@@ -155,7 +155,7 @@ namespace WebServer
                 string msgd = APExternal.SetShowString(DateTime.Now, this.Controller.IP, "ZK人脸识别机：" + ex.ToString());
                 mmediator.ShowLog(msgd, 0);
                 Thread.Sleep(10000);
-                OnlineCheck(null);
+                ThreadPool.QueueUserWorkItem(OnlineCheck);
             }
         }
 
@@ -415,7 +415,7 @@ namespace WebServer
             {
                 FaceLog.SetLog("AddCard:" + ex.ToString());
                 Suspend = false;
-                return true;
+                return false;
             }
         }
         private string ToHexString(string cardno)

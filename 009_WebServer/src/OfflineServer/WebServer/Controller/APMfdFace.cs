@@ -295,7 +295,7 @@ namespace WebServer
             {
                 LJFace.FaceLog.SetLog("AddCard:" + exx.Message);
                 this.Suspend = false;
-                return true;
+                return false;
             }
         }
 

@@ -460,7 +460,7 @@ namespace WebServer
             {
                 FaceLog.SetLog("AddCard:" + exx.Message);
                 this.Suspend = false;
-                return true;
+                return false;
             }
         }
 
