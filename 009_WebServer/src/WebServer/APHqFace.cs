@@ -290,7 +290,7 @@ namespace WebServer
                             string msg = DateTime.Now.SetShowString(FaceLan.lan_CardNo + "：" + vEmp.CardNo + FaceLan.lan_EmpName + "：" + vEmp.EmployeeName, "Successfully deleted face");
                             mmediator.ShowLog(msg, 0);
                         }
-                        return true;
+                        return result;
                     }
                     photo = vEmp.PhotoBase64;
                     if (photo == "")

@@ -305,7 +305,7 @@ namespace WebServer
                             mmediator.ShowLog(logInfo, 0);
                             Log.SetLog(logInfo);
                         }
-                        return true;
+                        return result;
                     }
 
                     photo = vEmp.PhotoBase64;

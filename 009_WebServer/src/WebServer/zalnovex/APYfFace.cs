@@ -275,7 +275,7 @@ namespace WebServer
                             mmediator.ShowLog(msgd, 0);
                             Log.SetLog(msgd);
                         }
-                        return true;
+                        return result;
                     }
 
                     photoBase64 = vEmp.PhotoBase64;

@@ -246,7 +246,7 @@ namespace WebServer
                             mmediator.ShowLog(log);
                             Log.SetLog(log);
                         }
-                        return true;
+                        return bRet;
                     }
                     photo = vEmp.PhotoBase64;
                     bRet = face.AddEmp(IP, EmployeeID.ToString(), cardno, EmployeeName, ref Err);

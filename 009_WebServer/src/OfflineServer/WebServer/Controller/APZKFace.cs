@@ -346,7 +346,7 @@ namespace WebServer
                             string log = APExternal.SetShowString(DateTime.Now, "卡号：" + vEmp.CardNo + " 名称：" + vEmp.EmployeeName, "ZK人脸识别机：删除用户失败");
                             mmediator.ShowLog(log);
                         }
-                        return true;
+                        return bIsSuccess;
                     }
                     faceLog.SetLog("人员下载人脸机-" + EmployeeName + ":执行新增或者修改指令");
                     if (string.IsNullOrEmpty(vEmp.PhotoBase64))
