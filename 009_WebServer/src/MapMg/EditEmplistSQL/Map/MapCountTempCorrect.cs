@@ -66,9 +66,9 @@ namespace WebServer.Map.MapItem
                         {
                             ArrayList List = DALMapItemSub.GetbyItemId(ro.id);
                             if (List.Count == 0) { continue; }
-                            lock (ro)
+                            lock (ro.Items)
                             {
-                                ro.Value= List.Count;
+                                ro.Value= List.Count + APExternal.ToInt(APExternal.ToHashtable(ro.MapString)["BeginValue"], 0);
                                 ro.Result = ro.Value.ToString();
                                 if (ro.Items != null)
                                 {
