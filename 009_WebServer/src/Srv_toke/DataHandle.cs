@@ -91,7 +91,7 @@ namespace AP_FaceDemo
                 new System.Text.RegularExpressions.Regex("([0-9]{1,2}:[0-9]{1,2})?(:[0-5]{0,1}[0-9]{1})");
             //判断格式是否符合要求 isSuccess==true;符合；isSuccess==false;不符合
             bool isSuccess = regex.IsMatch(time);
-            if (isSuccess && time.Contains("-"))
+            if (isSuccess && time.Contains("-") && DateTime.TryParse(time, out _))
             {
                 return time;
             }
