@@ -689,7 +689,7 @@ namespace WebServer
         public void Buildsql(Hashtable cfg, ref string sql, bool FrmToDay, DateTime Datetime)
         {
             sql = APSystem.BuilWsql(sql, "(EventTime>='" + Datetime.ToString("yyyy-MM-dd HH:mm:ss") + "')");
-            string types = APExternal.ObjToStr(APExternal.ToArrayList(cfg["EventType"]));
+            string types = string.Join(",", APExternal.ToArrayList(cfg["EventType"]).Cast<object>().Select(o => "'" + APExternal.ToString(o, "").Replace("'", "''") + "'"));
             if (types == "")
                 types = EventTypeHandle.InStatusStr + "," + EventTypeHandle.OutStatusStr;
             sql = APSystem.BuilWsql(sql, "(EventType in(" + types + "))");
