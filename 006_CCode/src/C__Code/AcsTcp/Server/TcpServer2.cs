@@ -418,6 +418,7 @@ namespace AcsTcp.Server
         //Param name="serial">指定设备</param>
         public int TCPLastError(string serial)
         {
+            lock (clients)
             foreach (TcpClientState i in clients)
             {
                 if (i.Serial == serial)
