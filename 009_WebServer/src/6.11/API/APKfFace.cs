@@ -355,9 +355,8 @@ namespace WebServer
             string s = APExternal.SetShowString(DateTime.Now, "IP：" + Data.IP, " Face reader：" + ret);
             mmediator.ShowLog(s, 0);
 
-            if (!Data.Enable || DevCode == "") return false;
-            int restart = -1;
-            return (restart == 0) ? true : false;
+            if (!Data.Enable) return false;
+            return err;
         }
 
         public override bool SetDoor(RController Data, RDoor door)
