@@ -21,7 +21,7 @@ namespace WebServer
 			TcpHandle.PutBufPin4(Pin, ref m_TXDataLen, txdatatemp);
 			
 			TcpHandle.AddTZ(TZSelected, 2, ref m_TXDataLen, txdatatemp);
-			string mode = APExternal.ToString(data["ESDMode"], "");
+			string mode = data != null ? APExternal.ToString(data["ESDMode"], "") : "";
 			if (string.IsNullOrEmpty(mode))
 			{
 				mode = "0,0,0,0";
