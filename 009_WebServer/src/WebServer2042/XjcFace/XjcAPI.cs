@@ -26,7 +26,7 @@ namespace WebServer.XjcFace
                     {
                         if (i > 0)
                             builder.Append("&");
-                        builder.AppendFormat("{0}={1}", item.Key, item.Value);
+                        builder.AppendFormat("{0}={1}", item.Key, WebUtility.UrlEncode(Convert.ToString(item.Value)));
                         i++;
                     }
                 }
@@ -150,7 +150,6 @@ namespace WebServer.XjcFace
                 dic.Add("name", name);
                 dic.Add("ID_NO", personCode);
                 dic.Add("IC_NO", idcardNum);
-                photo=System.Web.HttpUtility.UrlEncode((photo));
                 dic.Add("photo", photo);
 
                 if (endTs > DateTime.Now)
