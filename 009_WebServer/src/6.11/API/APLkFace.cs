@@ -337,7 +337,7 @@ namespace WebServer
                         this.Log.SetLog(s);
                         Suspend = false;
 
-                        return true;
+                        return false;
                     }
                     if (!err)
                     {
