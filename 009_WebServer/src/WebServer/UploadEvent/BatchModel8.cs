@@ -26,7 +26,7 @@ namespace UploadEvent
                             {
                                 if (par.Type != null)
                                 {
-                                    hashtable[par.Key] = GetFormatType(par.Value, par.Type, dr[par.Value].ToString());
+                                    hashtable[par.Key] = GetFormatType(par.Value, par.Type, dr[par.Value].ToString(), dr);
                                 }
                                 else
                                 {

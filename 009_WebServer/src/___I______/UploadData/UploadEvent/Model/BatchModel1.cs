@@ -27,7 +27,7 @@ namespace UploadEvent
                             if (parameter.IsBatch == "1")
                             {
                                 if (parameter.Type != null)
-                                    ht[parameter.Key] = GetFormatType(parameter.Value, parameter.Type, dr[parameter.Value].ToString());
+                                    ht[parameter.Key] = GetFormatType(parameter.Value, parameter.Type, dr[parameter.Value].ToString(), dr);
                                 else
                                     ht[parameter.Key] = dr[parameter.Value].ToString();
                             }

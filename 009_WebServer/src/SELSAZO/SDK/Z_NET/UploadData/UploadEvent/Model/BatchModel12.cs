@@ -48,7 +48,7 @@ namespace UploadEvent
                             {
 
                                 if (parameter.Type != null)
-                                    ht[parameter.Key] = GetFormatType(parameter.Value, parameter.Type, dr[parameter.Value].ToString());
+                                    ht[parameter.Key] = GetFormatType(parameter.Value, parameter.Type, dr[parameter.Value].ToString(), dr);
                                 else
                                 {
                                     if (parameter.Key == "idCard")
