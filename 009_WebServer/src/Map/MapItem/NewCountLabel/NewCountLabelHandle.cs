@@ -217,7 +217,8 @@ namespace WebServer.Map.MapItem.NewCountLabel
                 {
                     dalNewCountLabel.ClearOneMapObjEmpCount(mapObjID);
                     var nc = LabelList[mapObjID];
-                    nc.EmpIDList.Clear();
+                    lock (nc.EmpIDList)
+                        nc.EmpIDList.Clear();
                     nc.EmpCount = 0;
                     SetPass(nc);
                     
@@ -255,7 +256,7 @@ namespace WebServer.Map.MapItem.NewCountLabel
                 if (LabelList.ContainsKey(mapObjID))
                 {
                     dalNewCountLabel.DeleteAllMapObjOneEmpCount(mapObjID, empid);
-                    LabelList[mapObjID].EmpIDList.Remove(empid);
+                    LabelList[mapObjID].DeleteMapCountEmpID(empid);
                     LabelList[mapObjID].EmpCount = LabelList[mapObjID].EmpIDList.Count();
                     SetPass(LabelList[mapObjID]);
                 }
