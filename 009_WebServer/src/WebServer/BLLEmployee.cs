@@ -689,7 +689,7 @@ namespace WebServer
                             adtAccessName = AccessName.Split(',');
                             foreach (string access in adtAccessName)
                             {
-                                int accessid = APExternal.DictionaryToString<string, int>(DAccess, access, 0);
+                                int accessid = APExternal.DictionaryToString<string, int>(DAccess, access.Trim(), 0);
                                 dictAcess[accessid] = EmployeeID;
                             }
                         }
