@@ -102,7 +102,10 @@ namespace WebServer
         {
             byte[] a = Encoding.UTF8.GetBytes(name ?? "");
             byte[] b = new byte[16];
-            Array.Copy(a, b, Math.Min(a.Length, 15));
+            int n = Math.Min(a.Length, 15);
+            while (n > 0 && n < a.Length && (a[n] & 0xC0) == 0x80) n--;
+            b[0] = Convert.ToByte(n);
+            Array.Copy(a, 0, b, 1, n);
             PutBuf(b, ref len, buf);
         }
 
