@@ -113,6 +113,8 @@ namespace UploadEvent
             StreamReader sr = new StreamReader(instream, Encoding.UTF8);
             //返回结果网页（html）代码
             string content = sr.ReadToEnd();
+            sr.Close();
+            response.Close();
             return content;
         }
 
@@ -485,6 +487,8 @@ namespace UploadEvent
                 StreamReader sr = new StreamReader(instream, Encoding.GetEncoding("GBK"));
                 //返回结果网页（html）代码
                 string content = sr.ReadToEnd();
+                sr.Close();
+                response.Close();
                 return content;
             }
             catch (Exception ex)
