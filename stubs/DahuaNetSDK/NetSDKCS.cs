@@ -1,5 +1,5 @@
 // Stand-in for Dahua's NetSDKCS wrapper (NETClient over the native dhnetsdk), with the members that
-// 009_WebServer/src/webServer-c_/face/DHFace/DHSDK/EmpFaceSDK.cs calls. It acts as the face terminals that register
+// 009_WebServer/src/Face/DHFace/DHSDK/EmpFaceSDK.cs calls. It acts as the face terminals that register
 // with the listen server: DahuaDevice.Register(serial, ip, port) makes a terminal call the service callback; what the
 // driver then inserts or removes (users, cards, faces) is kept in DahuaDevice per login, so a run can read it back.
 using System;
