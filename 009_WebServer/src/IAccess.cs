@@ -3,7 +3,7 @@ using System.Collections;
 namespace WebServer
 {
     /// <summary>
-    /// 权限组业务（VelraRel 实现，Mediator 持有）：查询、保存
+    /// 权限组业务（APAccess 实现，Mediator 持有）：查询、保存
     /// </summary>
     public interface IAccess
     {

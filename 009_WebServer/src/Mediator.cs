@@ -69,7 +69,7 @@ namespace WebServer
                 {
                     report = new APReport(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init report finish");
-                    access = new VelraRel(this);
+                    access = new APAccess(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init access finish");
                     accessItem = new AcsAccessItem(this);
                     APExternal.Debug("Mediator", "Server", "Init", "Init accessItem finish");
@@ -169,7 +169,7 @@ namespace WebServer
         private static EventPool pool;
         private static APEmp employee;
         private static APReport report;
-        private static VelraRel access;
+        private static APAccess access;
         private static AcsSystem.APArea area;
         private static AcsAccessItem accessItem;
         private static TSysLog log;

@@ -6,10 +6,10 @@ using System.Text;
 
 namespace WebServer
 {
-    public class VelraRel : IAccess
+    public class APAccess : IAccess
     {
         private Mediator mediator;
-        public VelraRel(Mediator mediator)
+        public APAccess(Mediator mediator)
         {
             this.mediator = mediator;
         }
