@@ -43,7 +43,7 @@ namespace WebServer
                                 
                                 ArrayList Filter = APExternal.ToArrayList(row.Value);
                                 string key = APExternal.ToString(row.Key, "");
-                                string Value = string.Join(",", Filter.Cast<object>().Select(o => "'" + APExternal.ToString(o, "").Replace("'", "''") + "'"));
+                                string Value = TMap.SqlValues(Filter);
                                 if (!(Value == ""))
                                 {
 

@@ -689,10 +689,18 @@ namespace WebServer
         public void Buildsql(Hashtable cfg, ref string sql, bool FrmToDay, DateTime Datetime)
         {
             sql = APSystem.BuilWsql(sql, "(EventTime>='" + Datetime.ToString("yyyy-MM-dd HH:mm:ss") + "')");
-            string types = string.Join(",", APExternal.ToArrayList(cfg["EventType"]).Cast<object>().Select(o => "'" + APExternal.ToString(o, "").Replace("'", "''") + "'"));
+            string types = SqlValues(APExternal.ToArrayList(cfg["EventType"]));
             if (types == "")
                 types = EventTypeHandle.InStatusStr + "," + EventTypeHandle.OutStatusStr;
             sql = APSystem.BuilWsql(sql, "(EventType in(" + types + "))");
+        }
+
+        /// <summary>
+        /// 过滤值列表 → SQL in(...) 中的字符串值 'a','b'
+        /// </summary>
+        public static string SqlValues(ArrayList values)
+        {
+            return string.Join(",", values.Cast<object>().Select(o => "'" + APExternal.ToString(o, "").Replace("'", "''") + "'"));
         }
     }
 }
