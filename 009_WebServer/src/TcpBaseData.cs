@@ -464,7 +464,7 @@ namespace WebServer
             UInt32 DataLen = 0;
             TxBuf.SetBufCommand(97, ref DataLen, buffer);
             TxBuf.SetBufDoorAddr(Convert.ToByte(rd.DoorAddress + 1), buffer);
-            TxBuf.PutBuf(Convert.ToByte(rd.OpenTime & 0xFF), ref DataLen, buffer);
+            TxBuf.PutBuf((byte)(rd.OpenTime & 0xFF), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(rd.CloseOutTime), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(rd.PassBack), ref DataLen, buffer);
 
@@ -472,7 +472,7 @@ namespace WebServer
             TxBuf.PutBuf(Convert.ToByte(rd.OpenTime >> 8), ref DataLen, buffer);
 
             TxBuf.PutBuf(Convert.ToByte(rd.AlarmMast), ref DataLen, buffer);
-            TxBuf.PutBuf(Convert.ToByte(rd.AlarmTime & 0xFF), ref DataLen, buffer);
+            TxBuf.PutBuf((byte)(rd.AlarmTime & 0xFF), ref DataLen, buffer);
             TxBuf.PutBuf(Convert.ToByte(rd.AlarmTime >> 8), ref DataLen, buffer);
 
             TxBuf.PutBuf(Convert.ToByte(rd.MCardsOpen), ref DataLen, buffer);
