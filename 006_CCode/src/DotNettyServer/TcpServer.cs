@@ -12,11 +12,19 @@ namespace DotNettyServer
     {
         private static bool isStart=false;
         private static int generation = 0; // 每次启动一代：Stop 后立即再启动时，上一代的循环也会结束
-        public async static void RunServerAsync(int strControllerPort=8005)
+
+        /// <summary>
+        /// 启动请求时取一代：后请求的启动胜出，与线程池先运行哪个任务无关
+        /// </summary>
+        public static int NextGeneration()
+        {
+            return Interlocked.Increment(ref generation);
+        }
+
+        public async static void RunServerAsync(int strControllerPort, int gen)
         {
             IEventLoopGroup bossGroup = new MultithreadEventLoopGroup();
             IEventLoopGroup workerGroup = new MultithreadEventLoopGroup();
-            int gen = Interlocked.Increment(ref generation);
             isStart = true;
             try
             {

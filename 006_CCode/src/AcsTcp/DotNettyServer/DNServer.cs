@@ -31,7 +31,8 @@ namespace AcsTcp.DotNettyServer
                 Port = listenPort;
                 TCPDataCallback.BindFunc(DataCallback, SetCallbackTime);
                 FirstHeartbeat.MateChannelCallback = (serial, channe) => !string.IsNullOrEmpty(serial);
-                Task.Factory.StartNew(() => TcpConnServer.RunServerAsync(Port));
+                int generation = TcpConnServer.NextGeneration();
+                Task.Factory.StartNew(() => TcpConnServer.RunServerAsync(Port, generation));
                 AcsTcp.Server.TCPLog.SetLog("启动TCP服务");
                 IsRunning = true;
                 return true;
