@@ -20,8 +20,8 @@ namespace WebServer
     {
         public static string QueryEmployeeID(string strEmpID)
         {
-            string sql = "select EmployeeID from TEmployee where EmpID='" + strEmpID + "'";
-            ArrayList list = DBSys.Select(sql, null);
+            string sql = "select EmployeeID from TEmployee where EmpID=@EmpID";
+            ArrayList list = DBSys.Select(sql, new Hashtable { { "EmpID", strEmpID } });
             if (list.Count == 0)
                 return "";
             Hashtable ht = list[0] as Hashtable;
@@ -38,8 +38,8 @@ namespace WebServer
                             pin, EmpEnable,Sex,Birthday, PersonCode, Home, Phone, Email, Car, JobID, DeptID, RegDate,  
                             EndDate,ACCESSID, Deleted,Leave,LeaveDate, BeKQ, LastEventID, DeptName,JobName,AccessName,isVisitor,EmpStrategyID,
                             Note1,Note2,Note3,Note4,Note5,PhotoName,PhotoName2,QRCode,v.ESDMode,OLDACCESSID,Remark1, Remark2, Remark3, Remark4, Remark5, Remark6, Remark7, Remark8, Remark9, Remark10, EmployeeID as id,v.IsAdmin from VEmployee v 
-                            left join ESDMode e on v.ESDMode=e.Number where EmployeeID = '" + id + "'";
-            ArrayList list = DBSys.Select(sql, null);
+                            left join ESDMode e on v.ESDMode=e.Number where EmployeeID = @id";
+            ArrayList list = DBSys.Select(sql, new Hashtable { { "id", id } });
             WebServer.GlobalDataHandle.EmpIdentityDataHandle.DecryptArrayList(ref list, "PersonCode");
             DBSys.CardFormatArrayList(list, "CardNo");
             return Util.GetFirstRec(list);
@@ -294,14 +294,14 @@ namespace WebServer
         public static bool GetBlacklistIDByKey(uint id, string key, string value)
         {
 
-            string sql = string.Format("select EmployeeID from Blcklist where {0} = '{1}'", key, value);
+            string sql = string.Format("select EmployeeID from Blcklist where {0} = @Value", key);
 
             if (id != 0)
             {
                 sql += " and EmployeeID <> " + id.ToString();
             }
             sql = string.Format(sql, key);
-            ArrayList list = DBSys.Select(sql, null);
+            ArrayList list = DBSys.Select(sql, new Hashtable { { "Value", value } });
             return list.Count > 0;
         }
         public static bool GetEmployeeIDByQRCode(uint id, string QRCode)
@@ -322,11 +322,11 @@ namespace WebServer
             if (id != 0) sql = sql + " and EmployeeID<>" + id.ToString();
             if (!string.IsNullOrEmpty(Cardno))
             {
-                sql = sql + " and Cardno='" + Cardno + "'";
+                sql = sql + " and Cardno=@Cardno";
             }
-            if (!string.IsNullOrEmpty(Code)) sql = sql + " and EmployeeCode='" + Code + "'";
-            if (!string.IsNullOrEmpty(PersonCode)) sql = sql + " and PersonCode='" + PersonCode + "'";
-            ArrayList list = DBSys.Select(sql, null);
+            if (!string.IsNullOrEmpty(Code)) sql = sql + " and EmployeeCode=@Code";
+            if (!string.IsNullOrEmpty(PersonCode)) sql = sql + " and PersonCode=@PersonCode";
+            ArrayList list = DBSys.Select(sql, new Hashtable { { "Cardno", Cardno }, { "Code", Code }, { "PersonCode", PersonCode } });
             DBSys.CardFormatArrayList(list, "CardNo");
             return list.Count > 0;
         }
@@ -336,9 +336,9 @@ namespace WebServer
                             pin, EmpEnable, Sex,Birthday, PersonCode, Home, Phone, Email, Car, JobID, DeptID, RegDate, 
                             EndDate,ACCESSID, Deleted,Leave,LeaveDate, BeKQ, LastEventID,CardTimesNow,MaxCardTimes,
                             DeptName, JobName, AccessName,Note1,Note2,Note3,Note4,Note5,PhotoName, EmployeeID as id,e.testValue as ESDMode from
-                             VEmployee left join ESDMode e on VEmployee.ESDMode=e.Number where (Deleted=0) and {0} = '" + Value + "'";
+                             VEmployee left join ESDMode e on VEmployee.ESDMode=e.Number where (Deleted=0) and {0} = @Value";
             sql = string.Format(sql, Key);
-            ArrayList list = DBSys.Select(sql, null);
+            ArrayList list = DBSys.Select(sql, new Hashtable { { "Value", Value } });
             DBSys.CardFormatArrayList(list, "CardNo");
             return Util.GetFirstRec(list);
         }
@@ -1647,13 +1647,15 @@ namespace WebServer
                     if(EmpCodeList.Length < IDLimit)
                     {
                         string whereID = "";
+                        Hashtable args = new Hashtable();
                         for (int i = 0; i < EmpCodeList.Length; i++)
                         {
-                            whereID = whereID + "'" + EmpCodeList[i] + "',";
+                            whereID = whereID + "@Code" + i + ",";
+                            args["Code" + i] = EmpCodeList[i];
                         }
                         whereID = whereID.Substring(0, whereID.Length - 1);
                         string sqlid = string.Format(sql , whereID);
-                        DataTable dt = DBSys.QueryDataTable(sqlid);
+                        DataTable dt = DBSys.QueryDataTable(sqlid, args);
                         foreach (DataRow dr in dt.Rows)
                         {
                             if (APExternal.ToString(dr["ACCESSID"], "") == "-1")
@@ -1674,27 +1676,31 @@ namespace WebServer
                         {
                             string[] StrList = EmpCodeList.Skip(f * IDLimit).Take(IDLimit).ToArray();
                             string whereID = "";
+                            Hashtable args = new Hashtable();
                             for (int i = 0; i < StrList.Length; i++)
                             {
-                                whereID = whereID + "'" + StrList[i] + "',";
+                                whereID = whereID + "@Code" + i + ",";
+                                args["Code" + i] = StrList[i];
                             }
                             whereID = whereID.Substring(0, whereID.Length - 1);
                             string sqlid = string.Format(sql, whereID);
-                            ArrayList list1 = DBSys.Select(sqlid, null);
+                            ArrayList list1 = DBSys.Select(sqlid, args);
                             list.AddRange(list1);
 
                         }
                         if (islognum > 0)
                         {
                             string whereID2 = "";
+                            Hashtable args2 = new Hashtable();
                             string[] StrList2 = EmpCodeList.Skip(filenum * IDLimit).Take(islognum).ToArray();
                             for (int i = 0; i < StrList2.Length; i++)
                             {
-                                whereID2 = whereID2 + "'" + StrList2[i] + "',";
+                                whereID2 = whereID2 + "@Code" + i + ",";
+                                args2["Code" + i] = StrList2[i];
                             }
                             whereID2 = whereID2.Substring(0, whereID2.Length - 1);
                             string sqlid2 = string.Format(sql, whereID2);
-                            ArrayList list2 = DBSys.Select(sqlid2, null);
+                            ArrayList list2 = DBSys.Select(sqlid2, args2);
                             list.AddRange(list2);
                         }
                         foreach (Hashtable hs in list)
@@ -1840,7 +1846,7 @@ namespace WebServer
 ) or (Note1 like '%" + key + @"%'
 ) or (Home like '%" + key + @"%'))";
             }
-            if (string.IsNullOrEmpty(page.Sortfield))
+            if (DBUtil.SafeField(page.Sortfield) == "")
             {
                 page.Sortfield = "EmployeeID";
             }
@@ -1873,7 +1879,7 @@ namespace WebServer
 ) or (VisitorPhone like '%" + key + @"%'
 ))";
                 }
-                if (string.IsNullOrEmpty(page.Sortfield))
+                if (DBUtil.SafeField(page.Sortfield) == "")
                 {
                     page.Sortfield = "RegDate";
                 }
@@ -1912,7 +1918,7 @@ namespace WebServer
             }
             sql+= AddWhere;
 
-            if (string.IsNullOrEmpty(page.Sortfield))
+            if (DBUtil.SafeField(page.Sortfield) == "")
             {
                 page.Sortfield = "v.RegDate";
             }

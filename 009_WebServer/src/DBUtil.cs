@@ -77,7 +77,7 @@ namespace WebServer
         /// <summary>
         /// 排序字段只允许字母、数字、下划线、点与方括号
         /// </summary>
-        static string SafeField(string field)
+        public static string SafeField(string field)
         {
             field = (field ?? "").Trim();
             return Regex.IsMatch(field, @"^[\w\.\[\]]+$") ? field : "";
