@@ -180,6 +180,41 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProjectData", "EmpPhoto", photo)));
         }
 
+        /// <summary>The Employee page's search by a list of codes (patchEmpCode) finds a person whose code holds a quote.</summary>
+        [Fact]
+        public void CodeListSearchFindsCodeWithQuote()
+        {
+            string code = Unique("o'n");
+            M().SaveEmps(new ArrayList { new Hashtable { { "EmployeeID", "" }, { "EmpID", "" }, { "EmployeeCode", code }, { "EmployeeName", code },
+                { "CardNo", "78" + new Random().Next(100000, 999999) }, { "Sex", "false" }, { "ACCESSID", "-1" }, { "accids", "-1" }, { "RegDate", "" },
+                { "EndDate", "" }, { "EmpEnable", "1" }, { "isVisitor", "0" }, { "_state", "added" } } }, "");
+            Hashtable rs = (Hashtable)APExternal.Decode(M().SearchEmps(new APPage("1", "", "", "", 0, 100), "", "", "", APExternal.Encode(new ArrayList { code })));
+            Assert.Equal(code, APExternal.ToString(((Hashtable)((ArrayList)rs["data"])[0])["EmployeeCode"], ""));
+        }
+
+        /// <summary>A person added from an ID card read gets no PIN (a shared one would open PIN readers for anyone).</summary>
+        [Fact]
+        public void PersonAddedFromIdCardHasNoPin()
+        {
+            string idNo = "11010119900307" + new Random().Next(1000, 9999);
+            M().AddChinaCard(DateTime.Now, 0, Unique("id"), "1", "", new DateTime(1990, 3, 7), "", idNo, "", DateTime.Today, DateTime.Today.AddYears(5), null);
+            Assert.Equal("", DBSys.QueryDataTable("select pin from TEmployee where PersonCode=@p", new Hashtable { { "p", idNo } }).Rows[0][0].ToString());
+        }
+
+        /// <summary>The data interface (AcsDataApi GetData) answers a query that lacks its required fields with the reason, not an empty success.</summary>
+        [Fact]
+        public void InterfaceQueryWithoutItsFieldsGivesTheReason()
+        {
+            string key = Unique("key");
+            DBSys.Execute("insert into InterfaceConfig(Name,Ikey) values('test',@k)", new Hashtable { { "k", key } });
+            UploadEvent.InterfaceDataHandle.LoadSetKeyList();
+            foreach (string type in new[] { "Event", "QueryDoorEventLast", "GetSnapImgBase64" })
+            {
+                Hashtable r = (Hashtable)APExternal.Decode(UploadEvent.InterfaceDataHandle.GetData("{\"Key\":\"" + key + "\",\"Type\":\"" + type + "\"}"));
+                Assert.Equal("提供的参数不全", r["Message"]);
+            }
+        }
+
         [Fact]
         public void UpdatePeopleImportSavesThem()
         {

@@ -772,7 +772,7 @@ namespace WebServer
                 Emp["EmployeeName"] = Name;
                 Emp["EnglishName"] = "";
                 Emp["CardNo"] = "";
-                Emp["pin"] = "1234";
+                Emp["pin"] = "";
                 Emp["EmpEnable"] = true;
                 Emp["Sex"] = APExternal.ToBooleanValueInt(Sex);
                 Emp["Birthday"] = Birthday;

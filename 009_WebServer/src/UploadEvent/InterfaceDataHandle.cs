@@ -99,13 +99,13 @@ namespace UploadEvent
             switch (type)
             {
                 case "Event":
-                    return interfaceEvent.QueryEvent(json, mess);
+                    return interfaceEvent.QueryEvent(json, ref mess);
                 case "QueryDoorEventLast":
-                    return interfaceEvent.QueryDoorEventLast(json, mess);
+                    return interfaceEvent.QueryDoorEventLast(json, ref mess);
                 case "GetSnapImgBase64":
-                    return interfaceEvent.GetSnapBase64(json, mess);
+                    return interfaceEvent.GetSnapBase64(json, ref mess);
                 case "Employee":
-                    return interfaceEmployee.QueryEmployee(json, mess);
+                    return interfaceEmployee.QueryEmployee(json, ref mess);
                 case "EditEmployee":
                     lock (InterfaceLock)
                     {
@@ -116,9 +116,9 @@ namespace UploadEvent
                 case "Job":
                     return interfaceDeptJob.QueryJob();
                 case "EditDept":
-                    return interfaceDeptJob.EditDept(json, mess);
+                    return interfaceDeptJob.EditDept(json, ref mess);
                 case "EditJob":
-                    return interfaceDeptJob.EditJob(json, mess);
+                    return interfaceDeptJob.EditJob(json, ref mess);
                 case "Controller":
                     return interfaceController.QueryController();
                 case "OperationController":

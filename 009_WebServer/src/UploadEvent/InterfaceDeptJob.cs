@@ -21,7 +21,7 @@ namespace UploadEvent
         {
             return dal.QueryJob();
         }
-        public  object EditDept(string json,string mess)
+        public  object EditDept(string json,ref string mess)
         {
             try
             {
@@ -72,7 +72,7 @@ namespace UploadEvent
             }
             return null;
         }
-        public object EditJob(string json, string mess)
+        public object EditJob(string json, ref string mess)
         {
             try
             {

@@ -9,7 +9,7 @@ namespace UploadEvent
     public class InterfaceEmployee
     {
         private DAInterfaceEmployee dal = new DAInterfaceEmployee();
-        public object QueryEmployee(string json, string mess)
+        public object QueryEmployee(string json, ref string mess)
         {
             var dataModel = new DataModel();
             var retDataModel = new RetDataModel();

@@ -10,7 +10,7 @@ namespace UploadEvent
     {
         string PhotoPath = AppDomain.CurrentDomain.BaseDirectory;
         private DAInterfaceEvent dal = new DAInterfaceEvent();
-        public DataTable QueryEvent(string json, string mess)
+        public DataTable QueryEvent(string json, ref string mess)
         {
             var dataModel = new DataModel();
             dataModel =JSON.JsonToModel<DataModel>(dataModel, json);
@@ -23,7 +23,7 @@ namespace UploadEvent
 
            return dal.QueryEvent("11=1,10=0", dataModel.STime, dataModel.ETime, dataModel.IsAllType);
         }
-        public DataTable QueryDoorEventLast(string json, string mess)
+        public DataTable QueryDoorEventLast(string json, ref string mess)
         {
             var dataModel = JSON.JsonToModel<MDoorEventLast>(json);
             
@@ -36,7 +36,7 @@ namespace UploadEvent
 
             return dal.QueryDoorEventLast("11=1,10=0",dataModel.DoorName, dataModel.IsAllType);
         }
-        public string GetSnapBase64(string json, string mess)
+        public string GetSnapBase64(string json, ref string mess)
         {
             try
             {
