@@ -340,7 +340,7 @@ namespace WebServer
                         mmediator.ShowLog(strShowlog1, 0);
                         this.Log.SetLog(strShowlog1);
                         Suspend = false;
-                        return true;
+                        return false;
                     }
                     if (!bret)
                     {
