@@ -67,7 +67,7 @@ namespace WebServer.Email
                     FromEmailAddress = AcsSystem.GlobalAPConfig.Email.DataModel.FromEmailAddress,
                     FromEmailPassword = AcsSystem.GlobalAPConfig.Email.DataModel.FromEmailPassword,
                     isBodyHtml = false,
-                    isEnableSsl = false,
+                    isEnableSsl = AcsSystem.GlobalAPConfig.Email.DataModel.EmailType == "1",
                     ToEmailAddress = m.ToEmailAddress,
                     ToEmailAddress2 = m.ToEmailAddress,
                     attachment = ""
