@@ -105,7 +105,7 @@ namespace AcsTcp.Server
                     IsRunning = true;
                     listener.Start();
                     IsNewOK = true;
-                    listener.BeginAcceptSocket(new AsyncCallback(HandleTcpClientAccepted), listener);
+                    listener.BeginAcceptTcpClient(new AsyncCallback(HandleTcpClientAccepted), listener);
                     timer.Enabled = true;
                     TCPLog.SetLog("启动完成");
                     return true;
