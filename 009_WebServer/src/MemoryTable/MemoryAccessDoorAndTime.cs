@@ -22,8 +22,11 @@ namespace WebServer.MemoryTable
                         'door.png' as img from VAccessDoor where (DoorID>0) and Type in(" + DALAccess.AccessType + ")";
                 DataTable data = APSystem.DataSetToDataTable(DBSys.Query(sql, null));
                 CacheLog.SetLog("MemoryAccessDoorAndTime:加载数量-" + data.Rows.Count.ToString());
-                Data.Clear();
-                DictionariesCache.Add(ref Data, DictionaryName, data);
+                lock (Data)
+                {
+                    Data.Clear();
+                    DictionariesCache.Add(ref Data, DictionaryName, data);
+                }
                 MemoryTBHandle.VPullEmpControl.QueryData();
             });
         }
@@ -33,9 +36,12 @@ namespace WebServer.MemoryTable
             try
             {
                 List<Hashtable> rets = new List<Hashtable>();
-                foreach (KeyValuePair<string, Hashtable> kp in Data)
+                lock (Data)
                 {
-                    rets.Add(kp.Value.Clone() as Hashtable);
+                    foreach (KeyValuePair<string, Hashtable> kp in Data)
+                    {
+                        rets.Add(kp.Value.Clone() as Hashtable);
+                    }
                 }
                 return rets;
             }catch (Exception Err)
