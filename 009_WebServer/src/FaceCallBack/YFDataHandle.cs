@@ -77,7 +77,8 @@ namespace WebServer.FaceCallBack
         private static bool IsDeviceFtpUri(string uri, string deviceIp)
         {
             Uri parsed;
-            if (string.IsNullOrEmpty(deviceIp) || !Uri.TryCreate(uri, UriKind.Absolute, out parsed) || parsed.Scheme != Uri.UriSchemeFtp)
+            if (string.IsNullOrEmpty(deviceIp) || !MemoryTBHandle.vControl.QueryAllControlList().Exists(t => APExternal.ToString(t["IP"], "") == deviceIp.Trim())
+                || !Uri.TryCreate(uri, UriKind.Absolute, out parsed) || parsed.Scheme != Uri.UriSchemeFtp)
             {
                 return false;
             }
