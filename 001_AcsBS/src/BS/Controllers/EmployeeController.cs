@@ -199,9 +199,10 @@ namespace AcsBS.Controllers
         #region 定义变量和构造函数
 
         private DaEmployee daEmployee = new DaEmployee();
-        private static ArrayList ImpCache = new ArrayList();
-        private static Dictionary<string, string> ImpCol = new Dictionary<string, string>();
-        private static int index = 0, size = 0;
+        private ArrayList ImpCache { get { return (ArrayList)(Session["ImpCache"] ?? (Session["ImpCache"] = new ArrayList())); } }
+        private Dictionary<string, string> ImpCol = new Dictionary<string, string>();
+        private int index { get { return APExternal.ToInt(Session["ImpIndex"], 0); } set { Session["ImpIndex"] = value; } }
+        private int size { get { return APExternal.ToInt(Session["ImpSize"], 0); } set { Session["ImpSize"] = value; } }
 
         #endregion
 
@@ -534,7 +535,8 @@ namespace AcsBS.Controllers
                     Hash["Result"] = "";
                     ImpCache[i] = Hash;
                 }
-                daEmployee.ImportEmployee(ref ImpCache, index, size);
+                ArrayList impData = ImpCache;
+                daEmployee.ImportEmployee(ref impData, index, size);
                 RealTimeMonitoringData.AgainLoad(null);
                 WebServer.MemoryTBHandle.AcsHandle.QueryData();
             }
@@ -601,7 +603,8 @@ namespace AcsBS.Controllers
                 Hash["Result"] = "";
                 ImpCache[i] = Hash;
             }
-            daEmployee.LogOffEmp(ref ImpCache, index, size);
+            ArrayList impData = ImpCache;
+            daEmployee.LogOffEmp(ref impData, index, size);
         }
 
         // 读取Excel
