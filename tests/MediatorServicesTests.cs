@@ -113,7 +113,7 @@ namespace Tests
             M().SaveEmps(new ArrayList { new Hashtable { { "EmployeeID", "" }, { "EmpID", "" }, { "EmployeeCode", name }, { "EmployeeName", name },
                 { "CardNo", card }, { "Sex", "false" }, { "ACCESSID", access }, { "accids", "-1" }, { "RegDate", "" }, { "EndDate", "" },
                 { "EmpEnable", enable }, { "isVisitor", "0" }, { "_state", "added" } } }, "");
-            DataTable dt = DBSys.QueryDataTable("select * from TEmployee where Deleted=0 and EmployeeCode='" + name + "'");
+            DataTable dt = DBSys.QueryDataTable("select * from TEmployee where Deleted=0 and EmployeeCode=@Code", new Hashtable { { "Code", name } });
             Assert.Equal(1, dt.Rows.Count);
             return dt.Rows[0];
         }
@@ -185,9 +185,7 @@ namespace Tests
         public void CodeListSearchFindsCodeWithQuote()
         {
             string code = Unique("o'n");
-            M().SaveEmps(new ArrayList { new Hashtable { { "EmployeeID", "" }, { "EmpID", "" }, { "EmployeeCode", code }, { "EmployeeName", code },
-                { "CardNo", "78" + new Random().Next(100000, 999999) }, { "Sex", "false" }, { "ACCESSID", "-1" }, { "accids", "-1" }, { "RegDate", "" },
-                { "EndDate", "" }, { "EmpEnable", "1" }, { "isVisitor", "0" }, { "_state", "added" } } }, "");
+            SaveEmp(code, "78" + new Random().Next(100000, 999999));
             Hashtable rs = (Hashtable)APExternal.Decode(M().SearchEmps(new APPage("1", "", "", "", 0, 100), "", "", "", APExternal.Encode(new ArrayList { code })));
             Assert.Equal(code, APExternal.ToString(((Hashtable)((ArrayList)rs["data"])[0])["EmployeeCode"], ""));
         }
