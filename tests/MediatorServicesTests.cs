@@ -223,5 +223,28 @@ namespace Tests
             Assert.Equal(1, dt.Rows.Count);
             Assert.NotEqual(DBNull.Value, dt.Rows[0][0]);
         }
+
+        /// <summary>The ImportEmp2 import puts two people in same-named sub-departments of two departments each under his own.</summary>
+        [Fact]
+        public void ImportPutsSameNamedSubDepartmentsUnderTheirOwnParents()
+        {
+            string a = Unique("impA"), b = Unique("impB"), sub = Unique("sub");
+            M();
+            BLLEmployee.ImportEmployee(new ArrayList {
+                new Hashtable { { "EmployeeCode", a }, { "EmployeeName", a }, { "CardNo", "74" + new Random().Next(100000, 999999) }, { "DeptName1", a }, { "DeptName2", sub } },
+                new Hashtable { { "EmployeeCode", b }, { "EmployeeName", b }, { "CardNo", "75" + new Random().Next(100000, 999999) }, { "DeptName1", b }, { "DeptName2", sub } } }, 0, 0);
+            foreach (string code in new[] { a, b })
+                Assert.Equal(code, DBSys.QueryDataTable("select up.DeptName from TEmployee e join TDeptA d on d.DeptID=e.DeptID join TDeptA up on up.DeptID=d.UpDeptID where e.EmployeeCode=@Code",
+                    new Hashtable { { "Code", code } }).Rows[0][0].ToString());
+        }
+
+        /// <summary>Mediator.UpdateEmpCard(id, card, code) saves a code with letters.</summary>
+        [Fact]
+        public void CardAndCodeUpdateSavesALetterCode()
+        {
+            string id = SaveEmp(Unique("upd"), "79" + new Random().Next(100000, 999999))["EmployeeID"].ToString(), code = Unique("A");
+            M().UpdateEmpCard(id, "3300199", code);
+            Assert.Equal(code, DBSys.QueryDataTable("select EmployeeCode from TEmployee where EmployeeID=" + id).Rows[0][0].ToString());
+        }
     }
 }

@@ -95,9 +95,10 @@ namespace WebServer
         /// <param name="DDept"></param>
         /// <param name="level"></param>
         /// <param name="name"></param>
+        /// <param name="path">各级部门名称以_连接,作DDept的键</param>
         /// <param name="upid"></param>
         /// <returns>id=0表示不存在/返回值导入人员确定DeptID</returns>
-        private static bool SetInsertDept(ref Dictionary<string, int> DDept, int level, string name, ref int upid)
+        private static bool SetInsertDept(ref Dictionary<string, int> DDept, int level, string name, string path, ref int upid)
         {
             int id = upid;
             if (name == "0")
@@ -105,9 +106,9 @@ namespace WebServer
                 upid = 0;
                 return false;
             }
-            if (DDept.ContainsKey(name))
+            if (DDept.ContainsKey(path))
             {
-                upid = DDept[name];
+                upid = DDept[path];
                 return true;
             }
             InsertDept(level, name, ref id);
@@ -116,24 +117,26 @@ namespace WebServer
                 ImportEmployeeLog.SetLog((level + 1).ToString() + "级部门：" + name + " 添加失败");
                 return false;
             }
-            DDept[name] = id;
+            DDept[path] = id;
             upid = id;
             return true;
         }
         /// <summary>
-        /// 从导入人员节点获取部门名称
+        /// 从导入人员节点获取部门名称(各级部门名称以_连接)
         /// </summary>
         /// <param name="emp"></param>
         /// <returns></returns>
         private static string GetDeptName(Hashtable emp)
         {
-            string deptName = APExternal.ToString(emp["DeptName3"], "");
-            if (deptName == "")
+            string deptName = APExternal.ToString(emp["DeptName1"], "");
+            string deptName2 = APExternal.ToString(emp["DeptName2"], "");
+            if (deptName2 != "")
             {
-                deptName = APExternal.ToString(emp["DeptName2"], "");
-                if (deptName == "")
+                deptName += "_" + deptName2;
+                string deptName3 = APExternal.ToString(emp["DeptName3"], "");
+                if (deptName3 != "")
                 {
-                    deptName = APExternal.ToString(emp["DeptName1"], "");
+                    deptName += "_" + deptName3;
                 }
             }
             return deptName;
@@ -209,7 +212,12 @@ namespace WebServer
                 Dictionary<string, int> DDept = new Dictionary<string, int>();
                 foreach (Hashtable dept1 in arrDept)
                 {
-                    DDept[APExternal.ToString(dept1["DeptName1"], "-1")] = APExternal.ToInt(dept1["DeptID"], 0);
+                    string deptPath = APExternal.ToString(dept1["DeptName1"], "-1");
+                    if (APExternal.ToString(dept1["DeptName2"], "") != "")
+                        deptPath = APExternal.ToString(dept1["DeptName2"], "") + "_" + deptPath;
+                    if (APExternal.ToString(dept1["DeptName3"], "") != "")
+                        deptPath = APExternal.ToString(dept1["DeptName3"], "") + "_" + deptPath;
+                    DDept[deptPath] = APExternal.ToInt(dept1["DeptID"], 0);
                 }
                 Dictionary<string, int> DJob = new Dictionary<string, int>();
                 foreach (Hashtable dept1 in arrJob)
@@ -235,15 +243,15 @@ namespace WebServer
                     string typetow = instypes[1];
                     string typethre = instypes[2];
                     int id = 0;
-                    if (!SetInsertDept(ref DDept, 0, typeone, ref id))
+                    if (!SetInsertDept(ref DDept, 0, typeone, typeone, ref id))
                     {
                         continue;
                     }
-                    if (!SetInsertDept(ref DDept, 1, typetow, ref id))
+                    if (!SetInsertDept(ref DDept, 1, typetow, typeone + "_" + typetow, ref id))
                     {
                         continue;
                     }
-                    SetInsertDept(ref DDept, 2, typethre, ref id);
+                    SetInsertDept(ref DDept, 2, typethre, insertname, ref id);
                 }
                 foreach (string insertjob in insertJob.Keys)
                 {
