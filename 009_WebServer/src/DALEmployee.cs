@@ -1114,8 +1114,12 @@ namespace WebServer
             if (string.IsNullOrEmpty(NewCode))
                 NewCode = " ";
             	
-            string sql = "update TEmployee set CardNo =" + newCard + ",EmployeeCode = " + NewCode + " ,IsUpload=0 where EmployeeID = " + id;
-            DBSys.Execute(sql, null);
+            string sql = "update TEmployee set CardNo =@CardNo,EmployeeCode = @EmployeeCode ,IsUpload=0 where EmployeeID = @id";
+            Hashtable sqlParams = new Hashtable();
+            sqlParams["CardNo"] = newCard;
+            sqlParams["EmployeeCode"] = NewCode;
+            sqlParams["id"] = id;
+            DBSys.Execute(sql, sqlParams);
         }
 
         public static bool EditEmpData(string Key, object Value, string UserID,string IDSelect,string DeptList)
