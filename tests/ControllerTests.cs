@@ -166,6 +166,16 @@ namespace Tests
             Assert.Equal("tz-edited", DBSys.QueryDataTable("select DoorTimeName from TDoorTime where ID=" + id).Rows[0][0]);
         }
 
+        /// <summary>A pull controller's parameter frame (99) marks a duress PIN that is not set as 0xABCD.</summary>
+        [Fact]
+        public void PullControllerParameterFrameMarksUnsetDuressPin()
+        {
+            string serial = "P" + new Random().Next(10000, 99999);
+            PullPublicParam.SetPullPublicParam(serial, false, false, false, false);
+            byte[] frame = new SealType1Door().SetControl((object)new RController(new Hashtable { ["Serial"] = serial, ["Type"] = 1 }));
+            Assert.Equal(new byte[] { 0xAB, 0xCD }, frame.Skip(12).Take(2));
+        }
+
         [Fact]
         public void NewControllerDoorsGetTheirTimeZones()
         {

@@ -118,7 +118,7 @@ namespace WebServer.Controller.TcpHandle
         {
             if (AData == "")
             {
-                AData = "ABCD";//0xABCD代表未设置	
+                return new byte[] { 0xAB, 0xCD };//0xABCD代表未设置	
             }
 
             byte[] pin2x = new byte[4];
