@@ -213,7 +213,7 @@ namespace MvcWeiXinAcs
             Hashtable SendModel = new Hashtable();
 
             SendModel["touser"] = OpenID;
-            SendModel["template_id"] = PublicVariable.WeiXin.template_id1;
+            SendModel["template_id"] = PublicVariable.WeiXin.template_id2;
 
             Hashtable data = new Hashtable();
             Hashtable value = new Hashtable();
