@@ -33,6 +33,7 @@ namespace Tests
             Assert.Equal("-2", APExternal.ToString(bad["error"], ""));
             Assert.Null(bad["UserID"]);
             Assert.Equal("0", M().GetUserDept("1"));      // admin: all departments
+            Assert.NotEqual("123456", DBSys.QueryDataTable("select Password from TUser where UserID=1").Rows[0][0].ToString());
         }
 
         [Fact]

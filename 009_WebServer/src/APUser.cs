@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Security.Cryptography;
 using AcsSystem;
 
 namespace WebServer
@@ -26,9 +27,39 @@ namespace WebServer
             Hashtable user = DALUser.GetUserByCode(APExternal.ToString(UserCode, "").Trim());
             if (user.Count == 0 || (user["Enable"] != null && user["Enable"] != DBNull.Value && !APExternal.ToBoolean(user["Enable"])))
                 return LoginResult(-1, "用户不存在", null, isLoginKeep);
-            if (APExternal.ToString(user["Password"], "") != APExternal.ToString(UserPassWord, ""))
+            if (!IsPassword(APExternal.ToString(user["Password"], ""), APExternal.ToString(UserPassWord, "")))
                 return LoginResult(-2, "密码错误", null, isLoginKeep);
             return LoginOK(user, rIP, isLoginKeep);
+        }
+
+        /// <summary>
+        /// 密码存为 Base64(16 字节随机盐 + PBKDF2(密码, 盐, 10000 次) 32 字节)
+        /// </summary>
+        private static string HashPassword(string password, byte[] salt = null)
+        {
+            if (salt == null)
+            {
+                salt = new byte[16];
+                using (RandomNumberGenerator random = RandomNumberGenerator.Create())
+                    random.GetBytes(salt);
+            }
+            byte[] hash = new byte[48];
+            Array.Copy(salt, hash, 16);
+            using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(password, salt, 10000))
+                Array.Copy(kdf.GetBytes(32), 0, hash, 16, 32);
+            return Convert.ToBase64String(hash);
+        }
+
+        private static bool IsPassword(string stored, string password)
+        {
+            byte[] hash;
+            try { hash = Convert.FromBase64String(stored); }
+            catch (FormatException) { return false; }
+            if (hash.Length != 48)
+                return false;
+            byte[] salt = new byte[16];
+            Array.Copy(hash, salt, 16);
+            return HashPassword(password, salt) == stored;
         }
 
         /// <summary>
@@ -167,6 +198,7 @@ namespace WebServer
                 }
                 if ((int)data["UserID"] == 0 || state == "added" || state == "add")
                 {
+                    data["Password"] = HashPassword((string)data["Password"]);
                     string nid = DALUser.AddUser(data);
                     if (nid != "")
                     {
@@ -176,6 +208,8 @@ namespace WebServer
                 }
                 else
                 {
+                    if ((string)data["Password"] != "")
+                        data["Password"] = HashPassword((string)data["Password"]);
                     DALUser.EditUser(data);
                     ids.Add(id);
                 }

@@ -3,8 +3,8 @@
 -- Schema version (TCheckDB compares SQL/Update/*.sql names with it).
 INSERT INTO TVersion (VersionType, Version, Note) VALUES (1, 20241020, N'AcsBS')
 GO
--- Super administrator (UserID 1 = all rights); password stored as plain text.
-INSERT INTO TUser (UserCode, UserName, [Password], WebPower, UserPin, DefaultMapID, [Enable]) VALUES (N'admin', N'admin', N'123456', N'1', N'', 0, 1)
+-- Super administrator (UserID 1 = all rights); password 123456, stored as APUser.HashPassword gives it (salt + PBKDF2, Base64).
+INSERT INTO TUser (UserCode, UserName, [Password], WebPower, UserPin, DefaultMapID, [Enable]) VALUES (N'admin', N'admin', N'OOlmlWsyKAPrZcRhOqZLYXKMT7N1Qvm8kShlR7BKwzZ6CyeAySzKQ6VDOLGqEQ6t', N'1', N'', 0, 1)
 GO
 -- Rights of the administrator: all areas and departments (0 = all).
 INSERT INTO TUserDept (UserID, DeptID) VALUES (1, 0)
